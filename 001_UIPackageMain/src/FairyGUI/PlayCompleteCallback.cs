@@ -1,0 +1,7 @@
+namespace FairyGUI
+{
+	/// <summary>
+	/// A callback invoked when playing completes.
+	/// </summary>
+	public delegate void PlayCompleteCallback();
+}

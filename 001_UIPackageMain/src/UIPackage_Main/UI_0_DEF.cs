@@ -1,0 +1,29 @@
+/** This is an automatically generated class by FairyGUI. Please do not modify it. **/
+
+using FairyGUI;
+using FairyGUI.Utils;
+
+namespace UIPackage_Main
+{
+	public class UI_0_DEF : GComponent
+	{
+		public Controller m_c1;
+		public Transition m_t0;
+		public const string URL = "ui://oky0ubd1hcyf9rh";
+
+		public static UI_0_DEF CreateInstance()
+		{
+			return (UI_0_DEF)UIPackage.CreateObject("UIPackage_Main", "0_DEF");
+		}
+
+		public override void ConstructFromXML(XML xml)
+		{
+			base.ConstructFromXML(xml);
+
+			// m_c1 and m_t0 take the first controller and transition, so the component must define
+			// both at index 0.
+			m_c1 = GetControllerAt(0);
+			m_t0 = GetTransitionAt(0);
+		}
+	}
+}
