@@ -116,9 +116,9 @@ namespace UnityEngine
             if (c is MonoBehaviour mb && !m_IsAsset) SceneRuntime.Behaviours.Add(mb);
         }
 
-        public T GetComponent<T>() => m_Components.OfType<T>().FirstOrDefault(c => (Component)(object)c);
-        public Component GetComponent(Type type) => m_Components.FirstOrDefault(c => c && type.IsInstanceOfType(c));
-        public T[] GetComponents<T>() => m_Components.Where(c => c).OfType<T>().ToArray();
+        public T GetComponent<T>() => m_Components.OfType<T>().FirstOrDefault();
+        public Component GetComponent(Type type) => m_Components.FirstOrDefault(type.IsInstanceOfType);
+        public T[] GetComponents<T>() => m_Components.OfType<T>().ToArray();
         public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
 
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);

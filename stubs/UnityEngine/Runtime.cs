@@ -36,8 +36,8 @@ namespace UnityEngine
         {
             var m = FindMessage(mb.GetType(), message);
             if (m == null) return;
-            try { m.Invoke(mb, null); }
-            catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
+            try { ((Action)Delegate.CreateDelegate(typeof(Action), mb, m))(); }
+            catch (Exception e) { Debug.LogException(e); }
         }
 
         // Awake on every not yet awoken MonoBehaviour of the active part of the hierarchy under go.
@@ -135,6 +135,9 @@ namespace UnityEngine
                 return;
             }
             co.m_Done = true;
+            // Coroutines waiting for this one go on in the same frame.
+            foreach (var waiting in Coroutines.ToArray())
+                if (!waiting.m_Done && waiting.m_Wait == co && Time.frameCount > waiting.m_WaitFrame) Step(waiting);
         }
 
         private static bool Ready(Coroutine co)
