@@ -151,8 +151,8 @@ namespace UnityEngine
 
     public class AudioSource : Behaviour
     {
-        // Every PlayOneShot call, in order (clip, volumeScale): the host can read what was played.
-        public readonly List<(AudioClip clip, float volumeScale)> oneShots = new List<(AudioClip, float)>();
+        // Every PlayOneShot call, in order (EngineHost.OneShots reads it).
+        internal readonly List<(AudioClip clip, float volumeScale)> m_OneShots = new List<(AudioClip, float)>();
 
         public float volume { get; set; } = 1f;
         public AudioClip clip { get; set; }
@@ -161,7 +161,7 @@ namespace UnityEngine
         public bool isPlaying { get; private set; }
 
         public void PlayOneShot(AudioClip c) => PlayOneShot(c, 1f);
-        public void PlayOneShot(AudioClip c, float volumeScale) => oneShots.Add((c, volumeScale));
+        public void PlayOneShot(AudioClip c, float volumeScale) => m_OneShots.Add((c, volumeScale));
         public void Play() => isPlaying = clip;
         public void Stop() => isPlaying = false;
     }

@@ -1,6 +1,7 @@
 // Host side of the Unity stand-in (not Unity API): what the Unity player would do. The host sets the asset root
 // and save folder, runs frames, and feeds keys, mouse buttons and the mouse position.
 using System;
+using System.Collections.Generic;
 using System.Threading;
 
 namespace UnityEngine
@@ -33,6 +34,9 @@ namespace UnityEngine
 
         // The texture given to the last Cursor.SetCursor (null for the default cursor).
         public static Texture2D CursorTexture => Cursor.s_Texture;
+
+        // The PlayOneShot calls made on the source so far, in order.
+        public static IReadOnlyList<(AudioClip clip, float volumeScale)> OneShots(AudioSource source) => source.m_OneShots;
 
         public static void SetKey(KeyCode key, bool down) => Input.Set(key, down);
         public static void SetMouseButton(int button, bool down) => Input.Set(KeyCode.Mouse0 + button, down);

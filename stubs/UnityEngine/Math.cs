@@ -28,14 +28,10 @@ namespace UnityEngine
         public static float Acos(float v) => (float)Math.Acos(v);
         public static float Asin(float v) => (float)Math.Asin(v);
         public static float Atan2(float y, float x) => (float)Math.Atan2(y, x);
-        public static float Floor(float v) => (float)Math.Floor(v);
-        public static float Ceil(float v) => (float)Math.Ceiling(v);
-        public static float Round(float v) => (float)Math.Round(v, MidpointRounding.ToEven);
         public static int FloorToInt(float v) => (int)Math.Floor(v);
         public static int CeilToInt(float v) => (int)Math.Ceiling(v);
         // Unity rounds halves to even.
         public static int RoundToInt(float v) => (int)Math.Round(v, MidpointRounding.ToEven);
-        public static float Sign(float v) => v >= 0f ? 1f : -1f;
         public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
         public static bool Approximately(float a, float b) =>
             Math.Abs(b - a) < Math.Max(1e-6f * Math.Max(Math.Abs(a), Math.Abs(b)), float.Epsilon * 8);
@@ -455,10 +451,6 @@ namespace UnityEngine
         public static Color white => new Color(1, 1, 1, 1);
         public static Color clear => new Color(0, 0, 0, 0);
         public static Color red => new Color(1, 0, 0, 1);
-        public static Color green => new Color(0, 1, 0, 1);
-        public static Color blue => new Color(0, 0, 1, 1);
-        public static Color gray => new Color(0.5f, 0.5f, 0.5f, 1);
-        public static Color yellow => new Color(1, 0.92156863f, 0.015686275f, 1);
 
         public static Color Lerp(Color x, Color y, float t)
         {

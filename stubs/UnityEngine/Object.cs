@@ -199,8 +199,6 @@ namespace UnityEngine
         public void StopCoroutine(Coroutine routine) { if (routine != null && routine.m_Owner == this) routine.Stop(); }
         public void StopCoroutine(IEnumerator routine) => SceneRuntime.StopCoroutines(this, routine);
         public void StopAllCoroutines() => SceneRuntime.StopCoroutines(this, null);
-
-        public static void print(object message) => Debug.Log(message);
     }
 
     public class ScriptableObject : Object
@@ -237,8 +235,6 @@ namespace UnityEngine
         public WaitForSecondsRealtime(float time) => waitTime = time;
     }
 
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
-
     [Flags]
     public enum HideFlags
     {
@@ -256,21 +252,9 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Field)]
     public sealed class SerializeField : Attribute { }
 
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class SerializeReference : Attribute { }
-
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class HideInInspector : Attribute { }
-
-    public enum RuntimeInitializeLoadType { AfterSceneLoad, BeforeSceneLoad }
-
     // Unity runs such static methods at start; the one caller puts it on an instance method, so nothing runs it.
     [AttributeUsage(AttributeTargets.Method)]
-    public sealed class RuntimeInitializeOnLoadMethodAttribute : Attribute
-    {
-        public RuntimeInitializeOnLoadMethodAttribute() { }
-        public RuntimeInitializeOnLoadMethodAttribute(RuntimeInitializeLoadType loadType) { }
-    }
+    public sealed class RuntimeInitializeOnLoadMethodAttribute : Attribute { }
 
     public interface ISerializationCallbackReceiver
     {

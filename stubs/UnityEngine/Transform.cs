@@ -23,15 +23,6 @@ namespace UnityEngine
         public int childCount => m_Children.Count;
         public Transform GetChild(int index) => m_Children[index];
         public IEnumerator GetEnumerator() => m_Children.ToArray().GetEnumerator();
-        public int GetSiblingIndex() => m_Parent == null ? 0 : m_Parent.m_Children.IndexOf(this);
-
-        public void SetSiblingIndex(int index)
-        {
-            if (m_Parent == null) return;
-            var list = m_Parent.m_Children;
-            list.Remove(this);
-            list.Insert(Mathf.Clamp(index, 0, list.Count), this);
-        }
 
         public bool IsChildOf(Transform p)
         {
@@ -131,13 +122,6 @@ namespace UnityEngine
         // A null relativeTo moves in world space.
         public void Translate(Vector3 translation, Transform relativeTo) =>
             position += relativeTo ? relativeTo.TransformDirection(translation) : translation;
-
-        public void Rotate(Vector3 eulers, Space relativeTo = Space.Self)
-        {
-            var q = Quaternion.Euler(eulers);
-            if (relativeTo == Space.Self) localRotation = localRotation * q;
-            else rotation = q * rotation;
-        }
 
         public void LookAt(Vector3 worldPosition, Vector3 worldUp)
         {
