@@ -71,13 +71,11 @@ namespace Utility.Random
       }
    }
 
-   /// <summary>A second, independent generator, for presentation (hit positions and the like).</summary>
+   /// <summary>The engine's generator (UnityEngine.Random), for presentation such as hit positions.</summary>
    public class UnityRandom : IRandom
    {
       public static UnityRandom Inst { get; } = new UnityRandom();
 
-      private readonly System.Random _random = new System.Random();
-
-      public float GetFloat() => (float)_random.NextDouble();
+      public float GetFloat() => UnityEngine.Random.value;
    }
 }
