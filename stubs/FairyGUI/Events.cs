@@ -14,7 +14,6 @@ namespace FairyGUI
     {
         public KeyCode keyCode;
         public int button;
-        public int touchId;
     }
 
     public class EventContext
@@ -62,10 +61,6 @@ namespace FairyGUI
             _type = type;
         }
 
-        public string type => _type;
-
-        public bool isEmpty => _entries.Count == 0;
-
         public void Add(EventCallback0 callback) => Put(callback, false);
 
         public void Add(EventCallback1 callback) => Put(callback, false);
@@ -84,13 +79,9 @@ namespace FairyGUI
         }
 
         /// <summary>Runs the handlers with sender = owner and no data.</summary>
-        public bool Call() => Call(null);
-
-        public bool Call(object data)
+        public void Call()
         {
-            var context = new EventContext { type = _type, sender = _owner, initiator = _owner, data = data };
-            Invoke(context, false);
-            return context._defaultPrevented;
+            Invoke(new EventContext { type = _type, sender = _owner, initiator = _owner }, false);
         }
 
         internal bool HasHandlers(bool capture) => _entries.Exists(e => e.capture == capture);

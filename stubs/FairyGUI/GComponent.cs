@@ -105,8 +105,6 @@ namespace FairyGUI
 
         public Transition GetTransitionAt(int index) => _transitions[index];
 
-        public Transition GetTransition(string transitionName) => _transitions.Find(t => t.name == transitionName);
-
         /// <summary>Called once after the children, controllers and transitions exist (xml is null).</summary>
         public virtual void ConstructFromXML(XML xml)
         {
@@ -162,8 +160,6 @@ namespace FairyGUI
 
         public int pageCount => _pageNames.Count;
 
-        public int previousIndex { get; private set; } = -1;
-
         public string selectedPage => _selectedIndex >= 0 ? _pageNames[_selectedIndex] : null;
 
         public EventListener onChanged => GetListener("onChanged");
@@ -188,7 +184,6 @@ namespace FairyGUI
                 throw new IndexOutOfRangeException("" + value);
             if (value == _selectedIndex)
                 return;
-            previousIndex = _selectedIndex;
             _selectedIndex = value;
             foreach (GButton button in _buttons.ToArray())
                 button.OnControllerChanged(this);
@@ -200,8 +195,6 @@ namespace FairyGUI
             int index = _pageNames.IndexOf(pageName);
             SetSelectedIndex(index < 0 ? 0 : index);
         }
-
-        public string GetPageName(int index) => _pageNames[index];
     }
 
     /// <summary>
@@ -224,13 +217,9 @@ namespace FairyGUI
 
         public bool playing { get; private set; }
 
-        public float totalDuration => _duration;
-
         public void Play() => Start(null, false);
 
         public void Play(PlayCompleteCallback onComplete) => Start(onComplete, false);
-
-        public void PlayReverse() => Start(null, true);
 
         public void PlayReverse(PlayCompleteCallback onComplete) => Start(onComplete, true);
 

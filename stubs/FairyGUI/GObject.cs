@@ -78,7 +78,6 @@ namespace FairyGUI
 
         public EventListener onClick => GetListener("onClick");
         public EventListener onRightClick => GetListener("onRightClick");
-        public EventListener onTouchBegin => GetListener("onTouchBegin");
         public EventListener onRollOver => GetListener("onRollOver");
         public EventListener onRollOut => GetListener("onRollOut");
         public EventListener onDragStart => GetListener("onDragStart");

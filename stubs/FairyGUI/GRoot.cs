@@ -37,8 +37,6 @@ namespace FairyGUI
         /// <summary>The object last touched or hovered, null over empty stage.</summary>
         public GObject touchTarget { get; internal set; }
 
-        public bool hasAnyPopup => _popups.Count > 0;
-
         public void ShowPopup(GObject popup) => ShowPopup(popup, null, null);
 
         /// <summary>
@@ -161,7 +159,5 @@ namespace FairyGUI
                 _audio = new GameObject("[FairyGUI.Stage]").AddComponent<AudioSource>();
             _audio.PlayOneShot(clip, volumeScale * GRoot.inst.soundVolume);
         }
-
-        public void PlayOneShotSound(AudioClip clip) => PlayOneShotSound(clip, 1f);
     }
 }

@@ -48,8 +48,6 @@ namespace FairyGUI
             _entries.Add(new Entry { interval = interval, repeat = repeat, callback = callback, param = callbackParam });
         }
 
-        public bool Exists(TimerCallback callback) => _entries.Exists(e => e.callback == callback);
-
         public void Remove(TimerCallback callback)
         {
             _entries.RemoveAll(e => e.callback == callback);
@@ -159,8 +157,6 @@ namespace FairyGUI
 
         public TweenValue value { get; } = new TweenValue();
 
-        public bool completed { get; private set; }
-
         public GTweener SetEase(EaseType ease)
         {
             _ease = ease;
@@ -214,7 +210,6 @@ namespace FairyGUI
             if (t < 1)
                 return;
             UIClock.tweeners.Remove(this);
-            completed = true;
             _onComplete?.Invoke();
         }
 
@@ -296,14 +291,8 @@ namespace FairyGUI
 
         public bool dragging { get; private set; }
 
-        public GObject source { get; private set; }
-
-        public string icon { get; private set; }
-
         public void StartDrag(GObject source, string icon, object sourceData, int touchPointID = -1)
         {
-            this.source = source;
-            this.icon = icon;
             _sourceData = sourceData;
             dragging = true;
         }
@@ -311,7 +300,6 @@ namespace FairyGUI
         public void Cancel()
         {
             dragging = false;
-            source = null;
             _sourceData = null;
         }
 

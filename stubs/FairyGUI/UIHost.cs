@@ -17,6 +17,7 @@ namespace FairyGUI
     {
         internal static readonly List<Transition> transitions = new List<Transition>();
         internal static readonly List<GTweener> tweeners = new List<GTweener>();
+        private static Vector3 _mouse;
 
         static UIClock()
         {
@@ -29,6 +30,12 @@ namespace FairyGUI
 
         internal static void Tick(float dt)
         {
+            // The touch position follows the engine's mouse (y flipped) when the host moves it.
+            if (Input.mousePosition != _mouse)
+            {
+                _mouse = Input.mousePosition;
+                Stage.inst.touchPosition = new Vector2(_mouse.x, Screen.height - _mouse.y);
+            }
             Timers.instOrNull?.Update(dt);
             foreach (GTweener tweener in tweeners.ToArray())
             {

@@ -248,7 +248,6 @@ namespace FairyGUI
     public class GMovieClip : GObject
     {
         public float timeScale = 1f;
-        public bool playing = true;
     }
 
     public class GLoader : GObject
@@ -312,12 +311,6 @@ namespace FairyGUI
         {
             get => _selectedIndex >= 0 && _selectedIndex < values.Length ? values[_selectedIndex] : null;
             set => selectedIndex = System.Array.IndexOf(values, value);
-        }
-
-        public override string text
-        {
-            get => _selectedIndex >= 0 ? _items[_selectedIndex] : null;
-            set => selectedIndex = System.Array.IndexOf(_items, value);
         }
 
         internal void ShowDropdown()
