@@ -1,7 +1,7 @@
 // Stand-in for FairyGUI's binary package format: the loader of a plain JSON package description,
 // and the construction of objects from it (what FairyGUI's ConstructFromResource does).
 //
-// FORMAT. One file per package, "Resources/UI/<Package>.json" under the engine's asset root
+// FORMAT. One file per package, "UI/<Package>.json" under the engine's asset root (001_UIPackageMain/Resources)
 // (UIPackage.AddPackage("UI/<Package>")):
 //
 // {

@@ -21,12 +21,12 @@ namespace FairyGUI
         internal static XML stringsSource { get; private set; }
 
         /// <summary>
-        /// Loads "Resources/&lt;path&gt;.json" under the engine's asset root, e.g. "UI/UIPackage_Main";
-        /// a package already added is returned as is.
+        /// Loads the description "&lt;path&gt;.json" through the engine's Resources (under its asset root),
+        /// e.g. "UI/UIPackage_Main"; a package already added is returned as is.
         /// </summary>
         public static UIPackage AddPackage(string descFilePath)
         {
-            string file = Path.Combine(EngineHost.AssetRoot ?? ".", "Resources", descFilePath + ".json");
+            string file = Path.Combine(EngineHost.AssetRoot ?? ".", descFilePath + ".json");
             if (!File.Exists(file))
                 throw new FileNotFoundException("FairyGUI: package description not found", file);
             UIPackage package = PackageDescription.Load(File.ReadAllText(file), file);
