@@ -43,15 +43,15 @@ namespace DataSystem
         public string rootFireTransformPath = "Root_Fire";
         public Vector3 attackSpawnPoint = Vector3.zero;
         public bool attackLockOnTarget = false;
-        public Building_TurretSetting.TargetingTypes attackTargetingType = Building_TurretSetting.TargetingTypes.SearchAll_FindNearest;
-        public Building_TurretSetting.TargetingTypes secondaryAttackTargetingType = Building_TurretSetting.TargetingTypes.SearchAll_FindNearest;
+        public Building_TurretSetting.TargetingTypes attackTargetingType = Building_TurretSetting.TargetingTypes.Cloest;
+        public Building_TurretSetting.TargetingTypes secondaryAttackTargetingType = Building_TurretSetting.TargetingTypes.Cloest;
         public Building_TurretSetting.RangeTypes attackRangeType = Building_TurretSetting.RangeTypes.Circle;
         public Building_TurretSetting.RangeTypes effectRangeType = Building_TurretSetting.RangeTypes.Circle;
-        public Building_TurretSetting.AttackTypes attackType = Building_TurretSetting.AttackTypes.Bullet;
+        public Building_TurretSetting.AttackTypes attackType = Building_TurretSetting.AttackTypes.Projectile;
         /// <summary>
         /// Only Normal turrets with an upgrade are candidates for random equipment placement.
         /// </summary>
-        public Building_TurretSetting.TurretTypes turretType = Building_TurretSetting.TurretTypes.Normal;
+        public Building_TurretSetting.TurretTypes turretType = Building_TurretSetting.TurretTypes.BaseTurret;
         public List<EffectorSettingObject> effectors = new();
         public List<EventActionSettingObject> eventActions = new();
         /// <summary>
