@@ -210,7 +210,7 @@ namespace DataSystem
 
         public bool CanAlwaysUpgrade => SettingObject.canAlwaysUpgrade;
 
-        public BuildingSettingObject.ReplaceModes ReplaceMode => SettingObject.replaceMode;
+        public BuildingSetting.ReplaceModes ReplaceMode => SettingObject.replaceMode;
 
         public int GroupId => SettingObject.groupId;
 

@@ -78,7 +78,7 @@ namespace DataSystem
             // unmatched key, falls through to the base lookup.
             if (fieldQuery.Setting.ComponentType == 0) {
                 switch (fieldQuery.Setting.ResultKey) {
-                    case nameof(Key.Game_Supply_FlipChances):
+                    case nameof(Fields.F_Game.Game_Supply_FlipChances):
                         return SettingObject.flipChances;
 
                 }
