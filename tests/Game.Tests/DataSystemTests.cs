@@ -1,5 +1,9 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
+using DataSystem;
 using Fields;
+using UnityEngine;
 using Utility.DataSystem;
 using Xunit;
 
@@ -149,6 +153,36 @@ namespace Game.Tests
 
             Assert.Equal(new[] { "hello" }, performer.Shown);
             Assert.Equal(33m, game.StoredValue);
+        }
+
+        [Fact]
+        public void SettingCenterFindsAssetsByNameAndTypeAndTakesOnlyValidEventActions()
+        {
+            var root = Path.Combine(Path.GetTempPath(), "DataSystemTests_" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(root, "Settings"));
+            File.WriteAllText(Path.Combine(root, "Settings", "Loot_A.json"),
+                "{\"$type\":\"DataSystem.LootLevelSettingObject\",\"lootChances\":[0.5,0.25]}");
+            File.WriteAllText(Path.Combine(root, "Settings", "Ach.json"),
+                "{\"$type\":\"DataSystem.AchievementSettingObject\",\"eventActions\":[{\"eventName\":\"Equipment_OnGain\"},{\"eventName\":\"NoSuchEvent\"}]}");
+            var oldRoot = EngineHost.AssetRoot;
+            try
+            {
+                EngineHost.AssetRoot = root;
+                SettingCenter.ClearCache();
+
+                Assert.Equal(0.25f, SettingCenter.GetSetting<LootLevelSetting>("Loot_A").GetLootChance(5));
+                Assert.Null(SettingCenter.GetSetting<LootLevelSetting>("Ach"));
+                Assert.Null(SettingCenter.GetSetting<LootLevelSetting>("Nope"));
+                Assert.Single(SettingCenter.GetSettings<LootLevelSetting>());
+                Assert.Single(SettingCenter.GetSetting<AchievementSetting>("Ach").EventActions);
+            }
+            finally
+            {
+                EngineHost.AssetRoot = oldRoot;
+                EngineHost.Reset();
+                SettingCenter.ClearCache();
+                Directory.Delete(root, true);
+            }
         }
     }
 }
