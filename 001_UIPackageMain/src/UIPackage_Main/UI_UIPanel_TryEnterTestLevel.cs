@@ -1,6 +1,6 @@
 using DataSystem;
 using FairyGUI;
-using FSM_Main;
+using static FSM_Main;
 using UnityEngine;
 using Utility;
 
