@@ -603,7 +603,7 @@ public class GameData : IFieldSource
     #region Unlock & ProgressPoint 解锁系统与进度点
 
 
-    public UnlockSetting CurrentUnlockSetting
+    public DataSystem.UnlockSetting CurrentUnlockSetting
         => Game.GameSetting.UnlockSettings.LastOrDefault(u => u.progressPoint <= ProgressPointLast);
 
     public bool EnableSystemPlugins

@@ -18,7 +18,6 @@ using static FSM_Main.Signals;
 using static FSM_Main.State_Game_Battle.Signals;
 using static FSM_Main.State_Game_Terrain.Signals;
 using static TerrainSystem.TileGroup;
-using Event = TerrainSystem.TerrainData.Event;
 using Random = UnityEngine.Random;
 
 // 这里只处理有关布线流程的部分

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using JetBrains.Annotations;
-using Main;
+using static Main;
 using UnityEngine;
 using Utility.DataSystem;
 using static StatisticsManager;

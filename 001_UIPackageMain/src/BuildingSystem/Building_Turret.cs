@@ -16,6 +16,7 @@ using Utility.PoolSystem;
 using Utility.Random;
 using Utility.Serializable;
 using Utility.TaskSystem;
+using CombatSystem;
 
 namespace BuildingSystem {
 	public class Building_Turret :

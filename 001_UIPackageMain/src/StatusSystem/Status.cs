@@ -3,7 +3,6 @@
 using BuildingSystem;
 using MonsterSystem;
 using Newtonsoft.Json;
-using StatusSystem.DataSystem;
 using Utility.DataSystem;
 
 #endregion

@@ -2,7 +2,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Utility;
 using Utility.DataSystem;
-using SystemPluginSystem.Fields;
+using Fields;
 
 namespace SystemPluginSystem
 {

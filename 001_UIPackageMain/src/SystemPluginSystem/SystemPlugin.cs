@@ -1,5 +1,5 @@
 using Newtonsoft.Json;
-using SystemPluginSystem.Fields;
+using Fields;
 using Utility.DataSystem;
 using DataSystem;
 
