@@ -1,7 +1,7 @@
 using DataSystem;
 using FairyGUI;
 using FairyGUI.Utils;
-using Main;
+using static Main;
 using UISystem;
 using UnityEngine;
 

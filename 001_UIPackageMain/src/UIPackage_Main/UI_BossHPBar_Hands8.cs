@@ -3,7 +3,7 @@ using System.Linq;
 using FairyGUI;
 using FairyGUI.Utils;
 using Fields;
-using Main;
+using static Main;
 using MonsterSystem;
 using UISystem;
 using Utility;

@@ -1,5 +1,5 @@
 using FairyGUI;
-using Main;
+using static Main;
 using UnityEngine;
 using Utility;
 using Utility.PoolSystem;

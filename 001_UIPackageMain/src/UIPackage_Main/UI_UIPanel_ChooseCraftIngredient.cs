@@ -8,7 +8,7 @@ namespace UIPackage_Main
     using DataSystem;
     using static Fields.F_Game;
     using Utility.DataSystem;
-    using Main;
+    using static Main;
     using Utility;
 
     /// <summary>

@@ -7,7 +7,7 @@ namespace UIPackage_Main
     using UISystem;
     using Fields;
     using DataSystem;
-    using Main;
+    using static Main;
     using Utility;
     using static Fields.F_Game;
     using Utility.DataSystem;

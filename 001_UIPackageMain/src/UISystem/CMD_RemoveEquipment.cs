@@ -5,7 +5,7 @@ using Helper;
 using System.Collections.Generic;
 using System.Linq;
 using UIPackage_Main;
-using UIPackage_Main.UI_Panel_ChooseTurret;
+using static UIPackage_Main.UI_Panel_ChooseTurret;
 using Utility;
 
 namespace UISystem

@@ -8,7 +8,7 @@ using FairyGUI;
 using FairyGUI.Utils;
 using JetBrains.Annotations;
 using MonsterSystem;
-using UISystem.UIPackage_Main;
+using UIPackage_Main;
 using UnityEngine;
 using Utility;
 using Utility.DataSystem;

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using DataSystem;
 using EquipmentSystem;
-using Main;
+using static Main;
 using UIPackage_Main;
 using Utility;
 using Utility.DataSystem;
