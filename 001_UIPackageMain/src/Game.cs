@@ -92,7 +92,7 @@ public class Game : IDataFieldContextOwner
                         }
                         // Mixed levels take the last entry of MonsterSettings as the
                         // representative monster. Other levels use the single MonsterSetting.
-                        var monsterSetting = currentLevelSetting.MonsterType == DataSystem.LevelSetting.MonsterTypes.Mixed
+                        var monsterSetting = currentLevelSetting.MonsterType == DataSystem.LevelSetting.MonsterTyps.Normal
                             ? currentLevelSetting.MonsterSettings.LastOrDefault() : currentLevelSetting.MonsterSetting;
                         var spawnParam = new Monster.SpawnParam
                         {
@@ -296,7 +296,7 @@ public class Game : IDataFieldContextOwner
                             if (setting == null) continue;
                             var equipment = new Equipment(setting);
                             game.Data.RemoveEquipmentFromDropPool(setting);
-                            game.Inventory.Add(equipment, up: true);
+                            game.Inventory.Add(equipment, isGain: true);
                         }
                     }
                     break;
@@ -311,7 +311,7 @@ public class Game : IDataFieldContextOwner
                             var setting = game.Rnd.GetElement(SettingCenter.GetSettings<DataSystem.EquipmentSetting>());
                             if (setting == null) continue;
                             var equipment = new Equipment(setting);
-                            game.Inventory.Add(equipment, up: true);
+                            game.Inventory.Add(equipment, isGain: true);
                         }
                     }
                     break;
@@ -324,7 +324,7 @@ public class Game : IDataFieldContextOwner
                         {
                             foreach (var setting in SettingCenter.GetSettings<DataSystem.EquipmentSetting>())
                             {
-                                game.Inventory.Add(new Equipment(setting), up: false);
+                                game.Inventory.Add(new Equipment(setting), isGain: false);
                             }
                             break;
                         }
@@ -350,7 +350,7 @@ public class Game : IDataFieldContextOwner
                             for (var k = 0; k < num; k++)
                             {
                                 var equipment = new Equipment(setting);
-                                game.Inventory.Add(equipment, up: false);
+                                game.Inventory.Add(equipment, isGain: false);
                             }
                         }
                     }
@@ -892,8 +892,8 @@ public class Game : IDataFieldContextOwner
         // Events fire in a fixed order: level end, then completed or failed, then life or
         // defeated. All of them fire before the game-over, win or next-level transition below.
         DataFieldContextEX_EventAction.InvokeEvent(Context, Events_Game.Game_OnLevelEnd);
-        DataFieldContextEX_EventAction.InvokeEvent(Context, (levelComplete ? Events_Game.Game_OnLevelCompleted : Events_Game.Game_OnLevelFailed));
-        DataFieldContextEX_EventAction.InvokeEvent(Context, Data.Life > 0 ? Events_Game.Game_OnLevelEnd_Life : Events_Game.Game_OnLevelEnd_Defeated);
+        DataFieldContextEX_EventAction.InvokeEvent(Context, (levelComplete ? Events_Game.Game_OnLevelSuccess : Events_Game.Game_OnLevelFail));
+        DataFieldContextEX_EventAction.InvokeEvent(Context, Data.Life > 0 ? Events_Game.Game_OnLevelPassing : Events_Game.Game_OnLevelUnPassing);
 
         // The test level is checked first. Ending a test level always finishes the run regardless
         // of remaining life.
@@ -913,7 +913,7 @@ public class Game : IDataFieldContextOwner
         else if (!TryProceedLevel())
         {
             DataFieldContextEX_EventAction.InvokeEvent(Context, Events_Game.Game_OnPassingLastLevel);
-            StatisticsManager.Set_PerDifficulty_passLevel30(Main.Game.GameModeIndex, Main.Game.DifficultyLevel);
+            StatisticsManager.Set_PerDifficulty_passLevel30(Main.Game.GameModeIndex, Main.Game.DifficultyLevel, true);
             if (TryEnterTestLevel())
             {
                 // The flag is set before PrepareThenStartLevel so that the level-start logic

@@ -675,24 +675,24 @@ public class GameData : IFieldSource
         {
             switch (fieldQuery.Setting.ResultKey)
             {
-                case F_Game.Game_Reward_Currency:
+                case nameof(F_Game.Game_Reward_Currency):
                     return (DataValue)this.LevelReward_Currency;
 
-                case F_Game.Game_Reward_Platform:
+                case nameof(F_Game.Game_Reward_Platform):
                     // These rewards read the current LevelSetting, which is null if the queue was
                     // empty or no test level was entered.
                     return (DataValue)this.LevelSetting.PlatformReward;
 
-                case F_Game.Game_Reward_Ground:
+                case nameof(F_Game.Game_Reward_Ground):
                     return (DataValue)this.LevelSetting.GroundReward;
 
-                case F_Game.Game_Reward_Ground_1x1:
+                case nameof(F_Game.Game_Reward_Ground_1x1):
                     return (DataValue)this.LevelSetting.GroundReward_1x1;
 
-                case F_Game.Game_Reward_Spawner:
+                case nameof(F_Game.Game_Reward_Spawner):
                     return (DataValue)this.LevelSetting.SpawnerReward;
 
-                case F_Game.Game_Reward_LootLevel:
+                case nameof(F_Game.Game_Reward_LootLevel):
                     return (DataValue)this.LevelSetting.LootLevelReward;
             }
         }

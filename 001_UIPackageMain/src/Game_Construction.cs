@@ -512,7 +512,7 @@ public class Game_Construction
                 foreach (var building in Terrain.Data.BuildingRefs)
                 {
                     // The Contains check keeps one terrain building from filling two slots.
-                    if (building && !buffer_OnTerrain.Contains(building))
+                    if (building && !buffer_OnTerrain.Contains(building.Component))
                     {
                         if (building.Component.Setting == component.FixedIngredient)
                         {
@@ -583,8 +583,8 @@ public class Game_Construction
                 // When universal items are needed, the craft runs only if the player confirms; the
                 // method still returns true as soon as the popup is shown.
                 UIManager.Inst.ShowConfirmPopup2Option("是否使用万能零件合成", "是", "否",
-                onConfirm: () =>
-                    ExecuteCraftWithSelectedBuilding(craftSetting));
+                yesAction: () =>
+                    ExecuteCraftWithSelectedBuilding(craftSetting), noAction: null);
             }
             else
             {
@@ -603,7 +603,7 @@ public class Game_Construction
             if (building is Building_Turret turret)
                 DataFieldContextEX_EventAction.InvokeEvent(turret.Context, Events_Turret.Turret_OnCraft);
             (building as Building_Turret)?.RemoveAllEquipments();
-            Terrain.Data.RemoveBuilding(building.UPRef);
+            Terrain.Data.RemoveBuilding(building.UPRef, true);
             building.UPRef.Despawn();
 
             UpdateUI_CraftTable();
@@ -626,7 +626,7 @@ public class Game_Construction
     }
 
     public bool CanCraftWithSelectedBuilding(BuildingCraftSetting craftSetting) =>
-        GetCraftComponents(craftSetting, craftBuffer_OnTerrain, craftBuffer_InInventory, craftBuffer_UniversalItem, SelectedBuilding);
+        GetCraftComponents(craftSetting, craftBuffer_OnTerrain, craftBuffer_InInventory, craftBuffer_UniversalItem, SelectedBuilding.Component);
 
     public bool TryRemove(bool returnItem)
     {
@@ -662,7 +662,7 @@ public class Game_Construction
                                 Inventory.Add(building.Setting);
                             }
                             (building as Building_Turret)?.RemoveAllEquipments();
-                            terrain.RemoveBuilding(buildingRef);
+                            terrain.RemoveBuilding(buildingRef, true);
                             buildingRef.Despawn();
                         }
                     }
@@ -701,14 +701,13 @@ public class Game_Construction
             else if (building.CanDelete)
             {
                 UIManager.Inst.ShowConfirmPopup2Option(
-                    "是否删除",
-                    onConfirm: () =>
+                    "是否删除", "是", "否",
+                    yesAction: () =>
                     {
                         RemoveBuilding(buildingRef, building);
                         Main.FSMAgent.SendSignal(State_Game_Construction.Signals.Cancel);
                     },
-                    btnNoVisible: false,
-                    onCancel: null);
+                    noAction: null);
                 return false;
             }
         }
@@ -723,7 +722,7 @@ public class Game_Construction
             if (bt.ShareEquipment == false || Main.Game.Terrain.Data.BuildingRefs_Turret.Count(r => r.Component is Building_Turret turret && turret.ShareEquipment) <= 1)
                 bt.RemoveAllEquipments();
         }
-        Terrain.Data.RemoveBuilding(buildingRef);
+        Terrain.Data.RemoveBuilding(buildingRef, true);
         buildingRef.Component?.SpawnVFXRemove();
         buildingRef.Despawn();
         UpdateUI_CraftTable();

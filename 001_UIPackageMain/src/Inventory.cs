@@ -111,7 +111,7 @@ public class Inventory
         }
         else if (item.Category == Item.Categorys.Building)
         {
-            if (item.BuildingSetting.BuildingType == Building_Turret.BuildingType)
+            if (item.BuildingSetting.BuildingType == BuildingSetting.BuildingTypes.Turret)
             {
                 UIManager.Inst.InvokeInstantEvent(Fields.Events_UI.UI_OnGainTurret);
                 // The earlier branches already imply item is non-null, so the null-conditional
@@ -221,7 +221,7 @@ public class Inventory
     /// <summary>
     /// Re-evaluated on every enumeration, so it always reflects the current items.
     /// </summary>
-    public IEnumerable<Item> UniversalItems => items.Where(item => item.Category == Item.Categorys.Building && item.BuildingSetting.BuildingType == Building_Turret.BuildingType 
+    public IEnumerable<Item> UniversalItems => items.Where(item => item.Category == Item.Categorys.Building && item.BuildingSetting.BuildingType == BuildingSetting.BuildingTypes.Turret 
     && item.BuildingSetting.TurretSetting.TurretType == Building_TurretSetting.TurretTypes.Universal);
 
     public ReadOnlyCollection<SystemPlugin> SystemPlugins { get; private set; }

@@ -41,7 +41,7 @@ public class ShortcutManager : SingletonBehaviour<ShortcutManager>
                     bool shift = Input.GetKeyDown(KeyCode.LeftShift) || Input.GetKeyDown(KeyCode.RightShift);
                     bool alt = Input.GetKeyDown(KeyCode.LeftAlt) || Input.GetKeyDown(KeyCode.RightAlt);
                     if (key && keyConfig._Ctrl == ctrl && keyConfig._Shift == shift && keyConfig._Alt == alt)
-                        DataFieldContextEX.PerformAction(Game.Context, action, null);
+                        DataFieldContextEX.PerformAction(Main.Game.Context, action, null);
                     break;
                 }
                 case 1://按住时执行
@@ -55,7 +55,7 @@ public class ShortcutManager : SingletonBehaviour<ShortcutManager>
                     bool shift = Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift);
                     bool alt = Input.GetKey(KeyCode.LeftAlt) || Input.GetKey(KeyCode.RightAlt);
                     if (key && keyConfig._Ctrl == ctrl && keyConfig._Shift == shift && keyConfig._Alt == alt)
-                        DataFieldContextEX.PerformAction(Game.Context, action, null);
+                        DataFieldContextEX.PerformAction(Main.Game.Context, action, null);
                     break;
                 }
             }
@@ -127,6 +127,13 @@ public struct KeyConfig
     public bool _Shift;
 
     public int _PressMode;
+
+    /// <summary>Values of _PressMode: act once on press, or every frame while held.</summary>
+    public static class ValuePressMode
+    {
+        public const int Momentarily = 0;
+        public const int Continuously = 1;
+    }
 
     public override string ToString()
     {

@@ -395,7 +395,7 @@ namespace BuildingSystem {
 
         private void OnCreate_Graphic() {
             // Only main and synthesis turrets count as turrets for the head bar.
-            isTurret = Setting.BuildingType == BuildingSetting.BuildingTypes.Turret && (Setting.TurretSetting.TurretType == Building_TurretSetting.TurretTypes.MainTurret || Setting.TurretSetting.TurretType == Building_TurretSetting.TurretTypes.SynthesisTurret);
+            isTurret = Setting.BuildingType == BuildingSetting.BuildingTypes.Turret && (Setting.TurretSetting.TurretType == Building_TurretSetting.TurretTypes.BaseTurret || Setting.TurretSetting.TurretType == Building_TurretSetting.TurretTypes.SynthesisTurret);
         }
 
 

@@ -19,14 +19,14 @@ namespace BuildingSystem {
 
             if (MonsterSetting != null) {
                 switch (LevelSetting.Category) {
-                    case LevelSetting.LevelCategories.Challenge:
+                    case LevelSetting.Categorys.Elite:
                         game.Battle.SpawnMonster(MonsterSetting, Coord);
                         break;
-                    case LevelSetting.LevelCategories.Boss:
+                    case LevelSetting.Categorys.Boss:
                         break;
-                    case LevelSetting.LevelCategories.Stage:
+                    case LevelSetting.Categorys.Standard:
                         break;
-                    case LevelSetting.LevelCategories.Wheel:
+                    case LevelSetting.Categorys.BossPlaceholder:
                         break;
                 }
                 // Marked done in every category, so a non-challenge level never spawns later in

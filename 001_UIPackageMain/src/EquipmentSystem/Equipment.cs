@@ -164,7 +164,7 @@ namespace EquipmentSystem
                             // in the construction buffer on the terrain.
                             var turrets = game.Terrain.Data.BuildingRefs_Turret
                                 .Select(bRef => new { bRef, turret = bRef.Component as BuildingSystem.Building_Turret })
-                                .Where(a => a.turret != null && a.turret.TurretSetting.TurretType == DataSystem.Building_TurretSetting.TurretTypes.Normal && a.turret.HasUpgrade && !game.Construction.craftBuffer_OnTerrain.Contains(a.turret))
+                                .Where(a => a.turret != null && a.turret.TurretSetting.TurretType == DataSystem.Building_TurretSetting.TurretTypes.BaseTurret && a.turret.HasUpgrade && !game.Construction.craftBuffer_OnTerrain.Contains(a.turret))
                                 .Select(a => a.turret);
                             // The pooled list is cleared before filling because a spawned buffer
                             // may still hold old items.

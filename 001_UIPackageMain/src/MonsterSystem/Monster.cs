@@ -121,40 +121,40 @@ public class Monster : MonoBehaviour, IPoolCallbackFull, IDataFieldContextOwner 
             isInterested = true;
 
             switch (fieldQuery.Setting.ResultKey) {
-                case F_Monster.Monster_HPProportion:
+                case nameof(F_Monster.Monster_HPProportion):
                     return monster.HP_Proportion;
-                case F_Monster.Monster_HP:
+                case nameof(F_Monster.Monster_HP):
                     return monster.HP;
-                case F_Monster.Monster_AcidLevel:
+                case nameof(F_Monster.Monster_AcidLevel):
                     return monster.AcidBurn;
-                case F_Monster.Monster_BattleTime:
+                case nameof(F_Monster.Monster_BattleTime):
                     return monster.Time;
-                case F_Monster.Monster_MovedDistance:
+                case nameof(F_Monster.Monster_MovedDistance):
                     return monster.PathPos.DistanceFromStart;
-                case F_Monster.Monster_RemainingDistance:
+                case nameof(F_Monster.Monster_RemainingDistance):
                     return monster.PathPos.DistanceRemain;
-                case F_Monster.Monster_Master_Exist:
+                case nameof(F_Monster.Monster_Master_Exist):
                     return monster.Master != null;
-                case F_Monster.Monster_Master_HP:
+                case nameof(F_Monster.Monster_Master_HP):
                     // A missing master yields 0 instead of failing the query.
                     return monster.Master.Component?.HP ?? 0;
-                case F_Monster.Monster_Master_Acid:
+                case nameof(F_Monster.Monster_Master_Acid):
                     return monster.Master.Component?.AcidBurn ?? 0;
-                case F_Monster.Monster_Master_Speed:
+                case nameof(F_Monster.Monster_Master_Speed):
                     return monster.Master.Component?.Speed ?? 0;
-                case F_Monster.Monster_Master_MinionCount_IndexLessThenSelf:
+                case nameof(F_Monster.Monster_Master_MinionCount_IndexLessThenSelf):
                     return monster.Master.Component?.GetMinionCount(m => m.MinionIndex < monster.MinionIndex) ?? 0;
-                case F_Monster.Monster_MinionCount:
+                case nameof(F_Monster.Monster_MinionCount):
                     return monster.GetMinionCount();
-                case F_Monster.Monster_Tile_IsEdge:
+                case nameof(F_Monster.Monster_Tile_IsEdge):
                     return game.Terrain.IsEdge(monster.Coord);
-                case F_Monster.Monster_Tile_IsPathFork:
+                case nameof(F_Monster.Monster_Tile_IsPathFork):
                     return monster.IsCoordPathFork(monster.Coord);
-                case F_Monster.Monster_FromLastSpawner:
+                case nameof(F_Monster.Monster_FromLastSpawner):
                     return monster.FromLastSpawner;
-                case F_Monster.Monster_IsTurning:
+                case nameof(F_Monster.Monster_IsTurning):
                     return monster.IsTurning;
-                case F_Monster.Monster_EventParam:
+                case nameof(F_Monster.Monster_EventParam):
                     return EventParam;
                 default:
                     return base.GetData(fieldQuery, out isInterested);
@@ -179,7 +179,7 @@ public class Monster : MonoBehaviour, IPoolCallbackFull, IDataFieldContextOwner 
             isInterested = true;
 
             switch (e.Setting.Key) {
-                case F_Game.Game_Battle_OnSecond:
+                case nameof(Events_Game.Game_Battle_OnSecond):
                     monster.TryActivateAcid_OnSecond();
                     break;
                 default:
@@ -195,36 +195,36 @@ public class Monster : MonoBehaviour, IPoolCallbackFull, IDataFieldContextOwner 
             var parameters = fieldAction.Parameters;
 
             switch (fieldAction.Setting.Key) {
-                case F_Monster.Monster_SetMasterPositionHeightOffset:
+                case nameof(Actions_Monster.Monster_SetMasterPositionHeightOffset):
                     if (monster.MasterPositionOffset != null)
                         monster.MasterPositionOffset = monster.MasterPositionOffset.Value.SetY(parameters[0].AsFloat());
                     break;
-                case F_Monster.Monster_SetHP:
+                case nameof(Actions_Monster.Monster_SetHP):
                     monster.HP = parameters[0].AsNumber();
                     break;
-                case F_Monster.Monster_InvokeAcid:
+                case nameof(Actions_Monster.Monster_InvokeAcid):
                     monster.TryActivateAcid();
                     break;
-                case F_Monster.Monster_ApplyAcid:
+                case nameof(Actions_Monster.Monster_ApplyAcid):
                     monster.AcidBurn += parameters[0].AsNumber();
                     break;
-                case F_Monster.Monster_AddStatus: {
+                case nameof(Actions_Monster.Monster_AddStatus): {
                     var status = SettingCenter.GetSetting<DataSystem.StatusSetting>(parameters[0].AsString());
                     monster.StatusStorage.Add(status, parameters[1].AsFloat(), parameters[2].AsNumber());
                     break;
                 }
-                case F_Monster.Monster_RemoveStatus: {
+                case nameof(Actions_Monster.Monster_RemoveStatus): {
                     var status = SettingCenter.GetSetting<DataSystem.StatusSetting>(parameters[0].AsString());
                     monster.StatusStorage.Remove(status);
                     break;
                 }
-                case F_Monster.Monster_Suicide:
+                case nameof(Actions_Monster.Monster_Suicide):
                     monster.Kill(suicide: true);
                     break;
-                case F_Monster.Monster_Move:
+                case nameof(Actions_Monster.Monster_Move):
                     monster.MoveAlongPath(parameters[0].AsFloat());
                     break;
-                case F_Monster.Monster_SpawnMonster_Split: {
+                case nameof(Actions_Monster.Monster_SpawnMonster_Split): {
                     // The two children spawn at the parent's coordinate with path offsets taken
                     // from parameters 1 and 2. The parent then removes itself without crediting
                     // any damage source.
@@ -240,7 +240,7 @@ public class Monster : MonoBehaviour, IPoolCallbackFull, IDataFieldContextOwner 
                     }
                     break;
                 }
-                case F_Monster.Monster_SpawnMonster_Body: {
+                case nameof(Actions_Monster.Monster_SpawnMonster_Body): {
                     if (SettingCenter.GetSetting<DataSystem.MonsterSetting>(parameters[0].AsString()) is MonsterSetting setting) {
                         // Any parameter value above 0 makes the spawned body share this unit's HP.
                         bool useMasterHP = parameters[1].AsNumber() > 0;
@@ -252,7 +252,7 @@ public class Monster : MonoBehaviour, IPoolCallbackFull, IDataFieldContextOwner 
                     }
                     break;
                 }
-                case F_Monster.Monster_SpawnMonster_Body_2: {
+                case nameof(Actions_Monster.Monster_SpawnMonster_Body_2): {
                     if (SettingCenter.GetSetting<DataSystem.MonsterSetting>(parameters[0].AsString()) is MonsterSetting setting) {
                         var spawnParam = new SpawnParam() {
                             masterRef = monster.UPRef,
@@ -262,7 +262,7 @@ public class Monster : MonoBehaviour, IPoolCallbackFull, IDataFieldContextOwner 
                     }
                     break;
                 }
-                case F_Monster.Monster_SpawnMonster_Minion: {
+                case nameof(Actions_Monster.Monster_SpawnMonster_Minion): {
                     if (SettingCenter.GetSetting<DataSystem.MonsterSetting>(parameters[0].AsString()) is MonsterSetting setting) {
                         var spawnParam = new SpawnParam() {
                             masterRef = monster.UPRef,
@@ -272,7 +272,7 @@ public class Monster : MonoBehaviour, IPoolCallbackFull, IDataFieldContextOwner 
                     }
                     break;
                 }
-                case F_Monster.Monster_ApplyStatusToNearbyTurrets: {
+                case nameof(Actions_Monster.Monster_ApplyStatusToNearbyTurrets): {
                     int range = parameters[0].AsInt();
                     var status = SettingCenter.GetSetting<DataSystem.StatusSetting>(parameters[1].AsString());
                     float duration = parameters[2].AsFloat();
@@ -281,7 +281,7 @@ public class Monster : MonoBehaviour, IPoolCallbackFull, IDataFieldContextOwner 
                         turret.StatusStorage.Add(status, duration, potency, monster);
                     break;
                 }
-                case F_Monster.Monster_TryMergeOtherMonster:
+                case nameof(Actions_Monster.Monster_TryMergeOtherMonster):
                     foreach (var monsterRef in game.Battle.Monsters_Living) {
                         if (monsterRef.Component is Monster other && other != monster && other.Coord == monster.Coord) {
                             other.Kill(suicide: true);
@@ -291,17 +291,17 @@ public class Monster : MonoBehaviour, IPoolCallbackFull, IDataFieldContextOwner 
                         }
                     }
                     break;
-                case F_Monster.Monster_SetEventParam:
+                case nameof(Actions_Monster.Monster_SetEventParam):
                     EventParam = parameters[0].AsNumber();
                     break;
-                case F_Monster.Monster_KillAllMinions:
+                case nameof(Actions_Monster.Monster_KillAllMinions):
                     foreach (var _minion in monster.MinionList) {
                         if (_minion.Component is Monster minion && minion.Alive) {
                             minion.Kill(suicide: true);
                         }
                     }
                     break;
-                case F_Monster.Monster_KillMinion_ByIndex: {
+                case nameof(Actions_Monster.Monster_KillMinion_ByIndex): {
                     int index = parameters[0].AsInt();
                     // An out-of-range index does not match the pattern, so nothing is killed.
                     if (monster.MinionList.TryGet(index, ListEX.ClampOption.None) is { Component: Monster minion } && minion.Alive) {
@@ -309,10 +309,10 @@ public class Monster : MonoBehaviour, IPoolCallbackFull, IDataFieldContextOwner 
                     }
                     break;
                 }
-                case F_Monster.Monster_SwitchImage:
+                case nameof(Actions_Monster.Monster_SwitchImage):
                     monster.SwitchImage(parameters[0].AsInt());
                     break;
-                case F_Monster.Monster_SpawnEffect: {
+                case nameof(Actions_Monster.Monster_SpawnEffect): {
                     var setting = SettingCenter.GetSetting<TurretGeneralVFXSetting>(parameters[0].AsString());
                     float durationTime = parameters[1].AsFloat();
                     var vfxSetting = setting?.VFXSettings.FirstOrDefault();
@@ -338,7 +338,7 @@ public class Monster : MonoBehaviour, IPoolCallbackFull, IDataFieldContextOwner 
                     SingletonBehaviour<TimedObjectsManager>.Inst.TimedDespawn(effectRef, durationTime);
                     break;
                 }
-                case F_Monster.Monster_ApplyStatusToMonstersInRange: {
+                case nameof(Actions_Monster.Monster_ApplyStatusToMonstersInRange): {
                     int range = parameters[0].AsInt();
                     var status = SettingCenter.GetSetting<DataSystem.StatusSetting>(parameters[1].AsString());
                     float duration = parameters[2].AsFloat();

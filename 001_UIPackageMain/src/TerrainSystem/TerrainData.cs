@@ -163,9 +163,9 @@ namespace TerrainSystem
             // With no spawners at all, AllSpawnerConnected returns false, so the disconnected
             // event fires.
             if(AllSpawnerConnected())
-                UIManager.Inst.InvokeInstantEvent(Fields.Events_UI.OnAllSpawnersConnected);
+                UIManager.Inst.InvokeInstantEvent(Fields.Events_UI.UI_OnConnecting);
             else
-                UIManager.Inst.InvokeInstantEvent(Fields.Events_UI.OnSomeSpawnersDisconnected);
+                UIManager.Inst.InvokeInstantEvent(Fields.Events_UI.UI_OnDisconnecting);
         }
 
 

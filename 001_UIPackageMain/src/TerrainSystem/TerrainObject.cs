@@ -219,7 +219,7 @@ namespace TerrainSystem
                     // The centre group is laid down first, so its margin is already marked before
                     // any random piece tests for space.
                     Data.AddTileGroup(Vector2Int.zero, tilegroup, false);
-                    markInvalidTiles(tilegroup, Game.Data.CenterGroundMargin);
+                    markInvalidTiles(tilegroup.Component, Game.Data.CenterGroundMargin);
                     Data.OpenFog(tilegroup, Game.GameSetting.MapVisualRange);
                 }
             }
@@ -290,10 +290,10 @@ namespace TerrainSystem
                         // The group is moved to the trial coordinate before canPlace, because
                         // canPlace reads each tile's Coord.
                         TileGroup.SetTerrainObject(tg, null, cp);
-                        if (canPlace(tg, margin))
+                        if (canPlace(tg.Component, margin))
                         {
                             Data.AddTileGroup(cp, tg, false);
-                            markInvalidTiles(tg, margin);
+                            markInvalidTiles(tg.Component, margin);
                             return true;
                         }
                         return false;

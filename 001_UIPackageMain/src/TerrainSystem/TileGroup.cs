@@ -419,7 +419,7 @@ namespace TerrainSystem
                 // The red-cross tip is shown before the attempt, so it reflects conflicts even
                 // when placement fails.
                 ConstructionTipManager.Inst.ShowSeveralRedCrossTip(terrain, coord, UPRef);
-                bool success = terrain.Data.TryAddTileGroup(coord.Value, UPRef, isLadderConecting : true, isNewAdded : true);
+                bool success = terrain.Data.TryAddTileGroup(coord.Value, UPRef);
                 //放置特效
                 if(success)
                 {
@@ -454,7 +454,7 @@ namespace TerrainSystem
         {
             var eliteLevelManager = Main.Game.Data;
 
-            eliteLevelManager.InsertEliteLevel(isFight: false);
+            eliteLevelManager.InsertEliteLevel(immediately: false);
         }
         #endregion
 
