@@ -170,6 +170,10 @@ namespace DataSystem
             /// ------------------------------------------------------------
             /// </summary>
             Infinite,
+            /// <summary>
+            /// Not a setting: the time-type page the plugin views show once the effect is over.
+            /// </summary>
+            Invalid,
         }
 
 

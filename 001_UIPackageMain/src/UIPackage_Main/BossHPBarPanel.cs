@@ -5,7 +5,6 @@ using MonsterSystem;
 using StatusSystem;
 using UISystem;
 using Utility;
-using static Main;
 
 namespace UIPackage_Main
 {
@@ -23,12 +22,12 @@ namespace UIPackage_Main
         {
             if (Boss != null)
                 return;
-            var monsterRef = Game.Battle.Monsters?.FirstOrDefault();
+            var monsterRef = Main.Game.Battle.Monsters?.FirstOrDefault();
             Boss = monsterRef.HasValue ? (Monster)monsterRef.Value : null;
             if (Boss == null)
                 return;
             DataSystem.TextSetting monster_name = null;
-            Game.LanguageSetting?.Texts_Monster.TryGetValue(Boss.Setting.SettingName, out monster_name);
+            Main.Game.LanguageSetting?.Texts_Monster.TryGetValue(Boss.Setting.SettingName, out monster_name);
             m_BossHPBar.m_TextField_Name.text = monster_name?.ShowName ?? Boss.Setting.SettingName;
             var hpBarCount = Boss.Context
                 .GetValue(F_Monster.Monster_HPBarTotalCount, Utility.DataSystem.FieldComponents.Base)

@@ -195,7 +195,7 @@ namespace UIPackage_Main
 
         void OnBtnClicked_Remove()
         {
-            if (Main.Game.Construction.TryRemoveBuilding(_buildingRef))
+            if (Main.Game.Construction.TryRemoveBuilding(_buildingRef, true))
                 Main.FSMAgent.SendSignal(FSM_Main.State_Game_Construction.Signals.Cancel);
         }
 

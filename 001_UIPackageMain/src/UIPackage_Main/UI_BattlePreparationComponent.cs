@@ -1,12 +1,12 @@
 using DataSystem;
 using FairyGUI;
 using FairyGUI.Utils;
-using static Main;
 using UISystem;
 using UnityEngine;
 
 namespace UIPackage_Main
 {
+	using static Main;
 	/// <summary>
 	/// One ingredient slot in battle preparation. It shows a wildcard, a fixed building, a category
 	/// or a level.

@@ -2,7 +2,6 @@ using System.Linq;
 using FairyGUI;
 using FairyGUI.Utils;
 using Fields;
-using static Main;
 using MonsterSystem;
 using UISystem;
 using Utility;
@@ -10,6 +9,7 @@ using Utility.PoolSystem;
 
 namespace UIPackage_Main
 {
+	using static Main;
 	/// <summary>
 	/// Boss panel with a layered HP bar and a defence count shown only while it is above zero.
 	/// </summary>

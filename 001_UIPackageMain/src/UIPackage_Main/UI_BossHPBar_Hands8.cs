@@ -3,7 +3,6 @@ using System.Linq;
 using FairyGUI;
 using FairyGUI.Utils;
 using Fields;
-using static Main;
 using MonsterSystem;
 using UISystem;
 using Utility;
@@ -11,6 +10,7 @@ using Utility.PoolSystem;
 
 namespace UIPackage_Main
 {
+	using static Main;
 	/// <summary>
 	/// Boss panel with the layered main bar plus up to eight minion bars.
 	/// </summary>

@@ -1,5 +1,6 @@
 using FairyGUI;
 using FairyGUI.Utils;
+using Fields;
 
 namespace UIPackage_Main
 {
@@ -32,7 +33,7 @@ namespace UIPackage_Main
             var status = GetBossStatus(UIManager.status_B_sphere);
             var value = status == null
                 ? 0
-                : status.Context.GetValue(Fields.F_Status.Status_Value, Utility.DataSystem.FieldComponents.Base).AsInt();
+                : status.Context.GetValue(F_Status.Status_Value, Utility.DataSystem.FieldComponents.Base).AsInt();
             m_TextField_SphereCount.SetVar("count", value.ToString()).FlushVars();
             m_Group_Sphere.visible = value > 0;
         }

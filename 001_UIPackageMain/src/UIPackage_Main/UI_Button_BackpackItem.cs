@@ -1,6 +1,7 @@
 using EquipmentSystem;
 using FairyGUI;
 using FairyGUI.Utils;
+using Fields;
 using UISystem;
 
 namespace UIPackage_Main
@@ -48,8 +49,8 @@ namespace UIPackage_Main
             icon = UIManager.URL_Prefix + UIManager.PackageName_Main + '/'
                  + (FairyGUIExt.IsResourceExist(UIManager.PackageName_Main, settingName) ? settingName : UIManager.FallbackEquipmentIcon);
             var context = equipment.Context;
-            m_label_lifetime.visible = !context.GetValue(Fields.F_Equipment.Equipment_IsPermanent).AsBool();
-            m_label_lifetime.text = context.GetValue(Fields.F_Equipment.Equipment_LifeTime).ToString("N0");
+            m_label_lifetime.visible = !context.GetValue(F_Equipment.Equipment_IsPermanent).AsBool();
+            m_label_lifetime.text = context.GetValue(F_Equipment.Equipment_LifeTime).ToString("N0");
         }
     }
 }

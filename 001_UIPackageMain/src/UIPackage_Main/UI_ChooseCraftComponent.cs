@@ -6,7 +6,6 @@ using FairyGUI.Utils;
 using JetBrains.Annotations;
 using UISystem;
 using UnityEngine;
-using Main = Main;
 using Setting = Utility.DataSystem.Setting;
 using Utility.DataSystem;
 

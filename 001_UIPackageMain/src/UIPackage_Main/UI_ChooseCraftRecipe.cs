@@ -169,7 +169,7 @@ namespace UIPackage_Main
                         building.SpawnCraft_Effect();
 
                         // event
-                        if (building is Building_Turret b) InvokeEvent(b.Context, Turret_OnCraft);
+                        if (building is Building_Turret b) b.Context.InvokeEvent(Turret_OnCraft);
                         
                         // 防止装备消失
                         if (building is Building_Turret turret) turret.RemoveAllEquipments();
@@ -199,7 +199,7 @@ namespace UIPackage_Main
 
             // The log entry and the event run last, when the inventory already holds the product.
             Main.GameLog.RecordCraftTurret(BuildingCraftSetting);
-            InvokeEvent(Main.Game.Context, Fields.Events_Game.Game_OnTurretCraft);
+            Main.Game.Context.InvokeEvent(Fields.Events_Game.Game_OnTurretCraft);
         }
 
         /// <summary>

@@ -112,8 +112,8 @@ namespace UIPackage_Main
 
             switch (item.Category)
             {
-                case Item.Categorys.TileGroup:
-                case Item.Categorys.Burden:
+                case Item.Categorys.Ground:
+                case Item.Categorys.Platform:
                     TextSetting tileGroupText = null;
                     Main.Game.LanguageSetting?.Texts_TileGroup.TryGetValue(item.SettingName, out tileGroupText);
                     m_Label_Name.text = tileGroupText?.ShowName ?? item.SettingName;
@@ -131,7 +131,7 @@ namespace UIPackage_Main
                     Main.Game.LanguageSetting?.Texts_Building.TryGetValue(item.SettingName, out buildingText);
                     // Core buildings always show the raw setting name, ignoring any translated
                     // name.
-                    if (item.BuildingSetting?.BuildingType == Building.BuildingTypes.Core)
+                    if (item.BuildingSetting?.BuildingType == BuildingSetting.BuildingTypes.Core)
                     {
                         m_Label_Name.text = item.SettingName;
                     }

@@ -1,5 +1,4 @@
 using FairyGUI;
-using static Main;
 using UISystem;
 using UnityEngine;
 using Utility;
@@ -7,6 +6,7 @@ using Utility.PoolSystem;
 
 namespace UIPackage_Main
 {
+	using static Main;
 	public class UI_UIPanel_AttackInfo : FairyGUI.GComponent
 	{
 		public FairyGUI.GList m_list;

@@ -1,11 +1,11 @@
 using FairyGUI;
-using static Main;
 using UnityEngine;
 using Utility;
 using Utility.PoolSystem;
 
 namespace UIPackage_Main
 {
+	using static Main;
 	public class UI_UIPanel_AttackInfo_Thumbnail : FairyGUI.GComponent
 	{
 		public FairyGUI.GList m_list;

@@ -79,7 +79,7 @@ namespace UIPackage_Main
                 // Cancels the default drag of the list item itself so only the agent moves.
                 context.PreventDefault();
                 //准备拖拽图标.
-                _DragAgent.AssignData_UI_Component(component._buildingData, mode: 0);
+                _DragAgent.AssignData_UI_Component(component._buildingData, overrideCount: 0);
 
                 //拖拽的是GList代表的GComponent,显示的是拖拽代理
                 DragDropManagerExt.inst.StartDrag(_DragAgent, component, (int)context.data, 1);
@@ -104,7 +104,7 @@ namespace UIPackage_Main
             m_GList_Ingredient.SetChildrenVisible(true);
 
             // 显示合适的素材列表.
-            _buildingData_SourceSet = CMD_RetrieveBuilding.Execute(predicateFun: CMD_RetrieveBuilding.Predicate_AlwaysTrue);
+            _buildingData_SourceSet = CMD_RetrieveBuilding.Execute(null, predicate: CMD_RetrieveBuilding.Predicate_AlwaysTrue);
             m_GList_Ingredient.numItems = _buildingData_SourceSet.Count;
         }
 

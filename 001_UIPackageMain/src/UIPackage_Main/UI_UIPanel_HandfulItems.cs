@@ -108,19 +108,19 @@ namespace UIPackage_Main
                         SingletonBehaviour<UISystem.UIManager>.Inst.InvokeInstantEvent(
                             Fields.Events_UI.UI_OnClickPlatformCard);
                         break;
-                    case Item.Categorys.TileGroup:
+                    case Item.Categorys.Ground:
                         
                         //TowerCard
                         var clickUIEvent = 
                             item.TileGroupSetting.Category == 
                             TileGroupSetting.Categorys.Ground_1x1 
-                                ? Fields.Events_UI.UI_OnClickGroun_1x1_Card
-                                : Fields.Events_UI.UI_OnClickTowerCard;
+                                ? Fields.Events_UI.UI_OnClick1x1GroundCard
+                                : Fields.Events_UI.UI_OnClick3x3GroundCard;
                             
                         SingletonBehaviour<UISystem.UIManager>.Inst.InvokeInstantEvent(
                             clickUIEvent);
                         break;
-                    case Item.Categorys.Buildings:
+                    case Item.Categorys.Building:
                         if (item.BuildingSetting is
                         {
                             BuildingType: BuildingSetting.BuildingTypes.Core

@@ -69,7 +69,7 @@ namespace UIPackage_Main
             }
             switch (levelSetting.MonsterType)
             {
-                case DataSystem.LevelSetting.MonsterTypes.Default:
+                case DataSystem.LevelSetting.MonsterTyps.Normal:
                     MonsterSettings = levelSetting.MonsterSettings;
                     monsterSetting = null;
                     m_list.numItems = MonsterSettings?.Count?? 0; 

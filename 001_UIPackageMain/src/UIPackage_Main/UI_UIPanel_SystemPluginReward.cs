@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using FairyGUI;
 using JetBrains.Annotations;
+using Utility;
 using UISystem;
 using UnityEngine;
 

@@ -108,7 +108,7 @@ namespace UIPackage_Main
             // level's setting in place.
             if (Main.Game.Data.LevelSetting.MonsterType == LevelSetting.MonsterTyps.Single)
                 monsterSetting = Main.Game.Data.LevelSetting.MonsterSetting;
-            else if (Main.Game.Data.LevelSetting.MonsterType == LevelSetting.MonsterTyps.Multiple)
+            else if (Main.Game.Data.LevelSetting.MonsterType == LevelSetting.MonsterTyps.Normal)
                 monsterSetting = Main.Game.Data.LevelSetting.MonsterSettings.FirstOrDefault();
 
             if (monsterSetting != null)

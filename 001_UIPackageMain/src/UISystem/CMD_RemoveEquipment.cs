@@ -54,7 +54,7 @@ namespace UISystem
                     }
                     else
                     {
-                        equipment.Turret.RemoveEquipment(equipment, updateEquipmentBonus: false, addToInventory: true);
+                        equipment.Turret.RemoveEquipment(equipment, removeExtraEquipment: false, returnToInv: true);
                     }
                 }
             }

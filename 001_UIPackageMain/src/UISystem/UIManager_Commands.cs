@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using DataSystem;
 using EquipmentSystem;
-using static Main;
 using UIPackage_Main;
 using Utility;
 using Utility.DataSystem;
@@ -13,6 +12,7 @@ using static Utility.Random.RandomExtension;
 
 namespace UISystem
 {
+    using static Main;
     /// <summary>
     /// 选择掉落的装备
     /// </summary>
