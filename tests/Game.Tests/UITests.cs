@@ -37,7 +37,7 @@ namespace Game.Tests
             Directory.Delete(_saveFolder, true);
         }
 
-        private static string ResourcesFolder()
+        internal static string ResourcesFolder()
         {
             for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
             {
