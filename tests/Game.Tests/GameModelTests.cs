@@ -169,6 +169,28 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void KillingTheLootCarrier_GivesTheDrawnEquipment()
+        {
+            StartLevelWithPath(9);
+            // Past the end of the loot chances a drop is certain.
+            Main.Game.Data.NoLootLevelCounter = 100;
+            var before = Main.Game.Inventory.Equipments.ToList();
+            Main.FSMAgent.SendSignal(FSM_Main.Signals.StartBattle);
+            EngineHost.RunFrame();
+            for (int frame = 0; frame < 3600 && Main.Game.Battle.InBattle; frame++)
+            {
+                foreach (var monster in Main.Game.Battle.Monsters_Living.ToList())
+                    monster.Component.RecieveDamage(new CombatSystem.Damage { damage = 1000 }, false);
+                EngineHost.RunFrame();
+            }
+
+            Assert.True(Main.Game.Battle.LootObtained);
+            var gained = Assert.Single(Main.Game.Inventory.Equipments.Except(before));
+            Assert.DoesNotContain(gained.Setting, Main.Game.Data.LootPools.Values.SelectMany(pool => pool));
+            Assert.False(Main.Game.Battle.Damaged);
+        }
+
+        [Fact]
         public void MouseOverATile_GivesItsCoord_FromEveryCameraAngle_AndNothingOffTheMapOrOverTheUI()
         {
             var camera = StartScene();
