@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Text;
 using DataSystem;
 using SystemPluginSystem;
 using UnityEngine;
@@ -50,7 +49,7 @@ public class GameLogBuilder
         if (!Enabled)
             return;
         Directory.CreateDirectory(Application.persistentDataPath);
-        File.WriteAllLines(Path.Combine(Application.persistentDataPath, FileName), lines, Encoding.UTF8);
+        File.WriteAllLines(Path.Combine(Application.persistentDataPath, FileName), lines);
     }
 
     public void ConstructionStart() => Record($"ConstructionStart level={Main.Game.Data.LevelSetting?.SettingName} life={Main.Game.Data.Life} currency={Main.Game.Data.Currency}");
