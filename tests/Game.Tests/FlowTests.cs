@@ -1,28 +1,96 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
+using DataSystem;
+using FairyGUI;
+using UISystem;
 using UnityEngine;
+using Utility.DataSystem;
 using Xunit;
 
 namespace Game.Tests
 {
-    // The save files and the main state machine. They use the engine's save folder and the game's
-    // statics, so they share the "Engine" collection.
+    // The save files, and the main state machine driven by its real signals in the game as the Player
+    // program starts it, on the shipped data. They use the engine, the UI and the game's statics, so they
+    // share the "Engine" collection.
     [Collection("Engine")]
     public class FlowTests : IDisposable
     {
         private readonly string _saveFolder = Path.Combine(Path.GetTempPath(), "flowtests-" + Guid.NewGuid().ToString("N"));
+        private readonly bool _logToConsole = EngineHost.LogToConsole;
+        private readonly List<string> _errors = new List<string>();
 
         public FlowTests()
         {
             EngineHost.Reset();
+            UIHost.Reset();
+            SettingCenter.ClearCache();
+            EngineHost.LogToConsole = false;
             EngineHost.PersistentDataPath = _saveFolder;
+            Application.logMessageReceived += OnLog;
         }
 
         public void Dispose()
         {
+            Application.logMessageReceived -= OnLog;
+            UIHost.Reset();
             EngineHost.Reset();
+            SettingCenter.ClearCache();
+            EngineHost.LogToConsole = _logToConsole;
             if (Directory.Exists(_saveFolder))
                 Directory.Delete(_saveFolder, true);
+        }
+
+        private void OnLog(string condition, string stackTrace, LogType type)
+        {
+            if (type == LogType.Error || type == LogType.Exception)
+                _errors.Add(condition + "\n" + stackTrace);
+        }
+
+        /// <summary>The game started by the Player program, on the main menu; Main's statics from an earlier start dropped.</summary>
+        private void StartPlayer()
+        {
+            typeof(Main).GetField("_terrainObject", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            PropertyInfo game = typeof(Main).GetProperty("Game");
+            game.SetValue(null, Activator.CreateInstance(game.PropertyType));
+            SaveCenter.GameData = new GameData();
+            Player.Program.Start(Player.Program.DefaultAssetRoot, _saveFolder);
+        }
+
+        private static void Ok(string command) => Assert.Null(Player.Program.Run(command));
+
+        private static object Script => Main.FSMAgent.State.Script;
+        private static GameData Run => Main.Game.Data;
+        private static Game_Construction Construction => Main.Game.Construction;
+        private static UIPackage_Main.UI_UIView_Game_Construction View => UIManager.Inst.UIView_Game_Construction;
+        private static string Hand => string.Join(",", Main.Game.Inventory.Items.Select(item => item.SettingName + "x" + item.Count));
+        private static int CountInHand(Func<Item, bool> which) => Main.Game.Inventory.Items.Where(which).Sum(item => item.Count);
+
+        /// <summary>Start on the menu, "no" to the tutorial: the first level's construction.</summary>
+        private static void StartNewRun()
+        {
+            Ok("click UIView_MainMenu/Btn_Start/Btn_ConcreteItem");
+            Ok("click UIPanel_ConfirmPopup2Option/Button_No");
+        }
+
+        /// <summary>The battle of a level without spawners on the map ends at once, and EndLevel goes on.</summary>
+        private static void FightLevel()
+        {
+            Main.FSMAgent.SendSignal(FSM_Main.Signals.StartBattle);
+            Assert.IsType<FSM_Main.State_Game_Battle>(Script);
+            Ok("frames 3");
+        }
+
+        private static void ClickHandCard(Func<Item, bool> which) =>
+            Ok("click UIView_Game_Construction/UIPanel_Items/List/" + Main.Game.Inventory.Items.ToList().FindIndex(item => which(item)));
+
+        /// <summary>A right press on the scene at the tile (the Player's "tile" is the left press).</summary>
+        private static void RightClickTile(Vector2Int coord)
+        {
+            Vector3 point = Main.GameCamera.WorldToScreen(Main.Terrain.CoordToPosition(coord));
+            UIHost.TouchStage(new Vector2(point.x, Screen.height - point.y), 1);
         }
 
         [Fact]
@@ -60,6 +128,109 @@ namespace Game.Tests
             Assert.NotNull(SaveCenter.Data.PlayerData);
             Assert.False(SaveCenter.SaveGameExist());
             Assert.False(SaveCenter.LoadGame());
+        }
+
+        [Fact]
+        public void Run_SavedAtEachConstructionStart_ContinueResumesTheLastOne()
+        {
+            StartPlayer();
+            StartNewRun();
+            Assert.IsType<FSM_Main.State_Game_Construction.State_Idle>(Script);
+            Assert.Equal(1, Run.LevelNumber);
+            Assert.True(SaveCenter.SaveGameExist());
+
+            FightLevel();
+            // The second level's construction, its system plugin reward offered first.
+            Assert.Equal(2, Run.LevelNumber);
+            Assert.IsType<FSM_Main.State_Game_Construction.State_PluginReward>(Script);
+            Assert.True(View.m_UIPanel_SystemPluginReward.visible);
+            Assert.Equal(1f, Time.timeScale);
+            var saved = (Run.LevelSetting.SettingName, Run.LevelNumber, Run.Life, Run.Currency, Hand);
+            Main.FSMAgent.SendSignal(FSM_Main.State_Game_Construction.Signals.Success);
+            Assert.IsType<FSM_Main.State_Game_Construction.State_Idle>(Script);
+
+            Main.Game.GameGiveUp();
+            Assert.IsType<FSM_Main.State_MainMenu>(Script);
+            Assert.False(View.visible);
+            Ok("click UIView_MainMenu/Btn_ContinueGame/Btn_ConcreteItem");
+
+            Assert.True(Main.Game.IsLoaded);
+            Assert.Equal(saved, (Run.LevelSetting.SettingName, Run.LevelNumber, Run.Life, Run.Currency, Hand));
+            // The reward that was pending at the save is offered again.
+            Assert.IsType<FSM_Main.State_Game_Construction.State_PluginReward>(Script);
+            Assert.Empty(_errors);
+        }
+
+        [Fact]
+        public void Construction_CardsSelectionDrawAndRemove_RunInTheirStatesAndReturnToIdle()
+        {
+            Func<Item, bool> ground1x1 = item => item.SettingName == "Ground_1x1";
+            Func<Item, bool> core = item => item.BuildingSetting?.BuildingType == BuildingSetting.BuildingTypes.Core;
+            StartPlayer();
+            StartNewRun();
+            var grounds = CountInHand(ground1x1);
+
+            // A placed card stays in hand while copies remain; a right click puts it down.
+            ClickHandCard(ground1x1);
+            Assert.IsType<FSM_Main.State_Game_Construction.State_Build>(Script);
+            Ok("tile 2 0");
+            Assert.Equal(grounds - 1, CountInHand(ground1x1));
+            Assert.IsType<FSM_Main.State_Game_Construction.State_Build>(Script);
+            Assert.NotNull(Construction.OnBuildObject);
+            RightClickTile(new Vector2Int(2, 0));
+            Assert.IsType<FSM_Main.State_Game_Construction.State_Idle>(Script);
+            Assert.Null(Construction.OnBuildObject);
+
+            // The last core placed ends the placing; clicking it shows its panel until a right click.
+            ClickHandCard(core);
+            Ok("tile 0 0");
+            Assert.IsType<FSM_Main.State_Game_Construction.State_Idle>(Script);
+            Ok("tile 0 0");
+            Assert.IsType<FSM_Main.State_Game_Construction.State_SelectBuilding>(Script);
+            Assert.True(View.m_UIPanel_Building.visible);
+            RightClickTile(new Vector2Int(0, 0));
+            Assert.IsType<FSM_Main.State_Game_Construction.State_Idle>(Script);
+            Assert.False(View.m_UIPanel_Building.visible);
+            Assert.Null(Construction.SelectedBuilding.Component);
+
+            Ok("click UIView_Game_Construction/Btn_DrawCard");
+            Assert.IsType<FSM_Main.State_Game_Construction.State_DrawCard>(Script);
+            Assert.True(View.m_UIPanel_DrawCard.visible);
+            Ok("click UIView_Game_Construction/UIPanel_DrawCard/Button_Close");
+            Assert.IsType<FSM_Main.State_Game_Construction.State_Idle>(Script);
+            Assert.False(View.m_UIPanel_DrawCard.visible);
+
+            // Remove mode takes back what this phase placed, with its card.
+            Ok("click UIView_Game_Construction/Btn_Remove");
+            Assert.True(UIManager.Inst.inRemoveState);
+            Ok("tile 2 0");
+            Assert.Equal(grounds, CountInHand(ground1x1));
+            Ok("click UIView_Game_Construction/Btn_Remove");
+            Assert.IsType<FSM_Main.State_Game_Construction.State_Idle>(Script);
+            Assert.False(UIManager.Inst.inRemoveState);
+            Assert.Empty(_errors);
+        }
+
+        [Fact]
+        public void LostLevel_EndsTheRunOnTheResults_WithoutASaveToContinue_ThenMainMenu()
+        {
+            StartPlayer();
+            StartNewRun();
+            // The monsters got through.
+            Run.Life = 0;
+
+            FightLevel();
+
+            Assert.IsType<FSM_Main.State_GameEnd>(Script);
+            Assert.True(UIManager.Inst.UIView_Game.m_UIPanel_GameWin.visible);
+            Assert.False(SaveCenter.SaveGameExist());
+
+            Ok("click UIView_Game/UIPanel_GameWin/Btn_MainMenu");
+            Assert.IsType<FSM_Main.State_MainMenu>(Script);
+            Assert.False(UIManager.Inst.UIView_Game.visible);
+            Assert.False(View.visible);
+            Assert.False(UIManager.Inst.UIView_MainMenu.m_Btn_ContinueGame.m_Btn_ConcreteItem.enabled);
+            Assert.Empty(_errors);
         }
     }
 }
