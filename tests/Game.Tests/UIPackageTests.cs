@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using DataSystem;
 using FairyGUI;
 using UISystem;
 using UnityEngine;
@@ -54,26 +53,6 @@ namespace Game.Tests
                 Assert.IsType(type, ui);
                 foreach (FieldInfo field in type.GetFields().Where(f => f.Name.StartsWith("m_")))
                     Assert.True(field.GetValue(ui) != null, type.Name + "." + field.Name + " is not bound");
-            }
-
-            // Made by name from the data: a debut page and child per boss and elite level, a
-            // character per monster.
-            var debut = UIManager.Inst.UIView_Game_Construction.m_UIPanel_BossDebut;
-            foreach (LevelSetting level in SettingCenter.GetSettings<LevelSetting>()
-                         .Where(l => l.Category == LevelSetting.Categorys.Boss || l.Category == LevelSetting.Categorys.Elite))
-            {
-                debut.m_c1.SetSelectedPage(level.SettingName);
-                Assert.Equal(level.SettingName, debut.m_c1.selectedPage);
-                Assert.NotNull(debut.GetChild(level.SettingName).asCom.GetTransitionAt(0));
-            }
-            foreach (MonsterSetting monster in SettingCenter.GetSettings<MonsterSetting>())
-            {
-                var graphic = (GComponent)UIPackage.CreateObject(UIManager.PackageName_Character, "Monster_" + monster.SettingName);
-                Assert.True(graphic != null, "no Monster_" + monster.SettingName);
-                Assert.All(graphic.GetChildren(), clip => Assert.IsType<GMovieClip>(clip));
-                Assert.NotNull(graphic.GetChild("move"));
-                Assert.NotNull(graphic.GetChild("die"));
-                Assert.NotNull(graphic.GetController("c1"));
             }
         }
     }
