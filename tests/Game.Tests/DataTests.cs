@@ -15,38 +15,8 @@ namespace Game.Tests
     // The shipped data (001_UIPackageMain/Resources) against the game code: every asset loads with no loader
     // warning, no rule is dropped as invalid, and what the code looks up by name or index is there.
     [Collection("Engine")]
-    public class DataTests : IDisposable
+    public class DataTests : GameTest
     {
-        private readonly bool _logToConsole = EngineHost.LogToConsole;
-        private readonly string _assetRoot = EngineHost.AssetRoot;
-        private readonly List<string> _logs = new List<string>();
-
-        public DataTests()
-        {
-            EngineHost.Reset();
-            UIHost.Reset();
-            SettingCenter.ClearCache();
-            EngineHost.LogToConsole = false;
-            EngineHost.AssetRoot = Player.Program.DefaultAssetRoot;
-            Application.logMessageReceived += OnLog;
-        }
-
-        public void Dispose()
-        {
-            Application.logMessageReceived -= OnLog;
-            UIHost.Reset();
-            EngineHost.Reset();
-            SettingCenter.ClearCache();
-            EngineHost.AssetRoot = _assetRoot;
-            EngineHost.LogToConsole = _logToConsole;
-        }
-
-        private void OnLog(string condition, string stackTrace, LogType type)
-        {
-            if (type != LogType.Log)
-                _logs.Add(condition);
-        }
-
         /// <summary>Every effector and event action held anywhere in the object's serialized fields.</summary>
         private static IEnumerable<(string where, bool valid)> Rules(object obj, string where)
         {
@@ -67,7 +37,7 @@ namespace Game.Tests
         public void ShippedData_LoadsCleanly_AndHoldsWhatTheGameLooksUp()
         {
             var assets = Resources.LoadAll<UnityEngine.Object>("");
-            Assert.Empty(_logs);
+            Assert.Empty(Logs);
             var settingObjects = assets.OfType<SettingScriptableObject>().ToList();
             Assert.All(settingObjects, o => Assert.True(o.IsValid, o.name));
             Assert.Empty(settingObjects.SelectMany(o => Rules(o, o.name)).Where(r => !r.valid).Select(r => r.where));

@@ -1,13 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Reflection;
 using DataSystem;
 using FairyGUI;
 using UISystem;
 using UnityEngine;
-using Utility.DataSystem;
 using Xunit;
 
 namespace Game.Tests
@@ -16,51 +13,8 @@ namespace Game.Tests
     // program starts it, on the shipped data. They use the engine, the UI and the game's statics, so they
     // share the "Engine" collection.
     [Collection("Engine")]
-    public class FlowTests : IDisposable
+    public class FlowTests : GameTest
     {
-        private readonly string _saveFolder = Path.Combine(Path.GetTempPath(), "flowtests-" + Guid.NewGuid().ToString("N"));
-        private readonly bool _logToConsole = EngineHost.LogToConsole;
-        private readonly List<string> _errors = new List<string>();
-
-        public FlowTests()
-        {
-            EngineHost.Reset();
-            UIHost.Reset();
-            SettingCenter.ClearCache();
-            EngineHost.LogToConsole = false;
-            EngineHost.PersistentDataPath = _saveFolder;
-            Application.logMessageReceived += OnLog;
-        }
-
-        public void Dispose()
-        {
-            Application.logMessageReceived -= OnLog;
-            UIHost.Reset();
-            EngineHost.Reset();
-            SettingCenter.ClearCache();
-            EngineHost.LogToConsole = _logToConsole;
-            if (Directory.Exists(_saveFolder))
-                Directory.Delete(_saveFolder, true);
-        }
-
-        private void OnLog(string condition, string stackTrace, LogType type)
-        {
-            if (type == LogType.Error || type == LogType.Exception)
-                _errors.Add(condition + "\n" + stackTrace);
-        }
-
-        /// <summary>The game started by the Player program, on the main menu; Main's statics from an earlier start dropped.</summary>
-        private void StartPlayer()
-        {
-            typeof(Main).GetField("_terrainObject", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            PropertyInfo game = typeof(Main).GetProperty("Game");
-            game.SetValue(null, Activator.CreateInstance(game.PropertyType));
-            SaveCenter.GameData = new GameData();
-            Player.Program.Start(Player.Program.DefaultAssetRoot, _saveFolder);
-        }
-
-        private static void Ok(string command) => Assert.Null(Player.Program.Run(command));
-
         private static object Script => Main.FSMAgent.State.Script;
         private static GameData Run => Main.Game.Data;
         private static Game_Construction Construction => Main.Game.Construction;
@@ -158,7 +112,7 @@ namespace Game.Tests
             Assert.Equal(saved, (Run.LevelSetting.SettingName, Run.LevelNumber, Run.Life, Run.Currency, Hand));
             // The reward that was pending at the save is offered again.
             Assert.IsType<FSM_Main.State_Game_Construction.State_PluginReward>(Script);
-            Assert.Empty(_errors);
+            Assert.Empty(Errors);
         }
 
         [Fact]
@@ -208,7 +162,7 @@ namespace Game.Tests
             Ok("click UIView_Game_Construction/Btn_Remove");
             Assert.IsType<FSM_Main.State_Game_Construction.State_Idle>(Script);
             Assert.False(UIManager.Inst.inRemoveState);
-            Assert.Empty(_errors);
+            Assert.Empty(Errors);
         }
 
         [Fact]
@@ -230,7 +184,7 @@ namespace Game.Tests
             Assert.False(UIManager.Inst.UIView_Game.visible);
             Assert.False(View.visible);
             Assert.False(UIManager.Inst.UIView_MainMenu.m_Btn_ContinueGame.m_Btn_ConcreteItem.enabled);
-            Assert.Empty(_errors);
+            Assert.Empty(Errors);
         }
     }
 }

@@ -1,7 +1,5 @@
 using System;
-using System.IO;
 using System.Linq;
-using System.Reflection;
 using BuildingSystem;
 using DataSystem;
 using FairyGUI;
@@ -9,7 +7,6 @@ using StatusSystem;
 using UnityEngine;
 using Utility.DataSystem;
 using Xunit;
-using Path = System.IO.Path;
 
 namespace Game.Tests
 {
@@ -17,64 +14,15 @@ namespace Game.Tests
     // damage, the level's end) and the camera's mouse-to-tile, on the shipped data with the game
     // started as the player starts it. They use the engine and the game's statics: "Engine".
     [Collection("Engine")]
-    public class GameModelTests : IDisposable
+    public class GameModelTests : GameTest
     {
-        private readonly bool _logToConsole = EngineHost.LogToConsole;
-        private readonly string _saveFolder = Path.Combine(Path.GetTempPath(), "gamemodeltests-" + Guid.NewGuid().ToString("N"));
-
-        public GameModelTests()
-        {
-            EngineHost.Reset();
-            UIHost.Reset();
-            EngineHost.LogToConsole = false;
-            Directory.CreateDirectory(_saveFolder);
-            EngineHost.PersistentDataPath = _saveFolder;
-        }
-
-        public void Dispose()
-        {
-            UIHost.Reset();
-            EngineHost.Reset();
-            SettingCenter.ClearCache();
-            EngineHost.LogToConsole = _logToConsole;
-            Directory.Delete(_saveFolder, true);
-        }
-
-        /// <summary>
-        /// The scene as the player has it (camera, Main with the game setting), run to the main
-        /// menu. gameSetting may change the setting asset first.
-        /// </summary>
-        private static GameCamera StartScene(Action<GameSettingObject> gameSetting = null)
-        {
-            EngineHost.AssetRoot = UITests.ResourcesFolder();
-            SettingCenter.ClearCache();
-            var gameProperty = typeof(Main).GetProperty("Game");
-            gameProperty.SetValue(null, Activator.CreateInstance(gameProperty.PropertyType));
-            typeof(Main).GetField("_terrainObject", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-
-            var cameraObject = new GameObject("GameCamera");
-            cameraObject.AddComponent<Camera>();
-            var camera = cameraObject.AddComponent<GameCamera>();
-            var mainObject = new GameObject("Main");
-            mainObject.SetActive(false);
-            mainObject.AddComponent<AudioSource>();
-            var main = mainObject.AddComponent<Main>();
-            var setting = Resources.Load<GameSettingObject>("Settings/GameSetting");
-            gameSetting?.Invoke(setting);
-            typeof(Main).GetField("_gameCamera", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(main, camera);
-            typeof(Main).GetField("_gameSettingObject", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(main, setting);
-            mainObject.SetActive(true);
-            EngineHost.RunFrames(2);
-            return camera;
-        }
-
         /// <summary>
         /// A new game, in the first level's construction, with the core at (0,0) on the centre
         /// ground and a spawner at (length,0) at the end of a straight ground path.
         /// </summary>
-        private static Building_Spawner StartLevelWithPath(int length, Action<GameSettingObject> gameSetting = null)
+        private Building_Spawner StartLevelWithPath(int length, Action<GameSettingObject> gameSetting = null)
         {
-            StartScene(gameSetting);
+            StartPlayer(gameSetting);
             Main.Game.StartNewGame();
             EngineHost.RunFrames(3);
             var terrain = Main.Terrain.Data;
@@ -193,7 +141,8 @@ namespace Game.Tests
         [Fact]
         public void MouseOverATile_GivesItsCoord_FromEveryCameraAngle_AndNothingOffTheMapOrOverTheUI()
         {
-            var camera = StartScene();
+            StartPlayer();
+            var camera = Main.GameCamera;
             Vector2Int? CoordUnderMouseAt(Vector2Int coord)
             {
                 var screen = camera.WorldToScreen(Main.Terrain.CoordToPosition(coord));

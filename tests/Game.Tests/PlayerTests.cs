@@ -1,11 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
-using System.Reflection;
-using DataSystem;
 using FairyGUI;
 using UnityEngine;
-using Utility.DataSystem;
 using Xunit;
 
 namespace Game.Tests
@@ -13,44 +9,9 @@ namespace Game.Tests
     // The game started as the Player program starts it (its scene, its Resources copy, its commands), then
     // played through the UI and the scene as a player would.
     [Collection("Engine")]
-    public class PlayerTests : IDisposable
+    public class PlayerTests : GameTest
     {
-        private readonly bool _logToConsole = EngineHost.LogToConsole;
-        private readonly List<string> _errors = new List<string>();
-        private readonly string _saveFolder = Path.Combine(Path.GetTempPath(), "playertests-" + Guid.NewGuid().ToString("N"));
-
-        public PlayerTests()
-        {
-            EngineHost.Reset();
-            UIHost.Reset();
-            SettingCenter.ClearCache();
-            EngineHost.LogToConsole = false;
-            // The game's statics from an earlier start: the lazily made terrain and the run.
-            typeof(Main).GetField("_terrainObject", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            PropertyInfo game = typeof(Main).GetProperty("Game");
-            game.SetValue(null, Activator.CreateInstance(game.PropertyType));
-            Application.logMessageReceived += OnLog;
-            Player.Program.Start(Player.Program.DefaultAssetRoot, _saveFolder);
-        }
-
-        public void Dispose()
-        {
-            UIHost.Reset();
-            EngineHost.Reset();
-            SettingCenter.ClearCache();
-            EngineHost.LogToConsole = _logToConsole;
-            Directory.Delete(_saveFolder, true);
-        }
-
-        private void OnLog(string condition, string stackTrace, LogType type)
-        {
-            if (type == LogType.Error || type == LogType.Exception)
-                _errors.Add(condition);
-        }
-
-        private static void Ok(string command) => Assert.Null(Player.Program.Run(command));
-
-        private static string State => Main.FSMAgent.State.Name;
+        public PlayerTests() => StartPlayer();
 
         [Fact]
         public void Start_ReachesTheMainMenu_ContinueDisabledWithoutASave()
@@ -98,7 +59,7 @@ namespace Game.Tests
             Assert.Equal(2, Main.Game.Data.LevelNumber);
             // No turret stood in the way: the monsters reached the core.
             Assert.InRange(Main.Game.Data.Life, 1, life - 1);
-            Assert.Empty(_errors);
+            Assert.Empty(Errors);
         }
     }
 }

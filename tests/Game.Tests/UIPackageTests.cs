@@ -1,11 +1,8 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using FairyGUI;
 using UISystem;
-using UnityEngine;
-using Utility.DataSystem;
 using Xunit;
 
 namespace Game.Tests
@@ -13,32 +10,9 @@ namespace Game.Tests
     // The UI package descriptions (Resources/UI) against the game's component classes, which bind
     // their parts by index and cast them hard: the game started as the Player starts it.
     [Collection("Engine")]
-    public class UIPackageTests : IDisposable
+    public class UIPackageTests : GameTest
     {
-        private readonly bool _logToConsole = EngineHost.LogToConsole;
-        private readonly string _saveFolder = Path.Combine(Path.GetTempPath(), "uipackagetests-" + Guid.NewGuid().ToString("N"));
-
-        public UIPackageTests()
-        {
-            EngineHost.Reset();
-            UIHost.Reset();
-            SettingCenter.ClearCache();
-            EngineHost.LogToConsole = false;
-            // The game's statics from an earlier start: the lazily made terrain and the run.
-            typeof(Main).GetField("_terrainObject", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            PropertyInfo game = typeof(Main).GetProperty("Game");
-            game.SetValue(null, Activator.CreateInstance(game.PropertyType));
-            Player.Program.Start(Player.Program.DefaultAssetRoot, _saveFolder);
-        }
-
-        public void Dispose()
-        {
-            UIHost.Reset();
-            EngineHost.Reset();
-            SettingCenter.ClearCache();
-            EngineHost.LogToConsole = _logToConsole;
-            Directory.Delete(_saveFolder, true);
-        }
+        public UIPackageTests() => StartPlayer();
 
         [Fact]
         public void EveryComponentClass_IsMadeFromThePackage_WithEveryBoundPartSet()
