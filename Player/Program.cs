@@ -21,8 +21,8 @@ namespace Player
         /// <summary>Frames run after each input command (half a second), so transitions and banners finish.</summary>
         public const int FramesPerCommand = 30;
 
-        private const string Commands = "click <ui path>, rclick <ui path>, key <KeyCode>, hold <KeyCode>, release <KeyCode>, " +
-            "tile <x> <y>, frames <n>, show, quit";
+        private const string Commands = "click <ui path>, rclick <ui path>, hover [<ui path>], drag <ui path> <ui path>, " +
+            "key <KeyCode>, hold <KeyCode>, release <KeyCode>, tile <x> <y>, frames <n>, show, quit";
 
         /// <summary>The game's Resources, copied beside the program by the build.</summary>
         public static readonly string DefaultAssetRoot = Path.Combine(AppContext.BaseDirectory, "Resources");
@@ -152,9 +152,25 @@ namespace Player
                 case "click":
                 case "rclick":
                     refusal = words[0] == "click" ? UIHost.Click(arg) : UIHost.RightClick(arg);
-                    // The mouse is now where the press was.
-                    Vector2 touch = Stage.inst.touchPosition;
-                    EngineHost.SetMousePosition(new Vector2(touch.x, Screen.height - touch.y));
+                    MouseToPointer();
+                    break;
+                case "hover":
+                    // With no path the pointer leaves the UI.
+                    if (arg.Length == 0)
+                    {
+                        UIHost.RollOut();
+                        refusal = null;
+                        break;
+                    }
+                    refusal = UIHost.RollOver(arg);
+                    MouseToPointer();
+                    break;
+                case "drag":
+                    string[] paths = arg.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                    if (paths.Length != 2)
+                        return "refused: drag <ui path> <ui path>";
+                    refusal = UIHost.DragDrop(paths[0], paths[1]);
+                    MouseToPointer();
                     break;
                 case "key":
                 case "hold":
@@ -188,6 +204,13 @@ namespace Player
             }
             EngineHost.RunFrames(FramesPerCommand);
             return refusal == null ? null : "refused: " + refusal;
+        }
+
+        /// <summary>The mouse is now where the UI pointer went (the press, the hover or the drop).</summary>
+        private static void MouseToPointer()
+        {
+            Vector2 touch = Stage.inst.touchPosition;
+            EngineHost.SetMousePosition(new Vector2(touch.x, Screen.height - touch.y));
         }
 
         /// <summary>
