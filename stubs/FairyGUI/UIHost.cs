@@ -48,6 +48,7 @@ namespace FairyGUI
                     transition.Advance(dt);
             }
             GRoot.instOrNull?.UpdateTree();
+            UIHost.KeepHoverOnShown();
         }
     }
 
@@ -324,7 +325,33 @@ namespace FairyGUI
             return chain;
         }
 
-        private static void HoverTo(GObject target)
+        /// <summary>
+        /// The pointer has not moved, but what it was over may be gone (hidden or removed): it is now over
+        /// the nearest ancestor still shown, and the objects left get onRollOut.
+        /// </summary>
+        internal static void KeepHoverOnShown()
+        {
+            if (_hovered.Count == 0)
+                return;
+            GObject target = _hovered[0];
+            while (target != null && !(target is GRoot) && !Shown(target))
+                target = target.parent;
+            if (target != _hovered[0])
+                HoverTo(target is GRoot ? null : target, false);
+        }
+
+        /// <summary>On stage, with it and every ancestor visible (also through their groups).</summary>
+        private static bool Shown(GObject obj)
+        {
+            for (; obj != null && !(obj is GRoot); obj = obj.parent)
+            {
+                if (!obj.internalVisible)
+                    return false;
+            }
+            return obj != null;
+        }
+
+        private static void HoverTo(GObject target, bool movePointer = true)
         {
             var now = new List<GObject>();
             for (GObject obj = target; obj != null && !(obj is GRoot); obj = obj.parent)
@@ -343,7 +370,7 @@ namespace FairyGUI
             }
             GRoot.inst.touchTarget = target;
             Stage.isTouchOnUI = target != null;
-            if (target != null)
+            if (target != null && movePointer)
             {
                 Vector2 corner = target.RootPosition();
                 Stage.inst.touchPosition = new Vector2(corner.x + target.actualWidth / 2, corner.y + target.actualHeight / 2);
