@@ -147,19 +147,18 @@ namespace FairyGUI
         /// <summary>
         /// Capture handlers from the top of the chain down, then bubble handlers from the initiator
         /// up; StopPropagation ends both. <paramref name="onReached"/> runs before each object's
-        /// bubble handlers (button and list reactions) and after them (list item events).
+        /// bubble handlers (button and list reactions).
         /// </summary>
         internal static EventContext Propagate(IList<EventDispatcher> chain, string type, object initiator,
-            InputEvent inputEvent, Action<EventDispatcher, EventContext, bool> onReached = null)
+            InputEvent inputEvent, Action<EventDispatcher> onReached = null)
         {
             var context = new EventContext { type = type, initiator = initiator, inputEvent = inputEvent ?? new InputEvent() };
             for (int i = chain.Count - 1; i >= 0 && !context._stopsPropagation; i--)
                 chain[i].FindListener(type)?.Invoke(context, true);
             for (int i = 0; i < chain.Count && !context._stopsPropagation; i++)
             {
-                onReached?.Invoke(chain[i], context, true);
+                onReached?.Invoke(chain[i]);
                 chain[i].FindListener(type)?.Invoke(context, false);
-                onReached?.Invoke(chain[i], context, false);
             }
             return context;
         }

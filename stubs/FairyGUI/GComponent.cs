@@ -25,7 +25,7 @@ namespace FairyGUI
         /// <summary>Adds on top; a child already here moves to the top.</summary>
         public GObject AddChild(GObject child) => AddChildAt(child, _children.Count);
 
-        public GObject AddChildAt(GObject child, int index)
+        public virtual GObject AddChildAt(GObject child, int index)
         {
             if (child.parent == this)
             {

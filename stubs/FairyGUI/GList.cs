@@ -15,6 +15,25 @@ namespace FairyGUI
         public GList()
         {
             scrollPane = new ScrollPane(this);
+            _clickItem = context => ClickItem(context, "onClickItem");
+            _rightClickItem = context => ClickItem(context, "onRightClickItem");
+        }
+
+        // An item's click, by a press or a call of its onClick (a simulated click), is the list's item click.
+        private readonly EventCallback1 _clickItem, _rightClickItem;
+
+        public override GObject AddChildAt(GObject child, int index)
+        {
+            child.onClick.Add(_clickItem);
+            child.onRightClick.Add(_rightClickItem);
+            return base.AddChildAt(child, index);
+        }
+
+        private void ClickItem(EventContext context, string type)
+        {
+            var item = (GObject)context.sender;
+            if (item.parent == this)
+                DispatchEvent(type, item, context.initiator, context.inputEvent);
         }
 
         public EventListener onClickItem => GetListener("onClickItem");

@@ -286,7 +286,7 @@ namespace FairyGUI
         /// A press on target (null: the empty stage): popups outside it close, onTouchBegin (Stage
         /// capture first), then onClick/onRightClick bubbling to the Stage. On the way up a button
         /// reacts (FireClick) before its handlers, a list item is selected by its list before its
-        /// handlers, and the list raises onClickItem/onRightClickItem after them.
+        /// handlers, and the list raises onClickItem/onRightClickItem from its handler on the item.
         /// </summary>
         private static void Touch(GObject target, int button)
         {
@@ -295,23 +295,16 @@ namespace FairyGUI
             object initiator = (object)target ?? Stage.inst;
             List<EventDispatcher> chain = Chain(target);
             EventDispatcher.Propagate(chain, "onTouchBegin", initiator, input);
-            EventDispatcher.Propagate(chain, button == 1 ? "onRightClick" : "onClick", initiator, input, (node, context, before) =>
+            EventDispatcher.Propagate(chain, button == 1 ? "onRightClick" : "onClick", initiator, input, node =>
             {
-                if (!(node is GObject obj))
+                if (!(node is GObject obj) || button != 0)
                     return;
-                if (before && button == 0)
-                {
-                    if (obj.parent is GList owner)
-                        owner.SelectByClick(obj);
-                    else if (obj is GButton pressed)
-                        pressed.FireClick(true);
-                    if (obj is GComboBox combo)
-                        combo.ShowDropdown();
-                }
-                else if (!before && obj.parent is GList list)
-                {
-                    list.DispatchEvent(button == 1 ? "onRightClickItem" : "onClickItem", obj, initiator, input);
-                }
+                if (obj.parent is GList owner)
+                    owner.SelectByClick(obj);
+                else if (obj is GButton pressed)
+                    pressed.FireClick(true);
+                if (obj is GComboBox combo)
+                    combo.ShowDropdown();
             });
         }
 
