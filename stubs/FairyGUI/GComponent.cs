@@ -200,6 +200,8 @@ namespace FairyGUI
     /// <summary>
     /// A timed animation of its owner. Only its clock is kept: it plays for its duration on the UI
     /// clock, runs the hooks of its labels when their time is reached, then the completion callback.
+    /// Of what it animates only the visibility of children and controller pages are kept, as labels
+    /// "child.visible=true|false" and "controller=page".
     /// </summary>
     public class Transition
     {
@@ -263,6 +265,17 @@ namespace FairyGUI
             UIClock.transitions.Add(this);
         }
 
+        private void Apply(string[] action)
+        {
+            if (action[0].EndsWith(".visible"))
+                owner.GetChild(action[0].Substring(0, action[0].Length - ".visible".Length)).visible = action[1] == "true";
+            else
+            {
+                Controller controller = owner.GetController(action[0]);
+                controller.selectedIndex = controller._pageNames.IndexOf(action[1]);
+            }
+        }
+
         private float HookTime(KeyValuePair<string, float> label) => _reversed ? _duration - label.Value : label.Value;
 
         internal void Advance(float dt)
@@ -285,6 +298,8 @@ namespace FairyGUI
                 _pending.RemoveAt(0);
                 if (_hooks.TryGetValue(label.Key, out TransitionHook hook))
                     hook?.Invoke();
+                else if (label.Key.Contains("="))
+                    Apply(label.Key.Split('='));
             }
         }
     }

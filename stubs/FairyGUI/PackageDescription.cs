@@ -27,7 +27,10 @@
 //       "transitions": ["t1 0.3 TouchDisable@0 TouchEnable@0.3", "t0 0.5"]
 //                                             in index order: "name seconds label@seconds ...": plays for
 //                                             that long; SetHook(label) runs at that time (a label
-//                                             without @ is at 0); PlayReverse counts from the end
+//                                             without @ is at 0); PlayReverse counts from the end.
+//                                             A label "child.visible=true|false" shows or hides the
+//                                             owner's child, "controller=page" selects the owner's
+//                                             controller page, at that time
 //     }
 //   }
 // }
