@@ -22,7 +22,7 @@ namespace Player
         public const int FramesPerCommand = 30;
 
         private const string Commands = "click <ui path>, rclick <ui path>, hover [<ui path>], drag <ui path> <ui path>, " +
-            "key <KeyCode>, hold <KeyCode>, release <KeyCode>, tile <x> <y>, frames <n>, show, quit";
+            "slide <ui path> <value>, key <KeyCode>, hold <KeyCode>, release <KeyCode>, tile <x> <y>, frames <n>, show, quit";
 
         /// <summary>The game's Resources, copied beside the program by the build.</summary>
         public static readonly string DefaultAssetRoot = Path.Combine(AppContext.BaseDirectory, "Resources");
@@ -170,6 +170,13 @@ namespace Player
                     if (paths.Length != 2)
                         return "refused: drag <ui path> <ui path>";
                     refusal = UIHost.DragDrop(paths[0], paths[1]);
+                    MouseToPointer();
+                    break;
+                case "slide":
+                    int cut = arg.LastIndexOf(' ');
+                    if (cut < 0 || !double.TryParse(arg.Substring(cut + 1), NumberStyles.Float, CultureInfo.InvariantCulture, out double value))
+                        return "refused: slide <ui path> <value>";
+                    refusal = UIHost.Slide(arg.Substring(0, cut), value);
                     MouseToPointer();
                     break;
                 case "key":
