@@ -46,7 +46,7 @@ namespace Game.Tests
             Assert.False(Main.Game.Battle.InBattle);
         }
 
-        /// <summary>The level's success adds 1 plugin refresh chance, its failure 10.</summary>
+        /// <summary>The level's success adds 1 plugin refresh chance, its failure 10 (to those the run starts with).</summary>
         private static void CountLevelOutcomes(GameSettingObject setting)
         {
             EventActionSettingObject On(string eventName, string chances) => new EventActionSettingObject
@@ -70,13 +70,14 @@ namespace Game.Tests
         {
             StartLevelWithPath(3, CountLevelOutcomes);
             Assert.Equal(10, Main.Game.Data.Life);
+            int chances = Main.Game.Data.SystemPluginRefreshChances;
 
             RunBattle();
 
             // L01 sends 3 monsters from the one spawner, each taking its damage (1) off Life.
             Assert.Equal(7, Main.Game.Data.Life);
             Assert.True(Main.Game.Battle.Damaged);
-            Assert.Equal(10, Main.Game.Data.SystemPluginRefreshChances);
+            Assert.Equal(chances + 10, Main.Game.Data.SystemPluginRefreshChances);
             Assert.Equal("L02", Main.Game.Data.LevelSetting.SettingName);
         }
 
@@ -85,13 +86,14 @@ namespace Game.Tests
         {
             StartLevelWithPath(3, CountLevelOutcomes);
             Main.Game.Data.ShieldCount = 4;
+            int chances = Main.Game.Data.SystemPluginRefreshChances;
 
             RunBattle();
 
             Assert.Equal(10, Main.Game.Data.Life);
             Assert.Equal(1, Main.Game.Data.ShieldCount);
             Assert.False(Main.Game.Battle.Damaged);
-            Assert.Equal(1, Main.Game.Data.SystemPluginRefreshChances);
+            Assert.Equal(chances + 1, Main.Game.Data.SystemPluginRefreshChances);
             Assert.Equal("L02", Main.Game.Data.LevelSetting.SettingName);
         }
 
