@@ -22,21 +22,6 @@ namespace Game.Tests
         private static string Hand => string.Join(",", Main.Game.Inventory.Items.Select(item => item.SettingName + "x" + item.Count));
         private static int CountInHand(Func<Item, bool> which) => Main.Game.Inventory.Items.Where(which).Sum(item => item.Count);
 
-        /// <summary>Start on the menu, "no" to the tutorial: the first level's construction.</summary>
-        private static void StartNewRun()
-        {
-            Ok("click UIView_MainMenu/Btn_Start/Btn_ConcreteItem");
-            Ok("click UIPanel_ConfirmPopup2Option/Button_No");
-        }
-
-        /// <summary>The battle of a level without spawners on the map ends at once, and EndLevel goes on.</summary>
-        private static void FightLevel()
-        {
-            Main.FSMAgent.SendSignal(FSM_Main.Signals.StartBattle);
-            Assert.IsType<FSM_Main.State_Game_Battle>(Script);
-            Ok("frames 3");
-        }
-
         private static void ClickHandCard(Func<Item, bool> which) =>
             Ok("click UIView_Game_Construction/UIPanel_Items/List/" + Main.Game.Inventory.Items.ToList().FindIndex(item => which(item)));
 

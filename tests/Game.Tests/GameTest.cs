@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using DataSystem;
 using FairyGUI;
 using UnityEngine;
@@ -74,5 +75,27 @@ namespace Game.Tests
 
         /// <summary>The main state machine's current (innermost) state.</summary>
         protected static string State => Main.FSMAgent.State.Name;
+
+        /// <summary>The text shown (variables filled in) on the first visible object of that name, as "show" prints it; null if none.</summary>
+        protected static string ShownText(string name)
+        {
+            Match shown = Regex.Match(Player.Program.Run("show"), "^ *\\S+ " + Regex.Escape(name) + " \"(.*?)\"", RegexOptions.Multiline);
+            return shown.Success ? shown.Groups[1].Value : null;
+        }
+
+        /// <summary>Start on the menu, "no" to the tutorial: the first level's construction.</summary>
+        protected static void StartNewRun()
+        {
+            Ok("click UIView_MainMenu/Btn_Start/Btn_ConcreteItem");
+            Ok("click UIPanel_ConfirmPopup2Option/Button_No");
+        }
+
+        /// <summary>The battle of a level without spawners on the map ends at once, and EndLevel goes on.</summary>
+        protected static void FightLevel()
+        {
+            Main.FSMAgent.SendSignal(FSM_Main.Signals.StartBattle);
+            Assert.Equal(nameof(FSM_Main.State_Game_Battle), State);
+            Ok("frames 3");
+        }
     }
 }

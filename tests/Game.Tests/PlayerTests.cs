@@ -28,8 +28,7 @@ namespace Game.Tests
         [Fact]
         public void NewGame_PlaceCoreAndSpawner_BattleWon_NextLevelConstruction()
         {
-            Ok("click UIView_MainMenu/Btn_Start/Btn_ConcreteItem");
-            Ok("click UIPanel_ConfirmPopup2Option/Button_No");
+            StartNewRun();
             Assert.Equal(nameof(FSM_Main.State_Game_Construction.State_Idle), State);
             Assert.Equal(1, Main.Game.Data.LevelNumber);
             // Without a core the battle cannot start.
