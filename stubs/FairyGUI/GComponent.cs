@@ -154,6 +154,8 @@ namespace FairyGUI
         public string name;
         internal readonly List<string> _pageNames = new List<string>();
         internal readonly List<GButton> _buttons = new List<GButton>();
+        /// <summary>What children show on which page (display gears), run on each page change.</summary>
+        internal readonly List<Action> _gears = new List<Action>();
         private int _selectedIndex = -1;
 
         public GComponent parent { get; internal set; }
@@ -187,6 +189,8 @@ namespace FairyGUI
             _selectedIndex = value;
             foreach (GButton button in _buttons.ToArray())
                 button.OnControllerChanged(this);
+            foreach (Action gear in _gears)
+                gear();
         }
 
         /// <summary>Selects the page of that name, page 0 for an unknown one; no onChanged.</summary>

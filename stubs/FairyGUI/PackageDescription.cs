@@ -47,6 +47,7 @@
 //         controller=<controller of the owning component> page=<page name or index> (Button: its
 //         relatedController; a Radio button selects that page, a click on a Common one too),
 //         group=<name of a Group child of the owning component> (hidden with the group),
+//         gear=<controller of the owning component>:<page>,<page>... (shown only on those pages),
 //         item=<component name or URL> (List: defaultItem, what numItems creates),
 //         items=<n> (List: n pre-placed items of the defaultItem; in the object form also an array of
 //         children, e.g. "items": ["Item_LevelType a", "Button b"]),
@@ -263,14 +264,14 @@ namespace FairyGUI
                     case "mode": ((GButton)child).mode = (ButtonMode)Enum.Parse(typeof(ButtonMode), v); break;
                     case "item": ((GList)child).defaultItem = ResolveURL(v, package); break;
                     case "selection": ((GList)child).selectionMode = (ListSelectionMode)Enum.Parse(typeof(ListSelectionMode), v); break;
-                    case "selected": case "controller": case "page": case "group": case "items": break;
+                    case "selected": case "controller": case "page": case "group": case "gear": case "items": break;
                     default: throw new FormatException("FairyGUI: unknown key " + pair.Key + " on " + spec.name);
                 }
             }
             return child;
         }
 
-        /// <summary>The keys that name other objects of the owner: groups, controllers, list items.</summary>
+        /// <summary>The keys that name other objects of the owner: groups, controllers, gears, list items.</summary>
         private static void ApplyLinks(GObject child, ChildSpec spec, GComponent owner, UIPackage package)
         {
             if (spec.keys.TryGetValue("group", out string groupName))
@@ -283,6 +284,15 @@ namespace FairyGUI
                 int index = button.relatedController._pageNames.IndexOf(page);
                 button._relatedPage = index >= 0 ? index : page != null ? int.Parse(page) : -1;
                 button.OnControllerChanged(button.relatedController);
+            }
+            if (spec.keys.TryGetValue("gear", out string gear))
+            {
+                string[] parts = gear.Split(':');
+                Controller controller = owner.GetController(parts[0]) ?? throw new FormatException("FairyGUI: no controller " + parts[0] + " in " + owner.name);
+                string[] pages = parts[1].Split(',');
+                Action show = () => child.visible = Array.IndexOf(pages, controller.selectedPage) >= 0;
+                controller._gears.Add(show);
+                show();
             }
             if (spec.keys.TryGetValue("selected", out string selected))
                 ((GButton)child).selected = bool.Parse(selected);
