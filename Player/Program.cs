@@ -22,7 +22,7 @@ namespace Player
         public const int FramesPerCommand = 30;
 
         private const string Commands = "click <ui path>, rclick <ui path>, hover [<ui path>], drag <ui path> <ui path>, " +
-            "slide <ui path> <value>, key <KeyCode>, hold <KeyCode>, release <KeyCode>, tile <x> <y>, frames <n>, show, quit";
+            "slide <ui path> <value>, key <KeyCode>, hold <KeyCode>, release <KeyCode>, tile <x> <y>, rtile <x> <y>, frames <n>, show, quit";
 
         /// <summary>The game's Resources, copied beside the program by the build.</summary>
         public static readonly string DefaultAssetRoot = Path.Combine(AppContext.BaseDirectory, "Resources");
@@ -194,10 +194,11 @@ namespace Player
                     refusal = null;
                     break;
                 case "tile":
+                case "rtile":
                     string[] xy = arg.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                     if (xy.Length != 2 || !int.TryParse(xy[0], out int x) || !int.TryParse(xy[1], out int y))
-                        return "refused: tile <x> <y>";
-                    refusal = PressTile(new Vector2Int(x, y));
+                        return "refused: " + words[0] + " <x> <y>";
+                    refusal = PressTile(new Vector2Int(x, y), words[0] == "tile" ? 0 : 1);
                     break;
                 case "frames":
                     if (!int.TryParse(arg, NumberStyles.None, CultureInfo.InvariantCulture, out int count))
@@ -221,10 +222,10 @@ namespace Player
         }
 
         /// <summary>
-        /// A left press on the scene over the tile: the mouse moved off the UI to the tile's screen point, two
-        /// frames for the game to read the tile under it, then the press on the stage.
+        /// A left (button 0) or right (1) press on the scene over the tile: the mouse moved off the UI to the
+        /// tile's screen point, two frames for the game to read the tile under it, then the press on the stage.
         /// </summary>
-        private static string PressTile(Vector2Int coord)
+        private static string PressTile(Vector2Int coord, int button)
         {
             Vector3 point = global::Main.GameCamera.WorldToScreen(global::Main.Terrain.CoordToPosition(coord));
             if (point.z <= 0 || point.x < 0 || point.x > Screen.width || point.y < 0 || point.y > Screen.height)
@@ -232,7 +233,7 @@ namespace Player
             UIHost.RollOut();
             EngineHost.SetMousePosition(point);
             EngineHost.RunFrames(2);
-            UIHost.TouchStage(new Vector2(point.x, Screen.height - point.y));
+            UIHost.TouchStage(new Vector2(point.x, Screen.height - point.y), button);
             return null;
         }
     }
