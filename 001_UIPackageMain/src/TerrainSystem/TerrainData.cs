@@ -117,7 +117,7 @@ namespace TerrainSystem
 
         public void OnEnterGame()
         {
-
+            WarFog_Init();
         }
         public void OnExitGame()
         {
