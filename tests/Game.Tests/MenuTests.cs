@@ -29,9 +29,12 @@ namespace Game.Tests
         private static void Unlock(int mode, int difficulty) => StatisticsManager.Set_PerDifficulty_unlock(mode, difficulty, true);
 
         [Fact]
-        public void Launch_RestoresTheLastDifficultyAndMode_ShortcutsOff_ErrorsPopUp()
+        public void Launch_RestoresTheLastDifficultyAndMode_FallsBackToAListedResolution_ShortcutsOff_ErrorsPopUp()
         {
             SaveProfile(p => (p.difficulty_lastPlayed, p.gameMode_lastPlayed) = (1, 1));
+            SaveCenter.LoadMetaData();
+            SaveCenter.MetaData.resolution = "3840x2160";
+            SaveCenter.SaveMetaData();
             StartPlayer();
 
             Assert.Equal(nameof(FSM_Main.State_MainMenu), State);
@@ -39,6 +42,10 @@ namespace Game.Tests
             Assert.Equal("休闲模式", ModeTitle);
             Assert.False(ShortcutManager.Inst.enableShortcut);
             Assert.False(Main.GameCamera.enableBoundaryMovement);
+            // A resolution not offered falls back to the last one listed, silently.
+            Assert.Equal((1920, 1080), (Screen.width, Screen.height));
+            Assert.Equal("1920x1080", SaveCenter.MetaData.resolution);
+            Assert.Null(ShownText("UIPanel_ConfirmPopup2Option"));
 
             Debug.LogError("disk full");
             Assert.Contains("disk full", UIHost.Find("UIPanel_LogMessage/ContentPane_LogMessage").text);
