@@ -211,6 +211,28 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void Continue_ResumesTheRunSavedAtTheConstructionStart_TheHandShownAsSaved()
+        {
+            StartPlayer();
+            StartNewRun();
+            int cards = Main.Game.Inventory.Items.Count;
+            Ok("click UIView_Game_Construction/UIPanel_Items/List/3");
+            Ok("tile 0 0");
+            Ok("key Escape");
+            Ok("click UIView_GameSetting/Btn_MainMenu");
+
+            Ok("click UIView_MainMenu/Btn_ContinueGame/Btn_ConcreteItem");
+
+            Assert.False(Main.Terrain.HasCore);
+            Assert.Equal(cards, UIManager.Inst.UIView_Game_Construction.UIItems.m_List.numItems);
+            // The core's card is back in its place.
+            Ok("click UIView_Game_Construction/UIPanel_Items/List/3");
+            Ok("tile 0 0");
+            Assert.True(Main.Terrain.HasCore);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
         public void FinalChallenge_OnlyOnceTheUltimateIsUnlocked_StartsAtTheUltimateDifficulty()
         {
             StartPlayer();
