@@ -20,17 +20,6 @@ namespace Game.Tests
         private static Game_Construction Construction => Main.Game.Construction;
         private static UIPackage_Main.UI_UIView_Game_Construction View => UIManager.Inst.UIView_Game_Construction;
         private static string Hand => string.Join(",", Main.Game.Inventory.Items.Select(item => item.SettingName + "x" + item.Count));
-        private static int CountInHand(Func<Item, bool> which) => Main.Game.Inventory.Items.Where(which).Sum(item => item.Count);
-
-        private static void ClickHandCard(Func<Item, bool> which) =>
-            Ok("click UIView_Game_Construction/UIPanel_Items/List/" + Main.Game.Inventory.Items.ToList().FindIndex(item => which(item)));
-
-        /// <summary>A right press on the scene at the tile (the Player's "tile" is the left press).</summary>
-        private static void RightClickTile(Vector2Int coord)
-        {
-            Vector3 point = Main.GameCamera.WorldToScreen(Main.Terrain.CoordToPosition(coord));
-            UIHost.TouchStage(new Vector2(point.x, Screen.height - point.y), 1);
-        }
 
         [Fact]
         public void OptionsAndProfile_SavedThenLoaded_ComeBackAsSaved()
@@ -116,7 +105,7 @@ namespace Game.Tests
             Assert.Equal(grounds - 1, CountInHand(ground1x1));
             Assert.IsType<FSM_Main.State_Game_Construction.State_Build>(Script);
             Assert.NotNull(Construction.OnBuildObject);
-            RightClickTile(new Vector2Int(2, 0));
+            Ok("rtile 2 0");
             Assert.IsType<FSM_Main.State_Game_Construction.State_Idle>(Script);
             Assert.Null(Construction.OnBuildObject);
 
@@ -127,7 +116,7 @@ namespace Game.Tests
             Ok("tile 0 0");
             Assert.IsType<FSM_Main.State_Game_Construction.State_SelectBuilding>(Script);
             Assert.True(View.m_UIPanel_Building.visible);
-            RightClickTile(new Vector2Int(0, 0));
+            Ok("rtile 0 0");
             Assert.IsType<FSM_Main.State_Game_Construction.State_Idle>(Script);
             Assert.False(View.m_UIPanel_Building.visible);
             Assert.Null(Construction.SelectedBuilding.Component);

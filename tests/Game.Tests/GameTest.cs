@@ -83,6 +83,13 @@ namespace Game.Tests
             return shown.Success ? shown.Groups[1].Value : null;
         }
 
+        /// <summary>How many cards of that kind the hand holds.</summary>
+        protected static int CountInHand(Func<Item, bool> which) => Main.Game.Inventory.Items.Where(which).Sum(item => item.Count);
+
+        /// <summary>A click on the first hand card of that kind.</summary>
+        protected static void ClickHandCard(Func<Item, bool> which) =>
+            Ok("click UIView_Game_Construction/UIPanel_Items/List/" + Main.Game.Inventory.Items.ToList().FindIndex(item => which(item)));
+
         /// <summary>Start on the menu, "no" to the tutorial: the first level's construction.</summary>
         protected static void StartNewRun()
         {
