@@ -3,6 +3,7 @@ using BuildingSystem;
 using FairyGUI;
 using UISystem;
 using UnityEngine;
+using Utility.DataSystem;
 using Utility.Math;
 using Xunit;
 using static FSM_Main.State_Game_Construction;
@@ -182,11 +183,11 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void SelectedBuilding_RTurnsIt_UpgradeReplacesItForItsCost()
+        public void SelectedBuilding_RTurnsIt_UpgradeOrSwitchReplacesItForItsCost()
         {
             StartPlayer();
             StartNewRun();
-            Place("Platform_1x1", (2, 0));
+            Place("Platform_1x1", (2, 0), (2, 1));
             Place("A1", (2, 0));
             Ok("tile 2 0");
 
@@ -204,6 +205,16 @@ namespace Game.Tests
             Ok("click UIView_Game_Construction/UIPanel_Building/GList_Functions/Btn_Upgrade");
             Assert.Equal((10, "Platform", "Platform"), (Run.Currency, TopTile(-2, -2), TopTile(0, 0)));
             Assert.Null(BuildingAt(-1, -1));
+
+            // The crafted C1 switches to C2 and back; the panel stays on the switched one.
+            Main.Game.Inventory.Add(SettingCenter.GetSetting<DataSystem.BuildingSetting>("C1"));
+            Place("C1", (2, 1));
+            Ok("tile 2 1");
+            Ok("click UIView_Game_Construction/UIPanel_Building/GList_Functions/Btn_SwitchBuilding");
+            Assert.Equal(("C2", 5, "C2"), (BuildingAt(2, 1).Setting.SettingName, Run.Currency, Panel.m_Label_Id.text));
+            Ok("click UIView_Game_Construction/UIPanel_Building/GList_Functions/Btn_SwitchBuilding");
+            Assert.Equal(("C1", 0, "C1"), (BuildingAt(2, 1).Setting.SettingName, Run.Currency, Panel.m_Label_Id.text));
+            Assert.Equal(nameof(State_SelectBuilding), State);
             Assert.Empty(Errors);
         }
 
