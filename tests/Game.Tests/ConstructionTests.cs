@@ -108,7 +108,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Placing_RefusedOffTheMap_InTheFog_OnATakenTile_OnTheWrongLayer_OrWithNothingNew()
+        public void Placing_RefusedOffTheMap_InTheFog_OnATakenTile_OnTheWrongLayer_OrWithNothingNew_FogOpensAtPhaseEnd()
         {
             StartPlayer();
             // Random map objects unlocked: the map beyond the centre's sight is fogged. The rocks lie at random; gone.
@@ -136,6 +136,11 @@ namespace Game.Tests
             Assert.Equal("A1", BuildingAt(1, 1).Setting.SettingName);
             Assert.Equal(hand.Replace("Platform_1x1x4", "Platform_1x1x3").Replace("A1x2", "A1x1"),
                 string.Join(",", Main.Game.Inventory.Items.Select(item => item.SettingName + "x" + item.Count)));
+
+            // At the phase's end the fog opens around what was laid at the edge of sight.
+            Place("Ground_1x1", (5, 0));
+            FightLevel();
+            Assert.Equal((true, false), (Main.Terrain.Data.IsVisible(new Vector2Int(9, 0)), Main.Terrain.Data.IsVisible(new Vector2Int(10, 0))));
             Assert.Empty(Errors);
         }
 
