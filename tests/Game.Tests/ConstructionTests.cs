@@ -360,11 +360,13 @@ namespace Game.Tests
 
             Ok("key F2");
             Assert.Equal((1, 1f), (Main.Game.TimeScaleLevel, Time.timeScale));
-            // The loot sweep plays first.
+            // The loot sweep plays first; started without a draw, the streak raises the loot level.
+            Run.LootLevel = 1;
             Ok("key Space");
             Assert.False(Construction.InConstruction);
             Ok("frames 30");
             Assert.Equal(nameof(FSM_Main.State_Game_Battle), State);
+            Assert.Equal((1, 2), (Run.FastForwardCounter, Run.LootLevel));
             Assert.Equal(2f, Time.timeScale);
             Ok("key F3");
             Assert.Equal(4f, Time.timeScale);
