@@ -32,29 +32,13 @@ namespace FairyGUI
             else
                 child.text = value;
         }
-
-        internal static GTextField TextField(GComponent owner)
-        {
-            switch (owner.GetChild("title"))
-            {
-                case GTextField textField: return textField;
-                case GLabel label: return label.GetTextField();
-                case GButton button: return button.GetTextField();
-                default: return null;
-            }
-        }
     }
 
-    public class GButton : GComponent
+    /// <summary>What GButton and GLabel share: a title and an icon, shown by the "title" and "icon" children.</summary>
+    public abstract class GTitledComponent : GComponent
     {
-        public ButtonMode mode;
-        private bool _selected;
         private string _title;
         private string _icon;
-        private Controller _relatedController;
-        internal int _relatedPage = -1;
-
-        public EventListener onChanged => GetListener("onChanged");
 
         public string title
         {
@@ -82,6 +66,26 @@ namespace FairyGUI
             }
         }
 
+        public GTextField GetTextField()
+        {
+            switch (GetChild("title"))
+            {
+                case GTextField textField: return textField;
+                case GTitledComponent titled: return titled.GetTextField();
+                default: return null;
+            }
+        }
+    }
+
+    public class GButton : GTitledComponent
+    {
+        public ButtonMode mode;
+        private bool _selected;
+        private Controller _relatedController;
+        internal int _relatedPage = -1;
+
+        public EventListener onChanged => GetListener("onChanged");
+
         /// <summary>Setting it raises no onChanged; a selected button selects its related page.</summary>
         public bool selected
         {
@@ -108,8 +112,6 @@ namespace FairyGUI
                 _relatedController?._buttons.Add(this);
             }
         }
-
-        public GTextField GetTextField() => Parts.TextField(this);
 
         /// <summary>The button's own reaction to a click; the onClick handlers are not called.</summary>
         public void FireClick(bool downEffect)
@@ -141,38 +143,8 @@ namespace FairyGUI
         }
     }
 
-    public class GLabel : GComponent
+    public class GLabel : GTitledComponent
     {
-        private string _title;
-        private string _icon;
-
-        public string title
-        {
-            get => Parts.Get(this, "title", _title);
-            set
-            {
-                _title = value;
-                Parts.Set(this, "title", value);
-            }
-        }
-
-        public override string text
-        {
-            get => title;
-            set => title = value;
-        }
-
-        public override string icon
-        {
-            get => Parts.Get(this, "icon", _icon);
-            set
-            {
-                _icon = value;
-                Parts.Set(this, "icon", value);
-            }
-        }
-
-        public GTextField GetTextField() => Parts.TextField(this);
     }
 
     /// <summary>
