@@ -14,6 +14,17 @@ namespace Utility.DataSystem
    {
       public abstract string SettingName { get; }
       internal abstract void SetSettingObject(object settingObject);
+
+      /// <summary>setting, first made from settingObject (and Init) when it is still null.</summary>
+      internal static TSetting Of<TSetting>(ref TSetting setting, object settingObject) where TSetting : Setting, new()
+      {
+         if (setting == null)
+         {
+            setting = new TSetting();
+            setting.SetSettingObject(settingObject);
+         }
+         return setting;
+      }
    }
 
    public abstract class Setting<TObj> : Setting, IFieldSource where TObj : class
@@ -73,16 +84,7 @@ namespace Utility.DataSystem
 
       public TSetting GetSetting() => GetSetting(false);
       /// <summary>The setting, created on first call; null when isValid is asked and IsValid is false.</summary>
-      public TSetting GetSetting(bool isValid)
-      {
-         if (isValid && !IsValid) return null;
-         if (setting == null)
-         {
-            setting = new TSetting();
-            setting.SetSettingObject(this);
-         }
-         return setting;
-      }
+      public TSetting GetSetting(bool isValid) => isValid && !IsValid ? null : Setting.Of(ref setting, this);
    }
 
    /// <summary>A setting asset. SettingCenter finds every one under Resources, by asset name.</summary>
@@ -102,16 +104,7 @@ namespace Utility.DataSystem
       internal override Setting GetSettingUntyped() => GetSetting(false);
 
       public TSetting GetSetting() => GetSetting(false);
-      public TSetting GetSetting(bool isValid)
-      {
-         if (isValid && !IsValid) return null;
-         if (setting == null)
-         {
-            setting = new TSetting();
-            setting.SetSettingObject(this);
-         }
-         return setting;
-      }
+      public TSetting GetSetting(bool isValid) => isValid && !IsValid ? null : Setting.Of(ref setting, this);
    }
 
    public static class SettingObjectUtility
