@@ -31,11 +31,6 @@ namespace Game.Tests
             return equipment;
         }
 
-        private static int InHand(string name) => Main.Game.Inventory.Items.FirstOrDefault(i => i.SettingName == name)?.Count ?? 0;
-
-        private static void ClickHand(string name)
-            => Ok("click " + View + "UIPanel_Items/List/" + Main.Game.Inventory.Items.ToList().FindIndex(i => i.SettingName == name));
-
         private static string[] Equipped(Building_Turret turret) => turret.Equipments.Select(e => e.Setting.SettingName).ToArray();
 
         /// <summary>A platform, then the turret on it, at (x, y); the placing ends.</summary>

@@ -26,7 +26,7 @@ namespace Game.Tests
         /// <summary>The card picked from the hand, pressed on each tile, then put down with a right press.</summary>
         private static void Place(string card, params (int x, int y)[] tiles)
         {
-            ClickHandCard(item => item.SettingName == card);
+            ClickHand(card);
             foreach (var (x, y) in tiles)
                 Ok($"tile {x} {y}");
             Ok($"rtile {tiles[0].x} {tiles[0].y}");
@@ -82,7 +82,7 @@ namespace Game.Tests
             Ok("key Alpha1");
             Ok("tile 2 0");
             Assert.Equal("Ground", TopTile(2, 0));
-            Assert.Equal(1, CountInHand(item => item.SettingName == "Ground_1x1"));
+            Assert.Equal(1, InHand("Ground_1x1"));
             // Key 2, the platform, goes onto that ground; a second press on its card puts it down.
             Ok("key Alpha2");
             Ok("tile 2 0");
@@ -93,11 +93,11 @@ namespace Game.Tests
             Place("Core", (0, 0));
             Assert.True(Main.Terrain.HasCore);
             // The turret turned by R before it is set down keeps its turn.
-            ClickHandCard(item => item.SettingName == "A1");
+            ClickHand("A1");
             Ok("key R");
             Ok("tile 2 0");
             Assert.Equal(("A1", Rotation4.Right), (BuildingAt(2, 0).Setting.SettingName, BuildingAt(2, 0).Orientation));
-            Assert.Equal(1, CountInHand(item => item.SettingName == "A1"));
+            Assert.Equal(1, InHand("A1"));
 
             // The arrows page through the hand.
             Ok("click UIView_Game_Construction/Button_RightArrow");
@@ -116,12 +116,12 @@ namespace Game.Tests
             StartNewRun();
             foreach (var rock in Main.Terrain.Data.TileGroupRefs.Where(tg => tg.Component.Setting.SettingName == "Rock").ToList())
                 Main.Terrain.Data.RemoveTileGroup(rock);
-            string hand = string.Join(",", Main.Game.Inventory.Items.Select(item => item.SettingName + "x" + item.Count));
+            string hand = Hand;
 
             // Key 0 is the tenth card: there is none.
             Ok("key Alpha0");
             Assert.Equal(nameof(State_Idle), State);
-            ClickHandCard(item => item.SettingName == "Ground_1x1");
+            ClickHand("Ground_1x1");
             Ok("tile 11 0");
             Ok("tile 6 0");
             Ok("tile 1 1");
@@ -134,8 +134,7 @@ namespace Game.Tests
             Place("A1", (1, 1));
             Place("B1", (1, 1));
             Assert.Equal("A1", BuildingAt(1, 1).Setting.SettingName);
-            Assert.Equal(hand.Replace("Platform_1x1x4", "Platform_1x1x3").Replace("A1x2", "A1x1"),
-                string.Join(",", Main.Game.Inventory.Items.Select(item => item.SettingName + "x" + item.Count)));
+            Assert.Equal(hand.Replace("Platform_1x1x4", "Platform_1x1x3").Replace("A1x2", "A1x1"), Hand);
 
             // At the phase's end the fog opens around what was laid at the edge of sight.
             Place("Ground_1x1", (5, 0));
@@ -152,11 +151,11 @@ namespace Game.Tests
             Assert.Equal("10", ShownText("Btn_BuyGround"));
 
             Ok("click UIView_Game_Construction/Btn_BuyGround");
-            Assert.Equal((20, 5), (Run.Currency, CountInHand(item => item.SettingName == "Ground_1x1")));
+            Assert.Equal((20, 5), (Run.Currency, InHand("Ground_1x1")));
             Assert.Equal("15", ShownText("Btn_BuyGround"));
             Run.Currency = 14;
             Ok("click UIView_Game_Construction/Btn_BuyGround");
-            Assert.Equal((14, 5), (Run.Currency, CountInHand(item => item.SettingName == "Ground_1x1")));
+            Assert.Equal((14, 5), (Run.Currency, InHand("Ground_1x1")));
             Assert.Empty(Errors);
         }
 
@@ -262,18 +261,18 @@ namespace Game.Tests
             Ok("key F");
             Assert.True(UIManager.Inst.inRemoveState);
             Ok("tile 2 0");
-            Assert.Equal((null, "Platform", 2), (BuildingAt(2, 0), TopTile(2, 0), CountInHand(item => item.SettingName == "A1")));
+            Assert.Equal((null, "Platform", 2), (BuildingAt(2, 0), TopTile(2, 0), InHand("A1")));
             Ok("tile 2 0");
             Ok("tile -1 -1");
             Assert.Equal((null, null, "Ground"), (TopTile(2, 0), BuildingAt(-1, -1), TopTile(-1, -1)));
-            Assert.Equal((4, 1), (CountInHand(item => item.SettingName == "Platform_1x1"), CountInHand(item => item.SettingName == "Platform_Pedestal")));
+            Assert.Equal((4, 1), (InHand("Platform_1x1"), InHand("Platform_Pedestal")));
             // The centre ground was not laid this phase.
             Ok("tile -1 -1");
             Assert.Equal("Ground", TopTile(-1, -1));
             Ok("key F");
             Assert.Equal(nameof(State_Idle), State);
             Ok("key B");
-            Assert.Equal((1, 0), (CountInHand(item => item.SettingName == "Spawner"), Main.Terrain.SpawnerCount));
+            Assert.Equal((1, 0), (InHand("Spawner"), Main.Terrain.SpawnerCount));
 
             // A turret of an earlier level is deleted, after a yes, without a card back.
             Place("Platform_1x1", (2, 0));
@@ -287,7 +286,7 @@ namespace Game.Tests
             Assert.NotNull(BuildingAt(2, 0));
             Ok("click UIPanel_ConfirmPopup2Option/Button_Yes");
             Assert.Null(BuildingAt(2, 0));
-            Assert.Equal(1, CountInHand(item => item.SettingName == "A1"));
+            Assert.Equal(1, InHand("A1"));
             Assert.Equal(nameof(State_Idle), State);
             Assert.Empty(Errors);
         }

@@ -19,7 +19,6 @@ namespace Game.Tests
         private static GameData Run => Main.Game.Data;
         private static Game_Construction Construction => Main.Game.Construction;
         private static UIPackage_Main.UI_UIView_Game_Construction View => UIManager.Inst.UIView_Game_Construction;
-        private static string Hand => string.Join(",", Main.Game.Inventory.Items.Select(item => item.SettingName + "x" + item.Count));
 
         [Fact]
         public void OptionsAndProfile_SavedThenLoaded_ComeBackAsSaved()

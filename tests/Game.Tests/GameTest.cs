@@ -90,6 +90,15 @@ namespace Game.Tests
         protected static void ClickHandCard(Func<Item, bool> which) =>
             Ok("click UIView_Game_Construction/UIPanel_Items/List/" + Main.Game.Inventory.Items.ToList().FindIndex(item => which(item)));
 
+        /// <summary>The hand as "name x count" entries, in order.</summary>
+        protected static string Hand => string.Join(",", Main.Game.Inventory.Items.Select(item => item.SettingName + "x" + item.Count));
+
+        /// <summary>How many cards of that setting the hand holds.</summary>
+        protected static int InHand(string name) => CountInHand(item => item.SettingName == name);
+
+        /// <summary>A click on the hand card of that setting.</summary>
+        protected static void ClickHand(string name) => ClickHandCard(item => item.SettingName == name);
+
         /// <summary>Start on the menu, "no" to the tutorial: the first level's construction.</summary>
         protected static void StartNewRun()
         {
