@@ -67,8 +67,6 @@ namespace FairyGUI
 
         public void AddCapture(EventCallback1 callback) => Put(callback, true);
 
-        public void Remove(EventCallback0 callback) => Take(callback, false);
-
         public void Remove(EventCallback1 callback) => Take(callback, false);
 
         public void RemoveCapture(EventCallback1 callback) => Take(callback, true);

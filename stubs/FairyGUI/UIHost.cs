@@ -65,9 +65,6 @@ namespace FairyGUI
     {
         private static List<GObject> _hovered = new List<GObject>();
 
-        /// <summary>Advances the UI clock by dt seconds (the engine does this every frame).</summary>
-        public static void Tick(float dt) => UIClock.Tick(dt);
-
         /// <summary>A fresh UI: no root, stage, packages, extensions, timers, tweens, transitions or drag.</summary>
         public static void Reset()
         {

@@ -15,19 +15,15 @@ namespace UnityEngine
 {
     public class Texture : Object
     {
-        public int width { get; set; }
-        public int height { get; set; }
     }
 
     public class Texture2D : Texture
     {
-        public Texture2D(int width, int height) { this.width = width; this.height = height; }
         internal Texture2D() { }
     }
 
     public class Sprite : Object
     {
-        public Texture2D texture { get; set; }
     }
 
     public class Mesh : Object { }
@@ -49,11 +45,6 @@ namespace UnityEngine
 
     public class Material : Object
     {
-        public Shader shader { get; set; }
-        public Color color { get; set; } = Color.white;
-
-        public Material(Shader shader) => this.shader = shader;
-        public Material(Material source) { shader = source.shader; color = source.color; name = source.name; }
         internal Material() { }
     }
 
@@ -63,12 +54,6 @@ namespace UnityEngine
 
         public void SetColor(int nameID, Color value) => m_Values[nameID] = value;
         public void SetFloat(int nameID, float value) => m_Values[nameID] = value;
-        public void SetColor(string name, Color value) => SetColor(Shader.PropertyToID(name), value);
-        public void SetFloat(string name, float value) => SetFloat(Shader.PropertyToID(name), value);
-        public Color GetColor(int nameID) => m_Values.TryGetValue(nameID, out var v) && v is Color c ? c : default;
-        public float GetFloat(int nameID) => m_Values.TryGetValue(nameID, out var v) && v is float f ? f : 0f;
-        public bool isEmpty => m_Values.Count == 0;
-        public void Clear() => m_Values.Clear();
 
         internal void CopyTo(MaterialPropertyBlock other)
         {
@@ -81,10 +66,7 @@ namespace UnityEngine
     {
         private readonly MaterialPropertyBlock m_Block = new MaterialPropertyBlock();
 
-        public bool enabled { get; set; } = true;
         public Material sharedMaterial { get; set; }
-        public Material material { get => sharedMaterial; set => sharedMaterial = value; }
-        public Rendering.ShadowCastingMode shadowCastingMode { get; set; } = Rendering.ShadowCastingMode.On;
 
         public void GetPropertyBlock(MaterialPropertyBlock properties) => m_Block.CopyTo(properties);
         public void SetPropertyBlock(MaterialPropertyBlock properties) => properties.CopyTo(m_Block);
@@ -92,21 +74,13 @@ namespace UnityEngine
 
     public class MeshRenderer : Renderer { }
 
-    public class SkinnedMeshRenderer : Renderer
-    {
-        public Mesh sharedMesh { get; set; }
-    }
-
     public class MeshFilter : Component
     {
         public Mesh sharedMesh { get; set; }
-        public Mesh mesh { get => sharedMesh; set => sharedMesh = value; }
     }
 
     public class Collider : Component
     {
-        public bool enabled { get; set; } = true;
-        public bool isTrigger { get; set; }
     }
 
     public class BoxCollider : Collider
@@ -119,11 +93,7 @@ namespace UnityEngine
 
     public class ParticleSystem : Component
     {
-        public bool playOnAwake { get; set; } = true;
         public bool isPlaying { get; private set; }
-
-        public void Play() => Play(true);
-        public void Stop() => Stop(true, ParticleSystemStopBehavior.StopEmitting);
 
         public void Play(bool withChildren)
         {
@@ -146,36 +116,23 @@ namespace UnityEngine
 
     public class AudioClip : Object
     {
-        public float length { get; internal set; }
     }
 
     public class AudioSource : Behaviour
     {
-        // Every PlayOneShot call, in order (EngineHost.OneShots reads it).
-        internal readonly List<(AudioClip clip, float volumeScale)> m_OneShots = new List<(AudioClip, float)>();
-
         public float volume { get; set; } = 1f;
-        public AudioClip clip { get; set; }
-        public bool loop { get; set; }
-        public bool playOnAwake { get; set; } = true;
-        public bool isPlaying { get; private set; }
 
-        public void PlayOneShot(AudioClip c) => PlayOneShot(c, 1f);
-        public void PlayOneShot(AudioClip c, float volumeScale) => m_OneShots.Add((c, volumeScale));
-        public void Play() => isPlaying = clip;
-        public void Stop() => isPlaying = false;
+        public void PlayOneShot(AudioClip c, float volumeScale) { }
     }
 
     public class Animator : Behaviour
     {
-        public float speed { get; set; } = 1f;
     }
 
     public class AnimationClip : Object
     {
         public float length { get; internal set; }
         public bool isLooping { get; internal set; }
-        public float frameRate { get; set; } = 60f;
     }
 
     public struct Keyframe
@@ -214,16 +171,8 @@ namespace UnityEngine
             }
         }
 
-        public int length => m_Keys.Length;
-
         public static AnimationCurve Constant(float timeStart, float timeEnd, float value) =>
             new AnimationCurve(new Keyframe(timeStart, value), new Keyframe(timeEnd, value));
-
-        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            var slope = (valueEnd - valueStart) / (timeEnd - timeStart);
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0, slope), new Keyframe(timeEnd, valueEnd, slope, 0));
-        }
 
         // Hermite interpolation between the keys around t; clamped outside the key range.
         public float Evaluate(float t)
@@ -246,7 +195,6 @@ namespace UnityEngine
     public class TextAsset : Object
     {
         public string text { get; }
-        public byte[] bytes => System.Text.Encoding.UTF8.GetBytes(text);
 
         public TextAsset() : this("") { }
         public TextAsset(string text) => this.text = text ?? "";

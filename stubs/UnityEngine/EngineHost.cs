@@ -1,7 +1,6 @@
 // Host side of the Unity stand-in (not Unity API): what the Unity player would do. The host sets the asset root
-// and save folder, runs frames, and feeds keys, mouse buttons and the mouse position.
+// and save folder, runs frames, and feeds keys (mouse buttons are KeyCode.Mouse0..) and the mouse position.
 using System;
-using System.Collections.Generic;
 using System.Threading;
 
 namespace UnityEngine
@@ -32,20 +31,13 @@ namespace UnityEngine
         // Set by Application.Quit().
         public static bool QuitRequested => Application.s_QuitRequested;
 
-        // The texture given to the last Cursor.SetCursor (null for the default cursor).
-        public static Texture2D CursorTexture => Cursor.s_Texture;
-
-        // The PlayOneShot calls made on the source so far, in order.
-        public static IReadOnlyList<(AudioClip clip, float volumeScale)> OneShots(AudioSource source) => source.m_OneShots;
-
         public static void SetKey(KeyCode key, bool down) => Input.Set(key, down);
-        public static void SetMouseButton(int button, bool down) => Input.Set(KeyCode.Mouse0 + button, down);
 
         // Unity screen pixels: origin bottom-left, y up.
         public static void SetMousePosition(Vector2 position) => Input.mousePosition = position;
 
         // One frame of 1/60 s game time (scaled by Time.timeScale): input edges, Start, Update, FrameUpdate,
-        // coroutines, posted await continuations, then the Destroy calls that are due.
+        // coroutines, then posted await continuations.
         public static void RunFrame()
         {
             InstallSyncContext();
@@ -60,7 +52,7 @@ namespace UnityEngine
         }
 
         // Back to a fresh start (for tests): every scene object destroyed (OnDestroy runs), loaded assets
-        // dropped (references to them read as null), time, input, screen, cursor, log handlers and the quit flag
+        // dropped (references to them read as null), time, input, screen, cursor lock, log handlers and the quit flag
         // reset. The asset root, save folder and FrameUpdate subscribers stay.
         public static void Reset()
         {
@@ -70,7 +62,6 @@ namespace UnityEngine
             Time.Reset();
             Input.Reset();
             Screen.Reset();
-            Cursor.s_Texture = null;
             Cursor.lockState = CursorLockMode.None;
             Application.ResetState();
             Random.InitState(0);

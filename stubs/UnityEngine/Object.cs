@@ -35,20 +35,7 @@ namespace UnityEngine
         // One scene only: nothing is unloaded on a scene change.
         public static void DontDestroyOnLoad(Object target) { }
 
-        // Deferred to the end of the frame, as Unity does (EngineHost.RunFrame).
-        public static void Destroy(Object obj) => Destroy(obj, 0f);
-        public static void Destroy(Object obj, float t) => SceneRuntime.ScheduleDestroy(obj, t);
-        public static void DestroyImmediate(Object obj) => SceneRuntime.DestroyNow(obj);
-
-        public static T Instantiate<T>(T original) where T : Object => SceneRuntime.Instantiate(original, null, false, null);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object =>
-            SceneRuntime.Instantiate(original, parent, false, null);
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object =>
-            SceneRuntime.Instantiate(original, parent, worldPositionStays, null);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
-            SceneRuntime.Instantiate(original, null, false, (position, rotation));
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object =>
-            SceneRuntime.Instantiate(original, parent, false, (position, rotation));
+        public static T Instantiate<T>(T original) where T : Object => SceneRuntime.Instantiate(original);
 
         // Components of active scene objects only (no assets, nothing inactive).
         public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
@@ -64,7 +51,6 @@ namespace UnityEngine
         internal bool m_IsAsset;    // a loaded prefab template: never awoken or updated
 
         public Transform transform { get; }
-        public GameObject gameObject => this;
         public int layer { get; set; }
         public string tag { get; set; } = "Untagged";
         public bool isStatic { get; set; }
@@ -119,7 +105,6 @@ namespace UnityEngine
         public T GetComponent<T>() => m_Components.OfType<T>().FirstOrDefault();
         public Component GetComponent(Type type) => m_Components.FirstOrDefault(type.IsInstanceOfType);
         public T[] GetComponents<T>() => m_Components.OfType<T>().ToArray();
-        public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
 
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
@@ -139,16 +124,6 @@ namespace UnityEngine
             result.AddRange(t.gameObject.GetComponents<T>());
             foreach (var child in t.m_Children.ToArray()) Collect(child, includeInactive, result);
         }
-
-        public T GetComponentInParent<T>()
-        {
-            for (var t = transform; t != null; t = t.parent)
-            {
-                var c = t.gameObject.GetComponent<T>();
-                if (c != null) return c;
-            }
-            return default;
-        }
     }
 
     public class Component : Object
@@ -160,18 +135,13 @@ namespace UnityEngine
         public GameObject gameObject => m_GameObject;
         public Transform transform => m_GameObject?.transform;
         public override string name { get => m_GameObject?.name; set { if (m_GameObject != null) m_GameObject.name = value; } }
-        public string tag { get => m_GameObject.tag; set => m_GameObject.tag = value; }
         public bool CompareTag(string t) => m_GameObject.CompareTag(t);
 
         public T GetComponent<T>() => m_GameObject.GetComponent<T>();
-        public Component GetComponent(Type type) => m_GameObject.GetComponent(type);
         public T[] GetComponents<T>() => m_GameObject.GetComponents<T>();
-        public bool TryGetComponent<T>(out T component) => m_GameObject.TryGetComponent(out component);
         public T GetComponentInChildren<T>() => m_GameObject.GetComponentInChildren<T>();
-        public T GetComponentInChildren<T>(bool includeInactive) => m_GameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>() => m_GameObject.GetComponentsInChildren<T>();
         public T[] GetComponentsInChildren<T>(bool includeInactive) => m_GameObject.GetComponentsInChildren<T>(includeInactive);
-        public T GetComponentInParent<T>() => m_GameObject.GetComponentInParent<T>();
     }
 
     public class Behaviour : Component
@@ -197,7 +167,6 @@ namespace UnityEngine
         }
 
         public void StopCoroutine(Coroutine routine) { if (routine != null && routine.m_Owner == this) routine.Stop(); }
-        public void StopCoroutine(IEnumerator routine) => SceneRuntime.StopCoroutines(this, routine);
         public void StopAllCoroutines() => SceneRuntime.StopCoroutines(this, null);
     }
 

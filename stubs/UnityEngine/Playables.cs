@@ -1,7 +1,7 @@
 // Stand-in for Unity's Playables API (UnityEngine.Playables, UnityEngine.Animations) with a time model and no
 // poses: PlayableGraph.Evaluate(dt) walks from the outputs through the connected inputs, advances the time of
-// each playing playable, marks it done once its time reaches its duration, and calls PrepareFrame on script
-// behaviours. Inputs and weights are kept. PlayableDirector is plain state.
+// each playable, marks it done once its time reaches its duration, and calls PrepareFrame on script behaviours.
+// Inputs and weights are kept. PlayableDirector is plain state.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Playables;
@@ -14,10 +14,7 @@ namespace UnityEngine.Playables
 
     internal sealed class GraphData
     {
-        internal string name;
-        internal bool destroyed, playing;
-        internal DirectorUpdateMode updateMode = DirectorUpdateMode.GameTime;
-        internal readonly List<PlayableNode> playables = new List<PlayableNode>();
+        internal bool destroyed;
         internal readonly List<OutputNode> outputs = new List<OutputNode>();
         internal ulong frameId;
     }
@@ -27,11 +24,9 @@ namespace UnityEngine.Playables
         internal GraphData graph;
         internal readonly List<PlayableNode> inputs = new List<PlayableNode>();
         internal readonly List<float> weights = new List<float>();
-        internal double time, duration = double.MaxValue, speed = 1;
+        internal double time, duration = double.MaxValue;
         internal bool done, destroyed;
-        internal PlayState state = PlayState.Playing;
         internal IPlayableBehaviour behaviour;
-        internal AnimationClip clip;
 
         internal bool Valid => !destroyed && !graph.destroyed;
 
@@ -44,8 +39,6 @@ namespace UnityEngine.Playables
     internal sealed class OutputNode
     {
         internal GraphData graph;
-        internal string name;
-        internal Object target;
         internal PlayableNode source;
     }
 
@@ -53,7 +46,6 @@ namespace UnityEngine.Playables
     {
         internal PlayableNode node;
         internal PlayableHandle(PlayableNode n) => node = n;
-        public static PlayableHandle Null => default;
         public bool IsValid() => node != null && node.Valid;
     }
 
@@ -61,7 +53,6 @@ namespace UnityEngine.Playables
     {
         internal OutputNode node;
         internal PlayableOutputHandle(OutputNode n) => node = n;
-        public static PlayableOutputHandle Null => default;
         public bool IsValid() => node != null && !node.graph.destroyed;
     }
 
@@ -85,18 +76,12 @@ namespace UnityEngine.Playables
 
     public interface IPlayableBehaviour
     {
-        void OnPlayableCreate(Playable playable);
-        void OnPlayableDestroy(Playable playable);
         void PrepareFrame(Playable playable, FrameData info);
-        void ProcessFrame(Playable playable, FrameData info, object playerData);
     }
 
     public abstract class PlayableBehaviour : IPlayableBehaviour
     {
-        public virtual void OnPlayableCreate(Playable playable) { }
-        public virtual void OnPlayableDestroy(Playable playable) { }
         public virtual void PrepareFrame(Playable playable, FrameData info) { }
-        public virtual void ProcessFrame(Playable playable, FrameData info, object playerData) { }
     }
 
     public struct Playable : IPlayable, IEquatable<Playable>
@@ -108,13 +93,9 @@ namespace UnityEngine.Playables
         public static Playable Null => default;
         public PlayableHandle GetHandle() => m_Handle;
 
-        public static Playable Create(PlayableGraph graph, int inputCount = 0) => new Playable(graph.AddNode(inputCount));
-
         public bool Equals(Playable other) => m_Handle.node == other.m_Handle.node;
         public override bool Equals(object o) => o is Playable p && Equals(p);
         public override int GetHashCode() => m_Handle.node?.GetHashCode() ?? 0;
-        public static bool operator ==(Playable a, Playable b) => a.Equals(b);
-        public static bool operator !=(Playable a, Playable b) => !a.Equals(b);
     }
 
     public struct ScriptPlayable<T> : IPlayable where T : class, IPlayableBehaviour, new()
@@ -122,7 +103,6 @@ namespace UnityEngine.Playables
         private readonly PlayableHandle m_Handle;
         internal ScriptPlayable(PlayableHandle handle) => m_Handle = handle;
 
-        public static ScriptPlayable<T> Null => default;
         public PlayableHandle GetHandle() => m_Handle;
 
         public static ScriptPlayable<T> Create(PlayableGraph graph, int inputCount = 0) => Create(graph, new T(), inputCount);
@@ -131,21 +111,16 @@ namespace UnityEngine.Playables
         {
             var node = graph.AddNode(inputCount);
             node.behaviour = template ?? new T();
-            node.behaviour.OnPlayableCreate(new Playable(node));
             return new ScriptPlayable<T>(new PlayableHandle(node));
         }
 
         public T GetBehaviour() => m_Handle.node?.behaviour as T;
-
-        public static implicit operator Playable(ScriptPlayable<T> p) => new Playable(p.m_Handle);
-        public static explicit operator ScriptPlayable<T>(Playable p) => new ScriptPlayable<T>(p.GetHandle());
     }
 
     public struct PlayableOutput : IPlayableOutput
     {
         private readonly PlayableOutputHandle m_Handle;
         internal PlayableOutput(PlayableOutputHandle handle) => m_Handle = handle;
-        public static PlayableOutput Null => default;
         public PlayableOutputHandle GetHandle() => m_Handle;
     }
 
@@ -153,28 +128,20 @@ namespace UnityEngine.Playables
     {
         internal GraphData m_Data;
 
-        public static PlayableGraph Create() => Create(null);
-        public static PlayableGraph Create(string name) => new PlayableGraph { m_Data = new GraphData { name = name } };
+        public static PlayableGraph Create(string name) => new PlayableGraph { m_Data = new GraphData() };
 
         public bool IsValid() => m_Data != null && !m_Data.destroyed;
-        public bool IsPlaying() => IsValid() && m_Data.playing;
-        public string GetEditorName() => m_Data?.name;
-        public void Play() { if (IsValid()) m_Data.playing = true; }
-        public void Stop() { if (IsValid()) m_Data.playing = false; }
-        public void SetTimeUpdateMode(DirectorUpdateMode value) { if (IsValid()) m_Data.updateMode = value; }
-        public DirectorUpdateMode GetTimeUpdateMode() => m_Data?.updateMode ?? DirectorUpdateMode.GameTime;
-        public int GetPlayableCount() => IsValid() ? m_Data.playables.Count : 0;
-        public int GetOutputCount() => IsValid() ? m_Data.outputs.Count : 0;
+
+        // The game evaluates its graphs itself (DirectorUpdateMode.Manual): there is nothing to start or schedule.
+        public void Play() { }
+        public void SetTimeUpdateMode(DirectorUpdateMode value) { }
 
         // Also called from a finalizer: never throws, a second call does nothing.
         public void Destroy()
         {
             if (m_Data == null || m_Data.destroyed) return;
             m_Data.destroyed = true;
-            m_Data.playing = false;
         }
-
-        public void Evaluate() => Evaluate(0f);
 
         public void Evaluate(float deltaTime)
         {
@@ -188,11 +155,8 @@ namespace UnityEngine.Playables
         private void Visit(PlayableNode node, float dt, float weight, HashSet<PlayableNode> visited)
         {
             if (!node.Valid || !visited.Add(node)) return;
-            if (node.state == PlayState.Playing)
-            {
-                node.time += dt * node.speed;
-                if (node.time >= node.duration) node.done = true;
-            }
+            node.time += dt;
+            if (node.time >= node.duration) node.done = true;
             node.behaviour?.PrepareFrame(new Playable(node),
                 new FrameData { frameId = m_Data.frameId, deltaTime = dt, weight = weight, effectiveWeight = weight });
             for (var i = 0; i < node.inputs.Count; i++)
@@ -204,14 +168,13 @@ namespace UnityEngine.Playables
             if (!IsValid()) throw new InvalidOperationException("The PlayableGraph is invalid.");
             var node = new PlayableNode { graph = m_Data };
             node.EnsureInputs(inputCount);
-            m_Data.playables.Add(node);
             return node;
         }
 
-        internal OutputNode AddOutput(string name, Object target)
+        internal OutputNode AddOutput()
         {
             if (!IsValid()) throw new InvalidOperationException("The PlayableGraph is invalid.");
-            var output = new OutputNode { graph = m_Data, name = name, target = target };
+            var output = new OutputNode { graph = m_Data };
             m_Data.outputs.Add(output);
             return output;
         }
@@ -229,48 +192,14 @@ namespace UnityEngine.Playables
         public static bool IsNull<U>(this U playable) where U : struct, IPlayable => playable.GetHandle().node == null;
         public static bool IsValid<U>(this U playable) where U : struct, IPlayable => playable.GetHandle().IsValid();
 
-        public static void Destroy<U>(this U playable) where U : struct, IPlayable
-        {
-            var n = Node(playable);
-            if (n == null) return;
-            n.behaviour?.OnPlayableDestroy(new Playable(n));
-            n.destroyed = true;
-        }
-
         public static double GetTime<U>(this U playable) where U : struct, IPlayable => Node(playable)?.time ?? 0;
         public static void SetTime<U>(this U playable, double value) where U : struct, IPlayable { var n = Node(playable); if (n != null) n.time = value; }
         public static double GetDuration<U>(this U playable) where U : struct, IPlayable => Node(playable)?.duration ?? 0;
         public static void SetDuration<U>(this U playable, double value) where U : struct, IPlayable { var n = Node(playable); if (n != null) n.duration = value; }
         public static bool IsDone<U>(this U playable) where U : struct, IPlayable => Node(playable)?.done ?? false;
         public static void SetDone<U>(this U playable, bool value) where U : struct, IPlayable { var n = Node(playable); if (n != null) n.done = value; }
-        public static double GetSpeed<U>(this U playable) where U : struct, IPlayable => Node(playable)?.speed ?? 0;
-        public static void SetSpeed<U>(this U playable, double value) where U : struct, IPlayable { var n = Node(playable); if (n != null) n.speed = value; }
-        public static PlayState GetPlayState<U>(this U playable) where U : struct, IPlayable => Node(playable)?.state ?? PlayState.Paused;
-        public static void Play<U>(this U playable) where U : struct, IPlayable { var n = Node(playable); if (n != null) n.state = PlayState.Playing; }
-        public static void Pause<U>(this U playable) where U : struct, IPlayable { var n = Node(playable); if (n != null) n.state = PlayState.Paused; }
 
         public static int GetInputCount<U>(this U playable) where U : struct, IPlayable => Node(playable)?.inputs.Count ?? 0;
-        public static void SetInputCount<U>(this U playable, int value) where U : struct, IPlayable
-        {
-            var n = Node(playable);
-            if (n == null) return;
-            n.EnsureInputs(value);
-            n.inputs.RemoveRange(value, n.inputs.Count - value);
-            n.weights.RemoveRange(value, n.weights.Count - value);
-        }
-
-        public static Playable GetInput<U>(this U playable, int inputPort) where U : struct, IPlayable
-        {
-            var n = Node(playable);
-            return n != null && inputPort >= 0 && inputPort < n.inputs.Count && n.inputs[inputPort] != null ? new Playable(n.inputs[inputPort]) : Playable.Null;
-        }
-
-        public static float GetInputWeight<U>(this U playable, int inputIndex) where U : struct, IPlayable
-        {
-            var n = Node(playable);
-            return n != null && inputIndex >= 0 && inputIndex < n.weights.Count ? n.weights[inputIndex] : 0f;
-        }
-
         public static void SetInputWeight<U>(this U playable, int inputIndex, float weight) where U : struct, IPlayable
         {
             var n = Node(playable);
@@ -297,44 +226,25 @@ namespace UnityEngine.Playables
             var n = Node(playable);
             if (n != null && inputPort >= 0 && inputPort < n.inputs.Count) n.inputs[inputPort] = null;
         }
-
-        public static int AddInput<U, V>(this U playable, V sourcePlayable, int sourceOutputIndex, float weight = 0f)
-            where U : struct, IPlayable where V : struct, IPlayable
-        {
-            var index = playable.GetInputCount();
-            playable.ConnectInput(index, sourcePlayable, sourceOutputIndex, weight);
-            return index;
-        }
     }
 
     public static class PlayableOutputExtensions
     {
-        public static bool IsOutputNull<U>(this U output) where U : struct, IPlayableOutput => output.GetHandle().node == null;
-        public static bool IsOutputValid<U>(this U output) where U : struct, IPlayableOutput => output.GetHandle().IsValid();
-
         public static void SetSourcePlayable<U, V>(this U output, V value) where U : struct, IPlayableOutput where V : struct, IPlayable
         {
             if (output.GetHandle().IsValid()) output.GetHandle().node.source = value.GetHandle().node;
         }
-
-        public static Playable GetSourcePlayable<U>(this U output) where U : struct, IPlayableOutput
-        {
-            var node = output.GetHandle().node?.source;
-            return node == null ? Playable.Null : new Playable(node);
-        }
     }
 
-    // Plain state: Play/Stop/Pause set the state, Stop rewinds, Evaluate applies the current time (nothing to pose).
+    // Plain state: Play/Stop set the state, Stop rewinds, Evaluate applies the current time (nothing to pose).
     public class PlayableDirector : Behaviour
     {
         public bool playOnAwake { get; set; } = true;
         public double time { get; set; }
         public double duration { get; private set; }
         public PlayState state { get; private set; }
-        public DirectorUpdateMode timeUpdateMode { get; set; } = DirectorUpdateMode.GameTime;
 
         public void Play() => state = PlayState.Playing;
-        public void Pause() => state = PlayState.Paused;
 
         public void Stop()
         {
@@ -353,14 +263,12 @@ namespace UnityEngine.Animations
         private readonly PlayableHandle m_Handle;
         private AnimationMixerPlayable(PlayableHandle handle) => m_Handle = handle;
 
-        public static AnimationMixerPlayable Null => default;
         public PlayableHandle GetHandle() => m_Handle;
 
         public static AnimationMixerPlayable Create(PlayableGraph graph, int inputCount = 0) =>
             new AnimationMixerPlayable(new PlayableHandle(graph.AddNode(inputCount)));
 
         public static implicit operator Playable(AnimationMixerPlayable p) => new Playable(p.m_Handle);
-        public static explicit operator AnimationMixerPlayable(Playable p) => new AnimationMixerPlayable(p.GetHandle());
     }
 
     public struct AnimationClipPlayable : IPlayable
@@ -370,17 +278,10 @@ namespace UnityEngine.Animations
 
         public PlayableHandle GetHandle() => m_Handle;
 
-        public static AnimationClipPlayable Create(PlayableGraph graph, AnimationClip clip)
-        {
-            var node = graph.AddNode(0);
-            node.clip = clip;
-            return new AnimationClipPlayable(new PlayableHandle(node));
-        }
-
-        public AnimationClip GetAnimationClip() => m_Handle.node?.clip;
+        public static AnimationClipPlayable Create(PlayableGraph graph, AnimationClip clip) =>
+            new AnimationClipPlayable(new PlayableHandle(graph.AddNode(0)));
 
         public static implicit operator Playable(AnimationClipPlayable p) => new Playable(p.m_Handle);
-        public static explicit operator AnimationClipPlayable(Playable p) => new AnimationClipPlayable(p.GetHandle());
     }
 
     public struct AnimationPlayableOutput : IPlayableOutput
@@ -388,13 +289,10 @@ namespace UnityEngine.Animations
         private readonly PlayableOutputHandle m_Handle;
         private AnimationPlayableOutput(PlayableOutputHandle handle) => m_Handle = handle;
 
-        public static AnimationPlayableOutput Null => default;
         public PlayableOutputHandle GetHandle() => m_Handle;
 
         public static AnimationPlayableOutput Create(PlayableGraph graph, string name, Animator target) =>
-            new AnimationPlayableOutput(new PlayableOutputHandle(graph.AddOutput(name, target)));
-
-        public Animator GetTarget() => m_Handle.node?.target as Animator;
+            new AnimationPlayableOutput(new PlayableOutputHandle(graph.AddOutput()));
 
         public static implicit operator PlayableOutput(AnimationPlayableOutput o) => new PlayableOutput(o.GetHandle());
     }

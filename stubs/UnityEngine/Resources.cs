@@ -34,8 +34,6 @@ namespace UnityEngine
 {
     public class AsyncOperation : YieldInstruction
     {
-        public bool isDone => true;
-        public float progress => 1f;
     }
 
     public static class Resources
@@ -50,7 +48,6 @@ namespace UnityEngine
         private static readonly Dictionary<string, Type> TypeCache = new Dictionary<string, Type>();
 
         public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
-        public static Object Load(string path) => Load(path, typeof(Object));
 
         public static Object Load(string path, Type systemTypeInstance)
         {

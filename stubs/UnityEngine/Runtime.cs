@@ -1,6 +1,6 @@
 // Stand-in for Unity's player loop internals: the scene registry, MonoBehaviour messages (Awake, Start, Update,
-// OnDestroy, found by reflection), coroutines, deferred Destroy, Instantiate (deep copy of the serialized state)
-// and the frame-pumped SynchronizationContext. Driven by EngineHost.
+// OnDestroy, found by reflection), coroutines, destroying (on reset), Instantiate (deep copy of the serialized
+// state) and the frame-pumped SynchronizationContext. Driven by EngineHost.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -15,7 +15,6 @@ namespace UnityEngine
         internal static readonly List<GameObject> SceneObjects = new List<GameObject>();
         internal static readonly List<MonoBehaviour> Behaviours = new List<MonoBehaviour>();
         private static readonly List<Coroutine> Coroutines = new List<Coroutine>();
-        private static readonly List<(Object obj, double due)> PendingDestroys = new List<(Object, double)>();
         private static readonly Dictionary<(Type, string), MethodInfo> MessageCache = new Dictionary<(Type, string), MethodInfo>();
         internal static readonly FrameSynchronizationContext SyncContext = new FrameSynchronizationContext();
 
@@ -92,7 +91,6 @@ namespace UnityEngine
             Coroutines.RemoveAll(c => c.m_Done);
 
             SyncContext.Pump();
-            ProcessDestroys();
         }
 
         // ---- coroutines ----
@@ -152,44 +150,7 @@ namespace UnityEngine
             }
         }
 
-        // ---- destroy ----
-
-        internal static void ScheduleDestroy(Object obj, float delay)
-        {
-            if (obj) PendingDestroys.Add((obj, Time.s_Time + delay));
-        }
-
-        private static void ProcessDestroys()
-        {
-            for (var i = 0; i < PendingDestroys.Count; i++)
-            {
-                var (obj, due) = PendingDestroys[i];
-                if (due > Time.s_Time + 1e-6) continue;
-                PendingDestroys.RemoveAt(i--);
-                DestroyNow(obj);
-            }
-        }
-
-        internal static void DestroyNow(Object obj)
-        {
-            if (!obj) return;
-            switch (obj)
-            {
-                case GameObject go:
-                    go.transform.parent?.m_Children.Remove(go.transform);
-                    DestroyTree(go);
-                    break;
-                case Transform t:
-                    Debug.LogError("Destroying the transform component is not permitted; destroy the GameObject instead.");
-                    break;
-                case Component c:
-                    DestroyComponent(c);
-                    break;
-                default:
-                    obj.m_Destroyed = true;
-                    break;
-            }
-        }
+        // ---- destroy (on reset) ----
 
         private static void DestroyTree(GameObject go)
         {
@@ -213,44 +174,29 @@ namespace UnityEngine
 
         internal static void Reset()
         {
-            foreach (var go in SceneObjects.ToArray()) DestroyNow(go);
+            foreach (var go in SceneObjects.ToArray())
+                if (go) DestroyTree(go);
             SceneObjects.Clear();
             Behaviours.Clear();
             Coroutines.Clear();
-            PendingDestroys.Clear();
             SyncContext.Clear();
         }
 
         // ---- instantiate ----
 
-        internal static T Instantiate<T>(T original, Transform parent, bool worldPositionStays, (Vector3, Quaternion)? placement)
-            where T : Object
+        // A copy of a GameObject (or of a component's GameObject) and everything under it, without a parent, at the
+        // original's world position and rotation.
+        internal static T Instantiate<T>(T original) where T : Object
         {
             if (!original) throw new ArgumentException("The Object you want to instantiate is null.");
-            if (original is ScriptableObject || !(original is GameObject || original is Component))
-            {
-                var copy = (Object)Activator.CreateInstance(original.GetType(), true);
-                SerializedState.CopyFields(original, copy, null);
-                copy.name = original.name + "(Clone)";
-                if (copy is ISerializationCallbackReceiver r) r.OnAfterDeserialize();
-                return (T)copy;
-            }
             var srcGo = original as GameObject ?? ((Component)(Object)original).gameObject;
             var map = new Dictionary<Object, Object>();
             var root = CloneTree(srcGo, map);
             foreach (var pair in map)
                 if (pair.Key is Component c && !(c is Transform)) SerializedState.CopyFields(c, pair.Value, map);
             root.name = srcGo.name + "(Clone)";
-            var t = root.transform;
-            var stays = worldPositionStays || parent == null || placement.HasValue;
-            t.localPosition = stays ? srcGo.transform.position : srcGo.transform.localPosition;
-            t.localRotation = stays ? srcGo.transform.rotation : srcGo.transform.localRotation;
-            t.SetParentCore(parent, stays);
-            if (placement.HasValue)
-            {
-                t.position = placement.Value.Item1;
-                t.rotation = placement.Value.Item2;
-            }
+            root.transform.localPosition = srcGo.transform.position;
+            root.transform.localRotation = srcGo.transform.rotation;
             Awaken(root);
             return (T)map[original];
         }
@@ -342,7 +288,7 @@ namespace UnityEngine
         private static object CopyValue(object v, Type type, Dictionary<Object, Object> map)
         {
             if (v == null) return null;
-            if (v is Object o) return map != null && map.TryGetValue(o, out var m) ? m : o;
+            if (v is Object o) return map.TryGetValue(o, out var m) ? m : o;
             if (type.IsPrimitive || type.IsEnum || v is string || IsEngineType(type)) return v;
             var element = ElementType(type);
             if (element != null)

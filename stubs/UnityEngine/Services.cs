@@ -14,10 +14,7 @@ namespace UnityEngine
         public static float timeScale { get; set; } = 1f;
         public static float deltaTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
-        public static float time => (float)s_Time;
-        public static float unscaledTime => (float)s_UnscaledTime;
         public static float timeSinceLevelLoad => (float)s_Time;
-        public static float realtimeSinceStartup => (float)s_UnscaledTime;
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float fixedUnscaledDeltaTime => fixedDeltaTime;
         public static int frameCount { get; private set; }
@@ -45,22 +42,11 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) => Write(LogType.Log, message);
-        public static void Log(object message, Object context) => Write(LogType.Log, message);
         public static void LogWarning(object message) => Write(LogType.Warning, message);
-        public static void LogWarning(object message, Object context) => Write(LogType.Warning, message);
         public static void LogError(object message) => Write(LogType.Error, message);
-        public static void LogError(object message, Object context) => Write(LogType.Error, message);
-        public static void LogFormat(string format, params object[] args) => Write(LogType.Log, string.Format(format, args));
-        public static void LogWarningFormat(string format, params object[] args) => Write(LogType.Warning, string.Format(format, args));
-        public static void LogErrorFormat(string format, params object[] args) => Write(LogType.Error, string.Format(format, args));
 
         public static void LogException(Exception exception) =>
             Emit(LogType.Exception, exception.GetType().Name + ": " + exception.Message, exception.StackTrace ?? "");
-
-        public static void Assert(bool condition, object message = null)
-        {
-            if (!condition) Write(LogType.Assert, message ?? "Assertion failed");
-        }
 
         private static void Write(LogType type, object message) =>
             Emit(type, message?.ToString() ?? "Null", new StackTrace(2, false).ToString());
@@ -84,11 +70,7 @@ namespace UnityEngine
         public static event LogCallback logMessageReceived;
 
         public static int targetFrameRate { get; set; } = -1;
-        public static bool isPlaying => true;
-        public static bool isFocused => true;
-        public static RuntimePlatform platform => RuntimePlatform.WindowsPlayer;
         public static string persistentDataPath { get; internal set; } = "";
-        public static string dataPath => EngineHost.AssetRoot;
         internal static bool s_QuitRequested;
 
         public static void Quit() => s_QuitRequested = true;
@@ -113,47 +95,36 @@ namespace UnityEngine
         }
     }
 
-    public enum RuntimePlatform { WindowsPlayer = 2, LinuxPlayer = 13 }
-
     public static class Input
     {
         private static readonly HashSet<KeyCode> Held = new HashSet<KeyCode>();
-        private static readonly HashSet<KeyCode> PendingDown = new HashSet<KeyCode>(), PendingUp = new HashSet<KeyCode>();
-        private static HashSet<KeyCode> s_Down = new HashSet<KeyCode>(), s_Up = new HashSet<KeyCode>();
+        private static readonly HashSet<KeyCode> PendingDown = new HashSet<KeyCode>();
+        private static HashSet<KeyCode> s_Down = new HashSet<KeyCode>();
 
         public static Vector3 mousePosition { get; internal set; }
-        public static bool anyKey => Held.Count > 0;
-        public static bool anyKeyDown => s_Down.Count > 0;
 
         public static bool GetKey(KeyCode key) => Held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => s_Down.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => s_Up.Contains(key);
         public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
-        public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
-        public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
 
-        // A press or release set between frames shows as Down/Up during the next frame.
+        // A press set between frames shows as Down during the next frame.
         internal static void Set(KeyCode key, bool down)
         {
             if (down && Held.Add(key)) PendingDown.Add(key);
-            else if (!down && Held.Remove(key)) PendingUp.Add(key);
+            else if (!down) Held.Remove(key);
         }
 
         internal static void BeginFrame()
         {
             s_Down = new HashSet<KeyCode>(PendingDown);
-            s_Up = new HashSet<KeyCode>(PendingUp);
             PendingDown.Clear();
-            PendingUp.Clear();
         }
 
         internal static void Reset()
         {
             Held.Clear();
             PendingDown.Clear();
-            PendingUp.Clear();
             s_Down.Clear();
-            s_Up.Clear();
             mousePosition = Vector3.zero;
         }
     }
@@ -189,17 +160,10 @@ namespace UnityEngine
 
     public static class Cursor
     {
-        internal static Texture2D s_Texture;
-        internal static Vector2 s_Hotspot;
-
         public static CursorLockMode lockState { get; set; }
-        public static bool visible { get; set; } = true;
 
-        public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode)
-        {
-            s_Texture = texture;
-            s_Hotspot = hotspot;
-        }
+        // Nothing is drawn: the cursor's look is not kept.
+        public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode) { }
     }
 
     public static class Screen
@@ -213,9 +177,7 @@ namespace UnityEngine
         public static int width { get; private set; } = 1920;
         public static int height { get; private set; } = 1080;
         public static bool fullScreen { get; set; } = true;
-        public static float dpi => 96f;
         public static Resolution[] resolutions => (Resolution[])Resolutions.Clone();
-        public static Resolution currentResolution => new Resolution { width = width, height = height };
 
         public static void SetResolution(int w, int h, bool full)
         {
@@ -235,7 +197,6 @@ namespace UnityEngine
 
         public float fieldOfView { get; set; } = 60f;
         public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
         public bool orthographic { get; set; }
         public float orthographicSize { get; set; } = 5f;
         private float? m_Aspect;
@@ -305,12 +266,6 @@ namespace UnityEngine
         {
             normal = inNormal.normalized;
             distance = -Vector3.Dot(normal, inPoint);
-        }
-
-        public Plane(Vector3 inNormal, float d)
-        {
-            normal = inNormal.normalized;
-            distance = d;
         }
 
         public bool Raycast(Ray ray, out float enter)

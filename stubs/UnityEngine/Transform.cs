@@ -5,8 +5,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum Space { World, Self }
-
     public class Transform : Component, IEnumerable
     {
         internal readonly List<Transform> m_Children = new List<Transform>();
@@ -20,16 +18,7 @@ namespace UnityEngine
 
         public Transform parent { get => m_Parent; set => SetParent(value, true); }
         public Transform root => m_Parent == null ? this : m_Parent.root;
-        public int childCount => m_Children.Count;
-        public Transform GetChild(int index) => m_Children[index];
         public IEnumerator GetEnumerator() => m_Children.ToArray().GetEnumerator();
-
-        public bool IsChildOf(Transform p)
-        {
-            for (var t = this; t != null; t = t.m_Parent)
-                if (t == p) return true;
-            return false;
-        }
 
         public Vector3 position
         {
@@ -50,7 +39,6 @@ namespace UnityEngine
 
         public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
         public Vector3 up => rotation * Vector3.up;
-        public Vector3 right => rotation * Vector3.right;
 
         public Matrix4x4 localToWorldMatrix
         {
@@ -74,7 +62,6 @@ namespace UnityEngine
         }
 
         public Vector3 TransformDirection(Vector3 d) => rotation * d;
-        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
 
         private static Vector3 Unscale(Vector3 v, Vector3 s) =>
             new Vector3(s.x == 0 ? 0 : v.x / s.x, s.y == 0 ? 0 : v.y / s.y, s.z == 0 ? 0 : v.z / s.z);
@@ -114,11 +101,6 @@ namespace UnityEngine
             return t;
         }
 
-        public void Translate(Vector3 translation) => Translate(translation, Space.Self);
-
-        public void Translate(Vector3 translation, Space relativeTo) =>
-            position += relativeTo == Space.World ? translation : TransformDirection(translation);
-
         // A null relativeTo moves in world space.
         public void Translate(Vector3 translation, Transform relativeTo) =>
             position += relativeTo ? relativeTo.TransformDirection(translation) : translation;
@@ -128,8 +110,5 @@ namespace UnityEngine
             var dir = worldPosition - position;
             if (dir.sqrMagnitude > 1e-12f) rotation = Quaternion.LookRotation(dir, worldUp);
         }
-
-        public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
-        public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
     }
 }
