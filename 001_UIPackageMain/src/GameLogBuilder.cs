@@ -19,7 +19,6 @@ public class GameLogBuilder
     public bool enableStackTrace;
 
     private readonly List<string> lines = new List<string>();
-    public IReadOnlyList<string> Lines => lines;
 
     private static bool Enabled => Main.Inst.enableGameLog;
 

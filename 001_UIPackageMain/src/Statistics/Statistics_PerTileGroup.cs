@@ -2,7 +2,5 @@ namespace Statistics
 {
     public struct Statistics_PerTileGroup
     {
-        public int count_placed;
-        public bool hasMet;
     }
 }

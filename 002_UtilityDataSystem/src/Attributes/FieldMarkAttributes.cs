@@ -83,7 +83,7 @@ namespace Utility.DataSystem.Attributes
    [AttributeUsage(AttributeTargets.Field)]
    public class ComplexNumberAttribute : Attribute { }
 
-   /// <summary>Written by the game at runtime, not set by designers.</summary>
+   /// <summary>Written by the game at runtime, not set by designers (a mark for the editor; FieldCenter does not read it).</summary>
    [AttributeUsage(AttributeTargets.Field)]
    public class NotEditableAttribute : Attribute { }
 

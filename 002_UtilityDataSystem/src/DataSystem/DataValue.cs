@@ -151,8 +151,6 @@ namespace Utility.DataSystem
       }
       public override bool Equals(object o) => o is DataValue other && Equals(other);
       public override int GetHashCode() => HashCode.Combine(dataValueType, number, obj);
-      public static bool operator ==(DataValue a, DataValue b) => a.Equals(b);
-      public static bool operator !=(DataValue a, DataValue b) => !a.Equals(b);
 
       public static DataValue operator +(DataValue a, DataValue b) => new DataValue(a.AsNumber() + b.AsNumber());
       public static DataValue operator -(DataValue a, DataValue b) => new DataValue(a.AsNumber() - b.AsNumber());

@@ -133,7 +133,6 @@ namespace Utility.DataSystem
                isComplexNumber = member.IsDefined(typeof(ComplexNumberAttribute)),
                composition = member.GetCustomAttribute<CompositionAttribute>()?.Composition ?? FieldComposition.None,
                isOverrideable = member.IsDefined(typeof(OverrideableAttribute)),
-               isNotEditable = member.IsDefined(typeof(NotEditableAttribute)),
                paramSettings = ParamSettings(member, field.ParamCount),
                debugMode = member.GetCustomAttribute<DebugAttribute>()?.Mode ?? 0,
             });

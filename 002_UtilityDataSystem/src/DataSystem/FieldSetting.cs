@@ -38,7 +38,6 @@ namespace Utility.DataSystem
       public bool isComplexNumber;
       public FieldComposition composition;
       public bool isOverrideable;
-      public bool isNotEditable;
       public List<FieldParamSetting> paramSettings = new();
       public int debugMode;
 
@@ -85,11 +84,8 @@ namespace Utility.DataSystem
       public bool IsContextLocal => SettingObject.isContextLocal;
       public bool AllowCache => SettingObject.allowCache;
       public bool IsComplexNumber => SettingObject.isComplexNumber;
-      public FieldComposition Composition => SettingObject.composition;
       public bool IsOverrideable => SettingObject.isOverrideable;
-      public bool IsNotEditable => SettingObject.isNotEditable;
       public ReadOnlyCollection<FieldParamSetting> ParamSettings { get; private set; }
-      public int ParamCount => ParamSettings.Count;
       public int DebugMode => SettingObject.debugMode;
 
       /// <summary>

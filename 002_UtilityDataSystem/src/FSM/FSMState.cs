@@ -20,7 +20,6 @@ namespace Utility.FSM
    /// </summary>
    public class FSMState
    {
-      private readonly List<FSMState> _children = new List<FSMState>();
       private readonly Dictionary<Enum, Func<object, FSMState>> _handlers = new Dictionary<Enum, Func<object, FSMState>>();
 
       public FSMState(string name, object script = null)
@@ -32,7 +31,6 @@ namespace Utility.FSM
       public string Name { get; }
       public object Script { get; }
       public FSMState Parent { get; private set; }
-      public IReadOnlyList<FSMState> Children => _children;
       /// <summary>Entered right after this state; without one, this state stays the leaf.</summary>
       public FSMState DefaultChild { get; private set; }
 
@@ -40,7 +38,6 @@ namespace Utility.FSM
       public FSMState AddChild(FSMState child, bool isDefault = false)
       {
          child.Parent = this;
-         _children.Add(child);
          if (isDefault) DefaultChild = child;
          return child;
       }

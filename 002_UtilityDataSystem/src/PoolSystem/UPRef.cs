@@ -42,12 +42,8 @@ namespace Utility.PoolSystem
       public override bool Equals(object obj) => obj is UPRef other && Equals(other);
       public override int GetHashCode() => (item is null ? 0 : RuntimeHelpers.GetHashCode(item)) * 31 + generation;
 
-      public static bool operator ==(UPRef a, UPRef b) => a.Equals(b);
-      public static bool operator !=(UPRef a, UPRef b) => !a.Equals(b);
       public static bool operator ==(UPRef a, Null b) => !a.IsValid;
       public static bool operator !=(UPRef a, Null b) => a.IsValid;
-      public static implicit operator bool(UPRef r) => r.IsValid;
-      public static implicit operator UPRef(Null n) => default;
    }
 
    /// <summary>A UPRef with the component T of its object.</summary>

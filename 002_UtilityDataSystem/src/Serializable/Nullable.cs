@@ -15,7 +15,6 @@ namespace Utility.Serializable
       public float Value => value;
 
       public static implicit operator NullableFloat(float? v) => new NullableFloat { hasValue = v.HasValue, value = v ?? 0 };
-      public static explicit operator float?(NullableFloat v) => v.hasValue ? v.value : (float?)null;
    }
 
    [Serializable]
@@ -23,9 +22,6 @@ namespace Utility.Serializable
    {
       public bool hasValue;
       public int value;
-
-      public bool HasValue => hasValue;
-      public int Value => value;
 
       public static implicit operator NullableInt(int? v) => new NullableInt { hasValue = v.HasValue, value = v ?? 0 };
       public static explicit operator int?(NullableInt v) => v.hasValue ? v.value : (int?)null;
