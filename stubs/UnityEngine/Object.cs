@@ -37,6 +37,9 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original) where T : Object => SceneRuntime.Instantiate(original);
 
+        // As in Unity, the object goes at the end of the current frame (OnDestroy runs, then it reads as null).
+        public static void Destroy(Object obj) => SceneRuntime.PendingDestroys.Add(obj);
+
         // Components of active scene objects only (no assets, nothing inactive).
         public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
         public static T[] FindObjectsOfType<T>() where T : Object =>

@@ -25,10 +25,10 @@ namespace UnityEngine.Playables
         internal readonly List<PlayableNode> inputs = new List<PlayableNode>();
         internal readonly List<float> weights = new List<float>();
         internal double time, duration = double.MaxValue;
-        internal bool done, destroyed;
+        internal bool done;
         internal IPlayableBehaviour behaviour;
 
-        internal bool Valid => !destroyed && !graph.destroyed;
+        internal bool Valid => !graph.destroyed;
 
         internal void EnsureInputs(int count)
         {

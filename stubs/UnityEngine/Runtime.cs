@@ -1,5 +1,6 @@
 // Stand-in for Unity's player loop internals: the scene registry, MonoBehaviour messages (Awake, Start, Update,
-// OnDestroy, found by reflection), coroutines, destroying (on reset), Instantiate (deep copy of the serialized
+// OnDestroy, found by reflection), coroutines, Destroy (at the end of the frame, and every object on reset),
+// Instantiate (deep copy of the serialized
 // state) and the frame-pumped SynchronizationContext. Driven by EngineHost.
 using System;
 using System.Collections;
@@ -91,6 +92,9 @@ namespace UnityEngine
             Coroutines.RemoveAll(c => c.m_Done);
 
             SyncContext.Pump();
+
+            foreach (var obj in PendingDestroys.ToArray()) DestroyNow(obj);
+            PendingDestroys.Clear();
         }
 
         // ---- coroutines ----
@@ -150,7 +154,21 @@ namespace UnityEngine
             }
         }
 
-        // ---- destroy (on reset) ----
+        // ---- destroy ----
+
+        internal static readonly List<Object> PendingDestroys = new List<Object>();
+
+        private static void DestroyNow(Object obj)
+        {
+            if (!obj) return;
+            if (obj is GameObject go)
+            {
+                go.transform.SetParent(null);
+                DestroyTree(go);
+            }
+            else if (obj is Component c && !(c is Transform)) DestroyComponent(c);
+            else obj.m_Destroyed = true;
+        }
 
         private static void DestroyTree(GameObject go)
         {
@@ -177,6 +195,7 @@ namespace UnityEngine
             foreach (var go in SceneObjects.ToArray())
                 if (go) DestroyTree(go);
             SceneObjects.Clear();
+            PendingDestroys.Clear();
             Behaviours.Clear();
             Coroutines.Clear();
             SyncContext.Clear();
