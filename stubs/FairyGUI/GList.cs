@@ -111,11 +111,11 @@ namespace FairyGUI
         }
 
         /// <summary>A click on an item: Single (and Multiple without modifier keys) selects it, Multiple_SingleClick toggles it.</summary>
-        internal void SelectByClick(GObject item)
+        internal void SelectByClick(GObject item, bool rightPress)
         {
             if (!(item is GButton button) || selectionMode == ListSelectionMode.None)
                 return;
-            if (selectionMode == ListSelectionMode.Multiple_SingleClick)
+            if (selectionMode == ListSelectionMode.Multiple_SingleClick && !rightPress)
             {
                 button.selected = !button.selected;
             }

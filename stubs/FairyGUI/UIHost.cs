@@ -282,8 +282,8 @@ namespace FairyGUI
         /// <summary>
         /// A press on target (null: the empty stage): popups outside it close, onTouchBegin (Stage
         /// capture first), then onClick/onRightClick bubbling to the Stage. On the way up a button
-        /// reacts (FireClick) before its handlers, a list item is selected by its list before its
-        /// handlers, and the list raises onClickItem/onRightClickItem from its handler on the item.
+        /// reacts (FireClick) before its handlers, a list item is selected by its list (on a left or a
+        /// right press) before its handlers, and the list raises onClickItem/onRightClickItem from its handler on the item.
         /// </summary>
         private static void Touch(GObject target, int button)
         {
@@ -294,10 +294,12 @@ namespace FairyGUI
             EventDispatcher.Propagate(chain, "onTouchBegin", initiator, input);
             EventDispatcher.Propagate(chain, button == 1 ? "onRightClick" : "onClick", initiator, input, node =>
             {
-                if (!(node is GObject obj) || button != 0)
+                if (!(node is GObject obj))
                     return;
                 if (obj.parent is GList owner)
-                    owner.SelectByClick(obj);
+                    owner.SelectByClick(obj, button != 0);
+                else if (button != 0)
+                    return;
                 else if (obj is GButton pressed)
                     pressed.FireClick(true);
                 if (obj is GComboBox combo)

@@ -312,6 +312,12 @@ namespace Game.Tests
             Assert.Empty(Equipped(turret));
             Assert.Contains(Main.Game.Inventory.Equipments, e => e.Setting.SettingName == "1");
             Assert.Equal("5", ShownText("Label_Attack"));
+
+            // A right click on an item in the backpack puts it on at once.
+            index = Main.Game.Inventory.Equipments.ToList().FindIndex(e => e.Setting.SettingName == "1");
+            Ok("rclick " + View + "UIPanel_Backpack/List/" + index);
+            Assert.Equal(new[] { "1" }, Equipped(turret));
+            Assert.Equal("8", ShownText("Label_Attack"));
             Assert.Empty(Errors);
         }
 

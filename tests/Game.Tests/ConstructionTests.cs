@@ -183,6 +183,12 @@ namespace Game.Tests
             Assert.Contains("Label_BuildingHeadBar \"A1\"", Player.Program.Run("show"));
             Ok("key LeftControl");
             Assert.DoesNotContain("Label_BuildingHeadBar \"A1\"", Player.Program.Run("show"));
+
+            // The core's panel has no attack, interval or crit rows.
+            Place("Core", (0, 0));
+            Ok("tile 0 0");
+            Assert.Equal("核心", Panel.m_Label_Name.text);
+            Assert.Equal((null, null, null), (ShownText("Label_Attack"), ShownText("Label_AttackInterval"), ShownText("n13")));
             Assert.Empty(Errors);
         }
 
