@@ -63,7 +63,7 @@ namespace FairyGUI
 
 namespace FairyGUI.Utils
 {
-    /// <summary>Only carried: nothing reads an XML's content.</summary>
+    /// <summary>The text of an XML document (UIPackage.SetStringsSource reads it).</summary>
     public class XML
     {
         public readonly string text;

@@ -53,6 +53,12 @@
 //         children, e.g. "items": ["Item_LevelType a", "Button b"]),
 //         selection=Single|Multiple|Multiple_SingleClick|None (List, default Single)
 //
+// STRINGS. A strings source (UIPackage.SetStringsSource) holds <string name="key">text</string> entries; a
+// component created after it takes each text that has an entry from it, else keeps the package's text:
+//   <component>-<child>   the text key of that child of the component (a text's text, a button's or label's title)
+//   <component>-<list>-<item>   the text key of a pre-placed item of that list child
+//   <component>-<i>       item i of that ComboBox component's items
+//
 // Creation of a component: its class (the extension registered for its URL, else its base), the
 // controllers, the children in order (components recursively, each one complete with its own
 // ConstructFromXML run, then the child's keys applied), then groups, related controllers and
@@ -60,6 +66,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
 
@@ -204,7 +211,7 @@ namespace FairyGUI
                 com._controllers.Add(controller);
             }
             foreach (ChildSpec childSpec in spec.children)
-                com.AddChild(CreateChild(childSpec, item.owner));
+                com.AddChild(CreateChild(childSpec, item.owner, item.name));
             for (int i = 0; i < spec.children.Count; i++)
                 ApplyLinks(com.GetChildAt(i), spec.children[i], com, item.owner);
             foreach (JToken line in json["transitions"] ?? new JArray())
@@ -227,11 +234,11 @@ namespace FairyGUI
                 if (json["popup"] != null)
                     combo._dropdownURL = ResolveURL((string)json["popup"], item.owner);
                 combo.values = json["values"]?.ToObject<string[]>() ?? new string[0];
-                combo.items = json["items"]?.ToObject<string[]>() ?? new string[0];
+                combo.items = json["items"]?.ToObject<string[]>().Select((text, i) => UIPackage.Translate(item.name + "-" + i, text)).ToArray() ?? new string[0];
             }
         }
 
-        private static GObject CreateChild(ChildSpec spec, UIPackage package)
+        private static GObject CreateChild(ChildSpec spec, UIPackage package, string owner)
         {
             PackageItem item = spec.type.StartsWith(UIPackage.URL_PREFIX)
                 ? UIPackage.GetItemByURL(spec.type)
@@ -245,7 +252,7 @@ namespace FairyGUI
                 string v = pair.Value;
                 switch (pair.Key)
                 {
-                    case "text": child.text = v; break;
+                    case "text": child.text = UIPackage.Translate(owner + "-" + spec.name, v); break;
                     case "icon": child.icon = v; break;
                     case "visible": child.visible = bool.Parse(v); break;
                     case "enabled": child.enabled = bool.Parse(v); break;
@@ -299,7 +306,7 @@ namespace FairyGUI
             if (child is GList list)
             {
                 if (spec.items != null)
-                    spec.items.ForEach(s => list.AddChild(CreateChild(s, package)));
+                    spec.items.ForEach(s => list.AddChild(CreateChild(s, package, owner.packageItem.name + "-" + spec.name)));
                 else if (spec.keys.TryGetValue("items", out string count))
                     list.numItems = int.Parse(count);
             }

@@ -3,6 +3,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Xml.Linq;
 using FairyGUI.Utils;
 using UnityEngine;
 
@@ -18,7 +20,7 @@ namespace FairyGUI
         public string name { get; internal set; }
         public string id { get; internal set; }
 
-        internal static XML stringsSource { get; private set; }
+        private static Dictionary<string, string> _strings;
 
         /// <summary>
         /// Loads the description "&lt;path&gt;.json" through the engine's Resources (under its asset root),
@@ -95,11 +97,18 @@ namespace FairyGUI
             }
         }
 
-        /// <summary>Kept for translation; texts are not swapped in the stand-in.</summary>
+        /// <summary>
+        /// The texts of components created from now on: &lt;string name="key"&gt;text&lt;/string&gt; entries
+        /// (keys as stated in PackageDescription.cs).
+        /// </summary>
         public static void SetStringsSource(XML source)
         {
-            stringsSource = source;
+            _strings = XDocument.Parse(source.text).Root.Elements("string").ToDictionary(e => (string)e.Attribute("name"), e => e.Value);
         }
+
+        /// <summary>The strings source's text for that key, else the package's text.</summary>
+        internal static string Translate(string key, string text) =>
+            _strings != null && _strings.TryGetValue(key, out string translated) ? translated : text;
     }
 
     public class PackageItem

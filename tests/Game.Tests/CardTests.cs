@@ -280,9 +280,9 @@ namespace Game.Tests
             Assert.False(panel.m_CraftFormula.m_product.enabled);
 
             Ok("drag " + chooser + "GList_Ingredient/" + b1 + " " + chooser + "CraftFormula/GList_Component/1");
-            Assert.Equal("Total level 3/3", ShownText("TextField_Condition_TotalLevel"));
+            Assert.Equal("总等级 3/3", ShownText("TextField_Condition_TotalLevel"));
             Ok("rclick " + chooser + "CraftFormula/GList_Component/1");
-            Assert.Equal("Total level 2/3", ShownText("TextField_Condition_TotalLevel"));
+            Assert.Equal("总等级 2/3", ShownText("TextField_Condition_TotalLevel"));
             Assert.Equal("refused: 'product' is disabled", Player.Program.Run("click " + chooser + "CraftFormula/product"));
 
             Ok("drag " + chooser + "GList_Ingredient/" + b1 + " " + chooser + "CraftFormula/GList_Component/1");

@@ -54,7 +54,7 @@ namespace Game.Tests
             Assert.True(Construction.InConstruction);
             Ok("key Alpha1");
             Assert.Equal(nameof(State_Build), State);
-            Assert.Equal(("Level 1", "30", "1"), (ShownText("TextField_Level"), ShownText("Label_Currency"), ShownText("Button_SupplyLevel")));
+            Assert.Equal(("第1关", "30", "1"), (ShownText("TextField_Level"), ShownText("Label_Currency"), ShownText("Button_SupplyLevel")));
             Assert.False(View.m_Btn_StartBattle.enabled);
 
             FightLevel();

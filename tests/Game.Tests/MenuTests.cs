@@ -38,7 +38,7 @@ namespace Game.Tests
             StartPlayer();
 
             Assert.Equal(nameof(FSM_Main.State_MainMenu), State);
-            Assert.Equal("Difficulty 1", Difficulty);
+            Assert.Equal("难度 1", Difficulty);
             Assert.Equal("休闲模式", ModeTitle);
             Assert.False(ShortcutManager.Inst.enableShortcut);
             Assert.False(Main.GameCamera.enableBoundaryMovement);
@@ -67,11 +67,11 @@ namespace Game.Tests
 
             Unlock(0, 1);
             Ok("click UIView_MainMenu/Btn_Start/Label_Difficulty/Btn_RightArrow");
-            Assert.Equal("Difficulty 1", Difficulty);
+            Assert.Equal("难度 1", Difficulty);
             Ok("click UIView_MainMenu/Panel_GameMode/Btn_RightArrow");
             Assert.Equal("休闲模式", ModeTitle);
             Assert.Equal((1, 0), (Main.Game.GameModeIndex, Main.Game.Data.DifficultyIndex));
-            Assert.Equal("Difficulty 0", Difficulty);
+            Assert.Equal("难度 0", Difficulty);
             Assert.False(SaveCenter.SaveGameExist());
             Assert.False(Menu.m_Btn_ContinueGame.m_Btn_ConcreteItem.enabled);
             // Past the last mode the ultimate difficulty's unlock is asked: locked.
@@ -91,16 +91,16 @@ namespace Game.Tests
             const string left = "click UIView_MainMenu/Btn_Start/Label_Difficulty/Btn_LeftArrow";
 
             Ok(right);
-            Assert.Equal("Difficulty 0", Difficulty);
+            Assert.Equal("难度 0", Difficulty);
             Ok(left);
-            Assert.Equal("Difficulty 0", Difficulty);
+            Assert.Equal("难度 0", Difficulty);
 
             Unlock(0, 1);
             Unlock(0, 2);
             Ok(right);
-            Assert.Equal("Difficulty 1", Difficulty);
+            Assert.Equal("难度 1", Difficulty);
             Ok(right);
-            Assert.Equal("Difficulty 1", Difficulty);
+            Assert.Equal("难度 1", Difficulty);
             // The arrow click does not reach the Start button under it.
             Assert.Equal(nameof(FSM_Main.State_MainMenu), State);
             // It is recorded when a game starts.
@@ -151,11 +151,13 @@ namespace Game.Tests
             Assert.Equal(0.5f, Main.AudioSource.volume);
             Assert.Equal(0.25f, GRoot.inst.soundVolume);
 
-            // Mid-run: the machine starts again on the main menu, in English.
+            // Mid-run: the machine starts again on the main menu, in English, the package's texts too.
+            Assert.Equal("主菜单", UIHost.Find("UIView_GameSetting/Btn_MainMenu").text);
             Ok("click UIView_GameSetting/ComboBox_Language");
             Ok("click ComboBox_Language_popup/list/1");
             Assert.Equal(nameof(FSM_Main.State_MainMenu), State);
             Assert.Equal("Standard mode", ModeTitle);
+            Assert.Equal("Start", UIHost.Find("UIView_MainMenu/Btn_Start/Btn_ConcreteItem").text);
             Assert.Equal("ui://UIPackage_Main/Logo_English", Menu.icon);
 
             SaveCenter.LoadMetaData();
@@ -249,7 +251,7 @@ namespace Game.Tests
             Assert.Equal(2, Profile.difficulty_lastPlayed);
             // Back on the menu the arrows' range holds again.
             Main.Game.GameGiveUp();
-            Assert.Equal("Difficulty 1", Difficulty);
+            Assert.Equal("难度 1", Difficulty);
         }
 
         [Fact]

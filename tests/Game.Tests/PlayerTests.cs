@@ -18,9 +18,9 @@ namespace Game.Tests
         {
             Assert.Equal(nameof(FSM_Main.State_MainMenu), State);
             string tree = Player.Program.Run("show");
-            Assert.Contains("GButton Btn_ConcreteItem \"Start\"", tree);
-            Assert.Contains("GButton Btn_ConcreteItem \"Continue\" [disabled]", tree);
-            Assert.Contains("GButton Btn_ConcreteItem \"Quit\"", tree);
+            Assert.Contains("GButton Btn_ConcreteItem \"开始游戏\"", tree);
+            Assert.Contains("GButton Btn_ConcreteItem \"继续游戏\" [disabled]", tree);
+            Assert.Contains("GButton Btn_ConcreteItem \"退出\"", tree);
             Assert.Equal("refused: 'Btn_ConcreteItem' is disabled", Player.Program.Run("click UIView_MainMenu/Btn_ContinueGame/Btn_ConcreteItem"));
             Assert.Equal(nameof(FSM_Main.State_MainMenu), State);
         }

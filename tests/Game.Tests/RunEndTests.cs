@@ -115,7 +115,7 @@ namespace Game.Tests
             Assert.Contains("Chip_Gold", Results.m_GList_Item_BattlePreparationUnlock.GetChildren().Select(item => item.data));
             Assert.True(StatisticsManager.Get_PerEquipment_unlock("4"));
             Assert.Equal((4, 4), (Profile.progressPointLast, Profile.progressPointCurrent));
-            Assert.Equal("Difficulty 1 unlocked", ShownText("TextField_UnlockDifficulty"));
+            Assert.Equal("已解锁难度1", ShownText("TextField_UnlockDifficulty"));
             Assert.True(StatisticsManager.Get_PerDifficulty_unlock(0, 1));
 
             Ok("click UIView_Game/UIPanel_GameWin/Btn_EnterNextDifficulty");
