@@ -283,7 +283,8 @@ namespace FairyGUI
         /// A press on target (null: the empty stage): popups outside it close, onTouchBegin (Stage
         /// capture first), then onClick/onRightClick bubbling to the Stage. On the way up a button
         /// reacts (FireClick) before its handlers, a list item is selected by its list (on a left or a
-        /// right press) before its handlers, and the list raises onClickItem/onRightClickItem from its handler on the item.
+        /// right press) before its handlers, and the list raises onClickItem/onRightClickItem from its
+        /// handler on the item.
         /// </summary>
         private static void Touch(GObject target, int button)
         {
@@ -298,11 +299,9 @@ namespace FairyGUI
                     return;
                 if (obj.parent is GList owner)
                     owner.SelectByClick(obj, button != 0);
-                else if (button != 0)
-                    return;
-                else if (obj is GButton pressed)
+                else if (button == 0 && obj is GButton pressed)
                     pressed.FireClick(true);
-                if (obj is GComboBox combo)
+                if (button == 0 && obj is GComboBox combo)
                     combo.ShowDropdown();
             });
         }
