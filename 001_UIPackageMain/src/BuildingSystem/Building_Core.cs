@@ -37,8 +37,7 @@ namespace BuildingSystem {
             Audio_PlayOnHurt();
             // Stop before Play restarts the hurt timeline on repeated hits instead of going on
             // from where it was.
-            _PlayableDirector_Hurt.Stop();
-            _PlayableDirector_Hurt.Play();
+            if (_PlayableDirector_Hurt) { _PlayableDirector_Hurt.Stop(); _PlayableDirector_Hurt.Play(); }
         }
 
         public void OnDie() {
