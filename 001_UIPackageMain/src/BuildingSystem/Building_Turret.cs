@@ -718,21 +718,23 @@ namespace BuildingSystem {
 			var numToFind = maxTargetCount - targets.Count;
 			if ( numToFind > 0 ) {
 				// If every remaining candidate fits, no sorting is needed; already locked monsters
-				// are appended again and may appear twice.
+				// are skipped so none appears twice.
 				if ( numToFind >= targetsInRange.Count ) {
 					//other that what the list is locked, add all rest of targets.
 
 					foreach ( var monster in targetsInRange ) {
-						targets.Add( monster.UPRef );
+						if ( !targets.Exists( t => t.Component == monster ) ) targets.Add( monster.UPRef );
 					}
 				}
 				else {
 					using ( var sortedTargets = Utility.BufferList<Monster>.Spawn( targetsInRange ) ) {
+						var targetingValues = new Dictionary<Monster, (decimal primary, decimal secondary)>();
+						foreach ( var m in sortedTargets ) targetingValues[m] = GetTargetingValue( m, targetingType, secTargetingType );
 						// Ascending order: the smallest value is chosen first, so "highest" and
 						// "furthest" rules use negated values.
 						sortedTargets.Sort( ( a, b ) => {
-							var targetingA = GetTargetingValue( a, targetingType, secTargetingType );
-							var targetingB = GetTargetingValue( b, targetingType, secTargetingType );
+							var targetingA = targetingValues[a];
+							var targetingB = targetingValues[b];
 
 							var c0 = targetingA.primary.CompareTo( targetingB.primary );
 							// The secondary rule breaks ties only when the primary values are
