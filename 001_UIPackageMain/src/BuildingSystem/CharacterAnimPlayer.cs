@@ -104,6 +104,7 @@ namespace BuildingSystem
 		public void Dispose()
 		{
 			graph.Destroy();
+			System.GC.SuppressFinalize(this);
 		}
 
 
