@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Linq;
 using UnityEngine;
 using Utility;
@@ -74,16 +75,16 @@ namespace DataSystem
 
         void ISerializationCallbackReceiver.OnBeforeSerialize()
         {
-            // Formatted with the current culture, and read back with the same culture in
+            // Formatted with the invariant culture, and read back with the same culture in
             // OnAfterDeserialize.
-            this.str_hp_max = this.hp_max.ToString();
+            this.str_hp_max = this.hp_max.ToString(CultureInfo.InvariantCulture);
         }
 
         void ISerializationCallbackReceiver.OnAfterDeserialize()
         {
-            // An empty or unparsable string sets hp_max to 0, not to 100, so an asset saved before
-            // this field existed loads with zero max HP.
-            this.hp_max = decimal.TryParse(this.str_hp_max, out decimal num) ? num : 0;
+            // An empty or unparsable string keeps the current hp_max, so an asset saved before
+            // this field existed loads with the default max HP.
+            this.hp_max = decimal.TryParse(this.str_hp_max, NumberStyles.Number, CultureInfo.InvariantCulture, out decimal num) ? num : this.hp_max;
         }
     }
 
