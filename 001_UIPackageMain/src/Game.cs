@@ -1250,6 +1250,7 @@ public class Game : IDataFieldContextOwner
         {
             Data.Currency -= DrawCardCostUsingCurrency();
             Data.DrawCardCountUsingCurrency++;
+            return true;
         }
         return false;
     }
