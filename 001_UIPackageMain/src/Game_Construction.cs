@@ -474,6 +474,7 @@ public class Game_Construction
     public readonly HashSet<Building> craftBuffer_OnTerrain = new();
     private readonly HashSet<BuildingSetting> craftBuffer_InInventory = new();
     private readonly HashSet<(Item, int)> craftBuffer_UniversalItem = new();
+    private readonly Dictionary<BuildingSetting, int> craftCount_InInventory = new();
     public bool GetCraftComponents(BuildingCraftSetting craftSetting,
                                   HashSet<Building> buffer_OnTerrain,
                                   HashSet<BuildingSetting> buffer_InInventory,
@@ -486,6 +487,7 @@ public class Game_Construction
         // The flag is reset on every query; ExecuteCraft relies on the buffers and flag left by
         // the most recent call.
         canUseUniversalItemToCraft = false;
+        craftCount_InInventory.Clear();
         if (craftSetting == null)
         {
             return false;
@@ -524,11 +526,13 @@ public class Game_Construction
                 }
                 if (!alreadyHas)
                 {
+                    craftCount_InInventory.TryGetValue(component.FixedIngredient, out var reserved);
                     if (Inventory.GetItem(component.FixedIngredient) is Item item &&
                         item.Category == Item.Categorys.Building &&
-                        item.Count >= 1)
+                        item.Count >= reserved + 1)
                     {
                         buffer_InInventory.Add(component.FixedIngredient);
+                        craftCount_InInventory[component.FixedIngredient] = reserved + 1;
                     }
                 }
             }
@@ -538,7 +542,7 @@ public class Game_Construction
         {
             // Terrain and inventory matches cover the recipe, so no universal items are reserved
             // and canUseUniversalItemToCraft stays false.
-            var result = buffer_OnTerrain.Count + buffer_InInventory.Count;
+            var result = buffer_OnTerrain.Count + craftCount_InInventory.Values.Sum();
             if (result >= craftSetting.Components.Count)
             {
                 return true;
@@ -610,7 +614,7 @@ public class Game_Construction
         }
         foreach (var ingredient in craftBuffer_InInventory)
         {
-            Inventory.Remove(ingredient, 1);
+            Inventory.Remove(ingredient, craftCount_InInventory.TryGetValue(ingredient, out var n) ? n : 1);
         }
         foreach (var (item, num) in craftBuffer_UniversalItem)
         {
