@@ -48,6 +48,7 @@ public class Inventory
         Items = items.ToReadOnly();
         Equipments = equipments.ToReadOnly();
         SystemPlugins = systemPlugins.ToReadOnly();
+        BattlePreparationEntrys = battlePreparationEntry_List.ToReadOnly();
     }
 
     void Update_UIPanel_HandfulItems()
@@ -265,5 +266,6 @@ public class Inventory
         }
 
         SystemPlugins = systemPlugins.ToReadOnly();
+        BattlePreparationEntrys = battlePreparationEntry_List.ToReadOnly();
     }
 }
