@@ -642,6 +642,7 @@ public class Monster : MonoBehaviour, IPoolCallbackFull, IDataFieldContextOwner 
             monster.Terrain = battle.Terrain;
             monster.FromLastSpawner = spawnParam.fromLastSpawner;
             monster.MinionList.Clear();
+            monster.MasterPositionOffset = null;
 
             var master = spawnParam.masterRef.Component;
             if (master) {
@@ -782,13 +783,13 @@ public class Monster : MonoBehaviour, IPoolCallbackFull, IDataFieldContextOwner 
                 Main.Game.Terrain.IsPlatform(_coord) && !Path.Contains(_coord);
 
             if (IsPlatformButNotInPath(coord + Vector2Int.up))
-                return false;
+                return true;
             if (IsPlatformButNotInPath(coord + Vector2Int.down))
-                return false;
+                return true;
             if (IsPlatformButNotInPath(coord + Vector2Int.left))
-                return false;
+                return true;
             if (IsPlatformButNotInPath(coord + Vector2Int.right))
-                return false;
+                return true;
             return false;
         }
 
