@@ -34,12 +34,15 @@ public class ShortcutManager : SingletonBehaviour<ShortcutManager>
                     KeyConfig keyConfig = kv.Value;
                     // A binding with no main key fires on the frame a modifier goes down, provided
                     // the modifier set matches exactly.
-                    bool key = keyConfig._KeyCode == KeyCode.None || Input.GetKeyDown(keyConfig._KeyCode);
+                    bool modDown = Input.GetKeyDown(KeyCode.LeftControl) || Input.GetKeyDown(KeyCode.RightControl)
+                        || Input.GetKeyDown(KeyCode.LeftShift) || Input.GetKeyDown(KeyCode.RightShift)
+                        || Input.GetKeyDown(KeyCode.LeftAlt) || Input.GetKeyDown(KeyCode.RightAlt);
+                    bool key = keyConfig._KeyCode == KeyCode.None ? modDown : Input.GetKeyDown(keyConfig._KeyCode);
                     // Modifiers are compared by exact equality, so a Ctrl binding does not fire
                     // while Shift is also pressed.
-                    bool ctrl = Input.GetKeyDown(KeyCode.LeftControl) || Input.GetKeyDown(KeyCode.RightControl);
-                    bool shift = Input.GetKeyDown(KeyCode.LeftShift) || Input.GetKeyDown(KeyCode.RightShift);
-                    bool alt = Input.GetKeyDown(KeyCode.LeftAlt) || Input.GetKeyDown(KeyCode.RightAlt);
+                    bool ctrl = Input.GetKey(KeyCode.LeftControl) || Input.GetKey(KeyCode.RightControl);
+                    bool shift = Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift);
+                    bool alt = Input.GetKey(KeyCode.LeftAlt) || Input.GetKey(KeyCode.RightAlt);
                     if (key && keyConfig._Ctrl == ctrl && keyConfig._Shift == shift && keyConfig._Alt == alt)
                         DataFieldContextEX.PerformAction(Main.Game.Context, action, null);
                     break;

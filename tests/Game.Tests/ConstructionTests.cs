@@ -225,6 +225,12 @@ namespace Game.Tests
             Ok("click UIView_Game_Construction/UIPanel_Building/GList_Functions/Btn_SwitchBuilding");
             Assert.Equal(("C1", 0, "C1"), (BuildingAt(2, 1).Setting.SettingName, Run.Currency, Panel.m_Label_Id.text));
             Assert.Equal(nameof(State_SelectBuilding), State);
+            // Rebound to Ctrl+R, R turns it while Ctrl is held.
+            SaveCenter.MetaData.action_KeyConfig_Dict["UI_Rotate"] = new KeyConfig { _KeyCode = KeyCode.R, _Ctrl = true };
+            Ok("hold LeftControl");
+            Ok("key R");
+            Ok("release LeftControl");
+            Assert.Equal(Rotation4.Right, BuildingAt(2, 1).Orientation);
             Assert.Empty(Errors);
         }
 
