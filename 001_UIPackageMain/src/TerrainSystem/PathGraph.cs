@@ -228,11 +228,11 @@ namespace TerrainSystem
                     }
                     foreach (var item in node.exits)
                     {
-                        // A node's cost is fixed when it is first reached and is never lowered
-                        // afterwards.
-                        if (!visited.ContainsKey(item.node))
+                        // A node's cost is set when it is first reached and lowered whenever a
+                        // cheaper route to it is found.
+                        var cost = visited[node].Item1 + item.pathCost;
+                        if (!visited.ContainsKey(item.node) || cost < visited[item.node].Item1)
                         {
-                            var cost = visited[node].Item1 + item.pathCost;
                             visited[item.node] = (cost, node, item.pathCost);
                             sortedLinkedList.Add(cost, item.node);
                         }
