@@ -909,6 +909,7 @@ namespace TerrainSystem
                         }
                     }
                 }
+                return fullyVisible;
             }
             return false;
         }
