@@ -357,6 +357,7 @@ namespace TerrainSystem
                 {
                     foreach (var tile in tileGroup.Tiles)
                     {
+                        if (!tile) continue; // 如果是 void tile 直接跳过
                         var xy = tile.Component.Coord;
                         FillBuffer_Region(buffer, xy, margin);
 
