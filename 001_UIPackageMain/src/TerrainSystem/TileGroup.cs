@@ -231,13 +231,12 @@ namespace TerrainSystem
         }
         public void AddTile(Vector2Int localCoord, UPRef<Tile> tileRef)
         {
-            // Rejects an invalid ref or any existing key, even a dead entry. TryAddTile can pass a
-            // dead key, and then nothing is added even though it returns true.
-            if (tileRef && !tiles.ContainsKey(localCoord))
+            // Rejects an invalid ref or a slot that holds a live tile. A dead entry is replaced.
+            if (tileRef && CanAddTile(localCoord))
             {
                 var tile = tileRef.Component;
                 Tile.SetTileGroup(tileRef, UPRef, localCoord);
-                tiles.Add(localCoord, tileRef);
+                tiles[localCoord] = tileRef;
             }
         }
         /// <summary>
