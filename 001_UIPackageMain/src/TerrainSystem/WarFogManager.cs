@@ -31,8 +31,10 @@ namespace TerrainSystem
                 // Children missing a mesh or material are skipped.
                 foreach (var child in go.GetComponentsInChildren<Transform>())
                 {
-                    var mesh = child.GetComponent<MeshFilter>()?.sharedMesh;
-                    var material = child.GetComponent<Renderer>()?.sharedMaterial;
+                    var meshFilter = child.GetComponent<MeshFilter>();
+                    var mesh = meshFilter ? meshFilter.sharedMesh : null;
+                    var meshRenderer = child.GetComponent<Renderer>();
+                    var material = meshRenderer ? meshRenderer.sharedMaterial : null;
 
                     if (mesh && material)
                     {
