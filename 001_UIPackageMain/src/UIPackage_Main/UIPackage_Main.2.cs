@@ -234,11 +234,12 @@ namespace UIPackage_Main
 
         static bool IsEligibleCraftSetting(DataSystem.BuildingCraftSetting craftSetting)
         {
-            // Only the total count of retrievable buildings is checked first, as a cheap early
-            // exit; if a recipe needs more components than that total, no matching can succeed.
+            // Only the total count of retrievable buildings plus universal items is checked first,
+            // as a cheap early exit; if a recipe needs more components than that total, no
+            // matching can succeed.
             var retrieveInfo = CMD_RetrieveBuilding.Execute(null, CMD_RetrieveBuilding.Predicate_AlwaysTrue);
             if (craftSetting.Components.Count
-                > retrieveInfo.Sum(d => d.count))
+                > retrieveInfo.Sum(d => d.count) + Main.Game.Inventory.UniversalItems.Sum(item => item.Count))
                 return false;
 
             using var maySucceedList = BufferList<CMD_RetrieveBuilding.BuildingData>.Spawn();
