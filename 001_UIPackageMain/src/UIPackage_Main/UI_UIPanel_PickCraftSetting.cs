@@ -109,8 +109,8 @@ namespace UIPackage_Main
         private static void TryInitData(bool forceInit = false)
         {
             var craftSettings = Main.Game.Data.RecipeAndChipSettingList;
-            // Only the picked count is compared with the total, so the repair branches run on that
-            // count alone.
+            // Only the picked count is compared with the total to decide whether missing settings
+            // are added.
             int takenCount = BattlePreparationEntry_Picked?.Count ?? 0;
             int totalCount = craftSettings.Count;
             if (forceInit)
@@ -130,7 +130,7 @@ namespace UIPackage_Main
                         (BattlePreparationEntry_UnPicked?.All(e => e.Setting != s) ?? true))
                     .Select(s => new BattlePreparationEntry(s)));
             }
-            else if (takenCount > totalCount)
+            if (!forceInit)
             {
                 // Drops saved entries whose setting is no longer in the list, as can happen when
                 // the list shrinks.
