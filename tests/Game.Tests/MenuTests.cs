@@ -128,13 +128,13 @@ namespace Game.Tests
             Ok("click UIView_GameSetting/ComboBox_Resolution");
             Ok("click ComboBox_Resolution_popup/list/1");
             Ok("click UIPanel_ConfirmPopup2Option/Button_Yes");
-            // Windowed locks the cursor.
+            // Windowed confines the cursor to the window.
             Ok("click UIView_GameSetting/ComboBox_DisplayMode");
             Ok("click ComboBox_DisplayMode_popup/list/0");
             Ok("click UIPanel_ConfirmPopup2Option/Button_Yes");
             Ok("frames 900");
             Assert.Equal((1366, 768, false), (Screen.width, Screen.height, Screen.fullScreen));
-            Assert.Equal(CursorLockMode.Locked, Cursor.lockState);
+            Assert.Equal(CursorLockMode.Confined, Cursor.lockState);
             SaveCenter.LoadMetaData();
             Assert.Equal(("1366x768", false), (SaveCenter.MetaData.resolution, SaveCenter.MetaData.fullScreen));
         }

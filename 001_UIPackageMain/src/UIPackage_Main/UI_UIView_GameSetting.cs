@@ -136,14 +136,14 @@ namespace UIPackage_Main
         }
 
         /// <summary>
-        /// The getter has a side effect: every read resets the cursor lock, locked in windowed mode
+        /// The getter has a side effect: every read resets the cursor lock, confined in windowed mode
         /// and free in full screen.
         /// </summary>
         private bool CurrentIsFullScreen
         {
             get
             {
-                Cursor.lockState = SaveCenter.MetaData.fullScreen ? CursorLockMode.None : CursorLockMode.Locked;
+                Cursor.lockState = SaveCenter.MetaData.fullScreen ? CursorLockMode.None : CursorLockMode.Confined;
                 return SaveCenter.MetaData.fullScreen;
             }
             set
@@ -156,7 +156,7 @@ namespace UIPackage_Main
 
                 // Runs even when the value is unchanged, so the cursor lock always follows the
                 // stored mode.
-                Cursor.lockState = SaveCenter.MetaData.fullScreen ? CursorLockMode.None : CursorLockMode.Locked;
+                Cursor.lockState = SaveCenter.MetaData.fullScreen ? CursorLockMode.None : CursorLockMode.Confined;
             }
         }
 
