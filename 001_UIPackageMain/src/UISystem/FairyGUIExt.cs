@@ -91,9 +91,9 @@ namespace UISystem
                     int n = Convert.ToInt32(currentNumber.Substring(i1, 1));
                     if (n == 0)
                     {
-                        // An all-zero input returns a single 零. Convert.ToInt32 on the whole
-                        // string overflows once the value goes past Int32.MaxValue.
-                        if (Convert.ToInt32(x) == 0) { outString = cdata[0]; return outString; }
+                        // An all-zero input returns a single 零. The characters are checked
+                        // directly, so values past Int32.MaxValue are handled as well.
+                        if (x.Trim('0').Length == 0) { outString = cdata[0]; return outString; }
                         // A zero is written only when a nonzero digit follows, and never twice in
                         // a row, so 1005 becomes 一千零五.
                         if (i1 < x1 - 1 && Convert.ToInt32(currentNumber.Substring(i1 + 1, 1)) > 0 && !outString.EndsWith(cdata[n])) outString += cdata[n];
