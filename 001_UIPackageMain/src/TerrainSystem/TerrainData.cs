@@ -291,6 +291,7 @@ namespace TerrainSystem
                 {
                     foreach (var tileRef in tileGroup.Tiles)
                     {
+                        if (!tileRef) continue;
                         // Passes false for visibleOnly, so fog does not reject tiles here. Tiles
                         // whose layer slot is taken are buffered, then removed from the group and
                         // despawned, which keeps Tiles unchanged while it is being enumerated.
