@@ -157,28 +157,28 @@ public class Game : IDataFieldContextOwner
                 case "Game_IsAllSystemPluginUnlock": return StatisticsManager.IsAllSystemPluginUnlock();
                 case "Game_TheDifficultyHasUnlocked":
                     {
-                        var dh = Main.Game.GameModeIndex;
+                        var gameModeIndex = Main.Game.GameModeIndex;
                         var a1 = parameters[0];
-                        return StatisticsManager.TheDifficultyHasUnlocked(dh, a1.AsInt());
+                        return StatisticsManager.TheDifficultyHasUnlocked(gameModeIndex, a1.AsInt());
                     }
                 case "Game_TheDifficultyHasCompleted":
                     {
-                        var dh = Main.Game.GameModeIndex;
+                        var gameModeIndex = Main.Game.GameModeIndex;
                         var a1 = parameters[0];
                         UISystem.UIManager.Inst.Log($"{parameters[0]} \t {a1.dataValueType}");
-                        return StatisticsManager.TheDifficultyHasCompleted(dh, a1.AsInt());
+                        return StatisticsManager.TheDifficultyHasCompleted(gameModeIndex, a1.AsInt());
                     }
                 case "Game_TheDifficultyHasPassedLevel30":
                     {
-                        var dh = Main.Game.GameModeIndex;
+                        var gameModeIndex = Main.Game.GameModeIndex;
                         var a1 = parameters[0];
-                        return StatisticsManager.TheDifficultyHasPassedLevel30(dh, a1.AsInt());
+                        return StatisticsManager.TheDifficultyHasPassedLevel30(gameModeIndex, a1.AsInt());
                     }
                 case "Game_TheDifficultyHasPassedUnlockLevel":
                     {
-                        var dh = Main.Game.GameModeIndex;
+                        var gameModeIndex = Main.Game.GameModeIndex;
                         var a1 = parameters[0];
-                        return StatisticsManager.TheDifficultyHasPassedUnlockLevel(dh, a1.AsInt());
+                        return StatisticsManager.TheDifficultyHasPassedUnlockLevel(gameModeIndex, a1.AsInt());
                     }
                 case "Game_TheLevelPassedCount":
                     var a01 = parameters[0];
@@ -339,13 +339,13 @@ public class Game : IDataFieldContextOwner
                             var array = equipText.Split('_');
                             if (array.Length == 0) continue;
                             var num = 1;
-                            var text2 = array.TryGet(0);
-                            var a1 = array.TryGet(1);
+                            var settingName = array.TryGet(0);
+                            var countText = array.TryGet(1);
                             if (array.Length == 2)
                             {
-                                num = Convert.ToInt32(a1);
+                                num = Convert.ToInt32(countText);
                             }
-                            var setting = SettingCenter.GetSetting<DataSystem.EquipmentSetting>(text2);
+                            var setting = SettingCenter.GetSetting<DataSystem.EquipmentSetting>(settingName);
                             if (setting == null) continue;
                             for (var k = 0; k < num; k++)
                             {
@@ -395,17 +395,17 @@ public class Game : IDataFieldContextOwner
                         var pluginArr = a0.AsString(null).Split('|');
                         for (var j = 0; j < pluginArr.Length; j++)
                         {
-                            var equipText = pluginArr[j];
-                            var array = equipText.Split('_');
+                            var pluginText = pluginArr[j];
+                            var array = pluginText.Split('_');
                             if (array.Length == 0) continue;
                             var num = 1;
-                            var text2 = array.TryGet(0);
-                            var a1 = array.TryGet(1);
+                            var settingName = array.TryGet(0);
+                            var countText = array.TryGet(1);
                             if (array.Length == 2)
                             {
-                                num = Convert.ToInt32(a1);
+                                num = Convert.ToInt32(countText);
                             }
-                            var setting = SettingCenter.GetSetting<DataSystem.SystemPluginSetting>(text2);
+                            var setting = SettingCenter.GetSetting<DataSystem.SystemPluginSetting>(settingName);
                             if (setting == null) continue;
                             for (var k = 0; k < num; k++)
                             {
@@ -642,13 +642,13 @@ public class Game : IDataFieldContextOwner
                             var array = buildingText.Split('_');
                             if (array.Length == 0) continue;
                             var num = 1;
-                            var text2 = array.TryGet(0);
-                            var a1 = array.TryGet(1);
+                            var settingName = array.TryGet(0);
+                            var countText = array.TryGet(1);
                             if (array.Length == 2)
                             {
-                                num = Convert.ToInt32(a1);
+                                num = Convert.ToInt32(countText);
                             }
-                            var setting = SettingCenter.GetSetting<DataSystem.BuildingSetting>(text2);
+                            var setting = SettingCenter.GetSetting<DataSystem.BuildingSetting>(settingName);
                             if (setting == null) continue;
                             for (var k = 0; k < num; k++)
                             {

@@ -1376,8 +1376,8 @@ public static class StatisticsManager
     /// </summary>
     public static void ContinueSaveData(int progressPoint)
     {
-        var hasSaveData = SaveCenter.Data?.PlayerData?.HasSaveDataBeenContinued ?? true;
-        if (hasSaveData) return;
+        var alreadyContinued = SaveCenter.Data?.PlayerData?.HasSaveDataBeenContinued ?? true;
+        if (alreadyContinued) return;
 
         // The given points replace the current total rather than adding to it, clamped to [0,
         // ProgressPointMax].

@@ -23,7 +23,7 @@ namespace Utility.DataSystem
          // Variables get single-letter argument names in order 'a', 'b', 'c', 'd', 'f' and onward,
          // and the letter advances even for a variable that is not added. So the third variable is
          // always 'c', whether or not the first two exist as fields.
-         var param = 'a';
+         var letter = 'a';
          for(int i = 0; i < SettingObject.variables.Count; i++)
          {
             var variableName = SettingObject.variables[i];
@@ -33,7 +33,7 @@ namespace Utility.DataSystem
             // letter sees an undefined argument.
             if(FieldCenter.ContainsField(variableName))
             {
-               var argument = new Argument(param.ToString(), 0);
+               var argument = new Argument(letter.ToString(), 0);
                var info = new Info();
                info.key = variableName;
                if(parameters != null && parameters.Length > 0)
@@ -53,13 +53,13 @@ namespace Utility.DataSystem
                }
                argumentDict.Add(argument, info);
             }
-            param++;
+            letter++;
             // 'e' is skipped because mXparser reads it as Euler's number, so an argument with that
             // name would clash with the constant.
-            if(param == 'e') { param++; }
+            if(letter == 'e') { letter++; }
          }
          // Conditions are built after all variables, so they can name every bound argument.
-         var pb = argumentDict.Keys.ToArray();
+         var arguments = argumentDict.Keys.ToArray();
          conditions.Clear();
          foreach(var condition in SettingObject.conditions)
          {
@@ -67,7 +67,7 @@ namespace Utility.DataSystem
             // expression.
             if(string.IsNullOrEmpty(condition)) { continue; }
             conditions.Add(new Expression(condition,
-               pb));
+               arguments));
          }
 
          actions.Clear();

@@ -106,8 +106,8 @@ namespace BuildingSystem {
 			if ( terrain == null ) return 0;
 
 			// Counts ground tiles around the turret within the circle, excluding its own tile.
-			var checkingMin = RangeTableData.GetRangeSet( TurretSettings.RangeTypes.Circle, radius );
-			foreach ( var offset in checkingMin ) {
+			var neighbourRange = RangeTableData.GetRangeSet( TurretSettings.RangeTypes.Circle, radius );
+			foreach ( var offset in neighbourRange ) {
 				if ( offset == Vector2Int.zero ) continue;
 				var checkingCoord = offset + Coord;
 				count += terrain.IsGround( checkingCoord ) ? 1 : 0;
@@ -120,8 +120,8 @@ namespace BuildingSystem {
 			var terrain = Terrain;
 			if ( terrain == null ) return 0;
 
-			var checkingMin = RangeTableData.GetRangeSet( TurretSettings.RangeTypes.Circle, radius );
-			foreach ( var offset in checkingMin ) {
+			var neighbourRange = RangeTableData.GetRangeSet( TurretSettings.RangeTypes.Circle, radius );
+			foreach ( var offset in neighbourRange ) {
 				if ( offset == Vector2Int.zero ) continue;
 				var checkingCoord = offset + Coord;
 				var building = terrain.Data.GetBuilding( checkingCoord ).Component;
@@ -371,10 +371,10 @@ namespace BuildingSystem {
 			// Example: 40 base damage with a 1.5 crit multiplier deals 60 on a crit and 40
 			// otherwise.
 			damage.damage = baseDamage * ( damage.isCrit ? critDamageMulti : 1 );
-			var cannotAcid = Fields.F_Turret.Turret_AcidCanCrit.GetValue( Context ).AsBool();
+			var acidCanCrit = Fields.F_Turret.Turret_AcidCanCrit.GetValue( Context ).AsBool();
 			// Acid damage takes the crit multiplier only when the acid-crit field is true and the
 			// hit is a crit.
-			damage.acidDamage = baseAcidDamage * ( cannotAcid && damage.isCrit ? critDamageMulti : 1 );
+			damage.acidDamage = baseAcidDamage * ( acidCanCrit && damage.isCrit ? critDamageMulti : 1 );
 			damage.hitVFXScaleMultiplier = Fields.F_Turret.Turret_HitVFXScaleMultiplier.GetValue( Context ).AsNumber();
 
 			Context.target = null;
@@ -539,8 +539,8 @@ namespace BuildingSystem {
 					// Runs once; "break" skips splash when it is disabled or the radius is not
 					// positive.
 					do {
-						var splashCannotCommonAttack = Fields.F_Turret.Turret_CannotSplash.GetValue( Context ).AsBool();
-						if ( splashCannotCommonAttack ) break;
+						var cannotSplash = Fields.F_Turret.Turret_CannotSplash.GetValue( Context ).AsBool();
+						if ( cannotSplash ) break;
 
 						var splashRadius = Fields.F_Turret.Turret_SplashRadius.GetValue( Context ).AsInt();
 						if ( splashRadius <= 0 ) break;

@@ -176,13 +176,13 @@ namespace EquipmentSystem
                                 // the removal above.
                                 if (bufferList_turrents.Count > 0)
                                 {
-                                    var slot = SystemRandom.Inst.GetElement(bufferList_turrents);
+                                    var targetTurret = SystemRandom.Inst.GetElement(bufferList_turrents);
                                     if (equipment != null)
                                     {
                                         // Leaves the inventory before it is added to the turret,
                                         // with events suppressed by the false flag.
                                         game.Inventory.Remove(equipment);
-                                        slot.AddEquipment(equipment, false);
+                                        targetTurret.AddEquipment(equipment, false);
                                     }
                                     else
                                         UnityEngine.Debug.LogWarning($"equipment: {equipment}");

@@ -353,15 +353,15 @@ namespace TerrainSystem
                         list.Add(GetPath(from, target_2, target_0, target_1));
                         list.Add(GetPath(from, target_2, target_1, target_0));
 
-                        int? longestIndex = null;
+                        int? shortestIndex = null;
                         for (int i = 0; i < list.Count; i++)
                         {
                             var item = list[i];
                             if (item == null) continue;
-                            if (!longestIndex.HasValue ||
-                                list[longestIndex.Value].TotalLength > item.TotalLength)
+                            if (!shortestIndex.HasValue ||
+                                list[shortestIndex.Value].TotalLength > item.TotalLength)
                             {
-                                longestIndex = i;
+                                shortestIndex = i;
                             }
                         }
 
@@ -369,10 +369,10 @@ namespace TerrainSystem
                         // alive.
                         for (int i = 0; i < list.Count; i++)
                         {
-                            if (i != longestIndex) list[i]?.Dispose();
+                            if (i != shortestIndex) list[i]?.Dispose();
                         }
 
-                        path = longestIndex.HasValue ? list[longestIndex.Value] : null;
+                        path = shortestIndex.HasValue ? list[shortestIndex.Value] : null;
                     }
                 }
                 else path = null;

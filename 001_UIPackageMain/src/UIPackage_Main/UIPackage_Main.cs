@@ -681,8 +681,8 @@ namespace UIPackage_Main
             if (BuildingCraftSetting.HasUnFixedIngredient())
             {
                 var chooseCraftIngredient = UIManager.Inst.UIView_Game_Construction.Panel_ChooseCraftIngredient;
-                var uiMask = UIManager.Inst.UIView_Game_Construction.m_UIPanel_CraftTable;
-                var localPoint = uiMask.LocalToRoot(new Vector2(uiMask.actualWidth, uiMask.actualWidth / 2), GRoot.inst);
+                var craftTable = UIManager.Inst.UIView_Game_Construction.m_UIPanel_CraftTable;
+                var localPoint = craftTable.LocalToRoot(new Vector2(craftTable.actualWidth, craftTable.actualWidth / 2), GRoot.inst);
                 GRoot.inst.ShowPopup(chooseCraftIngredient);
                 chooseCraftIngredient.SetXY(localPoint.x, localPoint.y);
                 chooseCraftIngredient.Show(BuildingCraftSetting);

@@ -165,9 +165,9 @@ namespace UIPackage_Main
         /// <summary>
         /// 设置当前血牌的index
         /// </summary>
-		private void SetIndex(int currentValue)
+		private void SetIndex(int index)
         {
-	        _index = currentValue;
+	        _index = index;
             UpdateTopHpBar();
 			imageBottom.color = GetColorByIndex(_index, Type.Bottom);
 			// The image beneath shows the next stack's colour at full fill. On the last stack

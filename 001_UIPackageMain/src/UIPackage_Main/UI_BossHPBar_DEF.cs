@@ -58,13 +58,13 @@ namespace UIPackage_Main
 					m_BossHPBar.m_TextField_Name.text = monster_name?.ShowName ?? monsterBossOrElite.Setting.SettingName;
 
 					//血条多少格
-					var m_HPBarCount = monsterBossOrElite.Context
+					var hpBarCount = monsterBossOrElite.Context
 						.GetValue(F_Monster.Monster_HPBarTotalCount, Utility.DataSystem.FieldComponents.Base)
 						.AsInt();
 
 					// Stack count comes from the monster's base HP-bar field. Init needs it to be
 					// positive.
-					m_BossHPBar.Init(monsterBossOrElite.HP_Max, m_HPBarCount);
+					m_BossHPBar.Init(monsterBossOrElite.HP_Max, hpBarCount);
 					isHPBarInit = true;
 				}
 			}

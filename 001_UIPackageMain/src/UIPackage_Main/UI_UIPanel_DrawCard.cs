@@ -148,13 +148,13 @@ namespace UIPackage_Main
         /// </summary>
         private void UpdateTakeButtons()
         {
-            var construction_finished = Construction.Supply_FlipDone;
+            var flipDone = Construction.Supply_FlipDone;
             // TryGetCraftSetting also refills EligibleCraftSetting_Set as a side effect, which the
             // craft tooltip and popup read afterwards.
-            m_Btn_Craft.enabled = construction_finished && TryGetCraftSetting(SelectedBuildingSetting, out _);
-            m_Btn_TakeDowngrade.enabled = construction_finished && ExistDowngrade;
-            m_Btn_2in1.enabled = construction_finished && CanMerge2();
-            m_Btn_3in1.enabled = construction_finished && CanMerge3();
+            m_Btn_Craft.enabled = flipDone && TryGetCraftSetting(SelectedBuildingSetting, out _);
+            m_Btn_TakeDowngrade.enabled = flipDone && ExistDowngrade;
+            m_Btn_2in1.enabled = flipDone && CanMerge2();
+            m_Btn_3in1.enabled = flipDone && CanMerge3();
         }
 
         public void UpdateUI()

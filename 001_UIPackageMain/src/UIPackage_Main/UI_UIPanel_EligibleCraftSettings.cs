@@ -74,10 +74,10 @@ namespace UIPackage_Main
         /// </summary>
         public void Action_OnClickItem_PanelDrawCard(UI_CraftRecipe uiCraftRecipe)
         {
-            var buildingSetting = uiCraftRecipe.BuildingCraftSetting.Product;
-            if (buildingSetting == null)
+            var product = uiCraftRecipe.BuildingCraftSetting.Product;
+            if (product == null)
                 return;
-            Main.Game.Construction.Supply_Take(buildingSetting.FixedIngredient);
+            Main.Game.Construction.Supply_Take(product.FixedIngredient);
             UIManager.Inst.UIView_Game_Construction.UpdateUI_CraftTable();
             GRoot.inst.HidePopup();
         }

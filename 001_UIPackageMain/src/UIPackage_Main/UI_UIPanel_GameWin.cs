@@ -220,7 +220,7 @@ namespace UIPackage_Main
 
             // Also assigns the three unlock sets that the list renderers read.
             StatisticsManager.UnlockByProgressPoint(
-                out var currentProgressPoint, out var maxProgressPoint,
+                out var lastUnlockProgress, out var currentUnlockProgress,
                 out var unlockedByProgressPoint,
                 out var unlockedDifficulty,
                 out unlockedEquipmentHashSet,
@@ -263,8 +263,8 @@ namespace UIPackage_Main
             m_TextField_UnlockDifficulty.SetVar("count",
             (Main.Game.DifficultyLevel + 1).ToString()).FlushVars();
             
-            m_ProgressBar_MonsterHPUnlock.InitProgressPoint((float)currentProgressPoint,
-                (float)maxProgressPoint, unlockedByProgressPoint);
+            m_ProgressBar_MonsterHPUnlock.InitProgressPoint((float)lastUnlockProgress,
+                (float)currentUnlockProgress, unlockedByProgressPoint);
         }
 
         public void Hide()
@@ -321,10 +321,10 @@ namespace UIPackage_Main
                 Utility.DataSystem.SettingCenter.GetSetting<DataSystem.SystemPluginSetting>(
                     systemPluginId);
             // The current level number is passed so the tooltip can reflect progress.
-            var progressIndex = Main.Game.Data.LevelNumber;
+            var levelNumber = Main.Game.Data.LevelNumber;
 
             var tooltip = Tooltip_SystemPluginItem;
-            tooltip.UpdateUI(systemPluginSetting, progressIndex);
+            tooltip.UpdateUI(systemPluginSetting, levelNumber);
             UISystem.UIManager.Inst.ShowTooltipsWin(tooltip, Stage.inst.touchPosition);
         }
 

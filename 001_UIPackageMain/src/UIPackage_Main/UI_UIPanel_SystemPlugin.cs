@@ -33,7 +33,7 @@ namespace UIPackage_Main
 
         private void OnCreate()
         {
-            m_List.itemRenderer = ItemRenderer_Backpack;
+            m_List.itemRenderer = ItemRenderer_SystemPlugin;
             m_List.onClickItem.Add(OnClickItem);
             m_List.onRightClickItem.Add(OnRightClicked_Item);
             m_Button_Close.onClick.Add(OnClicked_Btn_Close);
@@ -87,7 +87,7 @@ namespace UIPackage_Main
             m_List.numItems = Inventory.SystemPlugins.Count;
         }
 
-        private void ItemRenderer_Backpack(int index, GObject obj)
+        private void ItemRenderer_SystemPlugin(int index, GObject obj)
         {
             if (obj is UI_Button_SystemPluginItem button)
             {

@@ -116,7 +116,7 @@ namespace UIPackage_Main
             m_Slider_Volume_BGM.value = this.CurrentVolume_BGM;
             m_Slider_Volume_SFX.value = this.CurrentVolume_SFX;
             m_Slider_Volume_BGM.onChanged.Add(OnVolume_BGM_Changed);
-            m_Slider_Volume_SFX.onChanged.Add(OnVolume_VFX_Changed);
+            m_Slider_Volume_SFX.onChanged.Add(OnVolume_SFX_Changed);
 
             m_Button_BoundaryMovement.onChanged.Add(OnBoundaryMovementChanged);
             m_Button_BoundaryMovement.selected = this.CurrentBoundaryMovement;
@@ -346,7 +346,7 @@ namespace UIPackage_Main
             this.CurrentVolume_BGM = (float)m_Slider_Volume_BGM.value;
         }
 
-        private void OnVolume_VFX_Changed(EventContext context)
+        private void OnVolume_SFX_Changed(EventContext context)
         {
             this.CurrentVolume_SFX= (float)m_Slider_Volume_SFX.value;
         }

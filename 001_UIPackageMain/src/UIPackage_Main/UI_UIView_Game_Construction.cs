@@ -350,8 +350,8 @@ namespace UIPackage_Main
 			// When no card was drawn this level, FastForwardCounter + 1 extra cells are added to
 			// the sweep. For example, prevReward 1 with counter 0 and no draw gives toDraw = 2.
 			// After any draw, only prevReward counts.
-			int FF = hasDrawnCard ? 0 : (Main.Game.Data.FastForwardCounter + 1);
-			int toDraw = prevReward + FF;
+			int fastForwardLootReward = hasDrawnCard ? 0 : (Main.Game.Data.FastForwardCounter + 1);
+			int toDraw = prevReward + fastForwardLootReward;
 			// Build_End, TryStartGame and the start-battle event run only after the animation
 			// completes, in that order.
 			UIManager.Inst.StartCoroutine(LootAnim(toDraw, 9, Main.Game.Data.LootLevel, interval: 0.04f, onComplete: StartBattle));
