@@ -762,13 +762,11 @@ public class Game_Construction
     {
         if (context is TileGroupSetting)//添加地块组设定
         {
-            var prefab_TileGroup = TerrainSystem.TileGroup.Spawn(context as TileGroupSetting);
-            OnBuildObject = prefab_TileGroup.Component;
+            OnBuildObject = TerrainSystem.TileGroup.Spawn(context as TileGroupSetting).Component;
         }
         else if (context is BuildingSetting)//添加建筑
         {
-            var prefab_Building = Building.Spawn(context as BuildingSetting);
-            OnBuildObject = prefab_Building.Component;
+            OnBuildObject = Building.Spawn(context as BuildingSetting).Component;
         }
     }
 

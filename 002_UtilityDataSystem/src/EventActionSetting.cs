@@ -136,8 +136,7 @@ namespace Utility.DataSystem
                   switch(expressions[i])
                   {
                      case Expression exp:
-                        var v = exp.calculate();
-                        paramValue = new DataValue(v);
+                        paramValue = new DataValue(exp.calculate());
                         break;
 
                      case string str:
@@ -193,8 +192,7 @@ namespace Utility.DataSystem
                   switch(expressions[j])
                   {
                      case Expression exp:
-                        var v = exp.calculate();
-                        paramValue = new DataValue(v);
+                        paramValue = new DataValue(exp.calculate());
                         break;
                      
                      case string str:
@@ -338,8 +336,7 @@ namespace Utility.DataSystem
       public void PerformAction(IDataFieldContext context, 
          IList<DataValue> parameters)
       {
-         var fieldAction = new FieldAction(this, context, parameters);
-         context.OnAction(fieldAction);
+         context.OnAction(new FieldAction(this, context, parameters));
       }
    }
 

@@ -106,8 +106,7 @@ namespace Utility.DataSystem
       public bool IsContextLocal => SettingObject.isContextLocal;
       public void InvokeEvent(IDataFieldContext context)
       {
-         var fieldEvent = new FieldEvent(this, context);
-         context.OnEvent(fieldEvent);
+         context.OnEvent(new FieldEvent(this, context));
       }
    }
    public readonly struct FieldEvent

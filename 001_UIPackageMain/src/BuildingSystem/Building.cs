@@ -421,8 +421,7 @@ namespace BuildingSystem {
                     // Negative life shows as zero items.
                     BuildingHeadBar.m_GList_CoreLife.numItems = Mathf.Max(Main.Game.Data.Life, 0);
                     BuildingHeadBar.visible = true;
-                    var shield = Main.Game.Data.ShieldCount;
-                    BuildingHeadBar.m_Image_Shield.visible = shield > 0;
+                    BuildingHeadBar.m_Image_Shield.visible = Main.Game.Data.ShieldCount > 0;
                     break;
             }
             BuildingHeadBar.Update(this);

@@ -1162,8 +1162,7 @@ namespace BuildingSystem {
 								turret.FindBeaconsInRange( turret.AttackRangeTable, beaconTurrets );
 
 								foreach ( var beacon in beaconTurrets ) {
-									var beaconComponent = beacon.Component;
-									var building = beaconComponent as Building_Turret;
+									var building = beacon.Component as Building_Turret;
 									if ( building != null ) {
 										Utility.SetEX.AddRange( tBuildings, game.Terrain.Data.GetTurretsInRange( building.Coord, building.Orientation, building.EffectRangeTable ) );
 									}

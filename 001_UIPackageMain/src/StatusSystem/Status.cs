@@ -108,7 +108,7 @@ public class Status : IDataFieldContextOwner {
 
 
         public override bool EnableValueCaching => status.Setting.EnableCache;
-        public override string Name => "Status: " + ((Utility.DataSystem.Setting) status.Setting).SettingName;
+        public override string Name => "Status: " + status.Setting.SettingName;
 
         /// <summary>
         /// The game context is always collected. The owner is added only for Monster and Turret

@@ -73,7 +73,7 @@ namespace SystemPluginSystem
 			/// Value caching is always off for entry contexts.
 			/// </summary>
 			public override bool EnableValueCaching { get { return false; } }
-			public override string Name => "Entry: " + ((Utility.DataSystem.Setting)entry.Setting).SettingName;
+			public override string Name => "Entry: " + entry.Setting.SettingName;
 
 			protected override void CollectContexts(int contextFlag, FieldContexts contexts)
 			{

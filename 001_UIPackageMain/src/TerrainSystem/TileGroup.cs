@@ -451,9 +451,7 @@ namespace TerrainSystem
 
         public void OnConnected()
         {
-            var eliteLevelManager = Main.Game.Data;
-
-            eliteLevelManager.InsertEliteLevel(immediately: false);
+            Main.Game.Data.InsertEliteLevel(immediately: false);
         }
         #endregion
 

@@ -374,11 +374,10 @@ namespace UIPackage_Main
                     ? (pointToReach?.progressPoint ?? Main.Game.Data.ProgressPointMax)
                     : currentUnlockProgress;
 
-            var currentProgress = lastUnlockProgress;
             // Scale is the reciprocal of the fraction of the whole range still to travel. Example:
             // max 100, last 20, target 60 gives 0.4, so the scale is 2.5 and the track becomes
             // 2500 units wide.
-            var toScale = ScaleTrack((totalLength - currentProgress) / Main.Game.Data.ProgressPointMax);
+            var toScale = ScaleTrack((totalLength - lastUnlockProgress) / Main.Game.Data.ProgressPointMax);
             foreach (var item in _child_List)
             {
                 item.x *= toScale;
@@ -387,7 +386,7 @@ namespace UIPackage_Main
             // Both offsets are negative because the whole component is moved left, so the given
             // progress value lands under the fixed arrow. The start is applied at once, and only
             // the end is tweened.
-            var startPoint = -(currentProgress / Main.Game.Data.ProgressPointMax) * originalTotalLength * toScale;
+            var startPoint = -(lastUnlockProgress / Main.Game.Data.ProgressPointMax) * originalTotalLength * toScale;
             var endPoint = -(currentUnlockProgress / Main.Game.Data.ProgressPointMax) * originalTotalLength * toScale;
             this.x = startPoint;
             // A speed below 0.1 in magnitude falls back to a fixed 2 s so the division cannot blow

@@ -153,11 +153,10 @@ namespace UIPackage_Main
         {
             // 如果检查无法制作，直接退出点击
             if (!CheckCanCraft()) return;
-            // cmd and selectedBuildingData_Set are the same shared list, filled just now. Nothing
-            // may refill it while the loop below runs.
-            var cmd = GetSelectedBuildingData();
+            // GetSelectedBuildingData refills the shared selectedBuildingData_Set and returns it.
+            // Nothing may refill it while the loop below runs.
             // 创建之前，先销毁原有的建筑
-            foreach (var data in selectedBuildingData_Set)
+            foreach (var data in GetSelectedBuildingData())
             {
                 // 1. 销毁地图上的原有建筑
                 switch (data.originalData)

@@ -49,8 +49,7 @@ namespace UIPackage_Main
 		{
 			if (obj is UI_AttackInfo ui_Item)
 			{
-				(UPRef<BuildingSystem.Building> buildingRef, decimal damage) = Main.Game.Data.BattleData.TurretDamageRankList.TryGet(index);
-				ui_Item!.BuildingRef_Damage_tuple = (buildingRef, damage);
+				ui_Item.BuildingRef_Damage_tuple = Main.Game.Data.BattleData.TurretDamageRankList.TryGet(index);
 				ui_Item.Refresh();
 			}
 		}

@@ -319,8 +319,7 @@ namespace UIPackage_Main
             if (buildingRef.IsValid)
             {
                 _buildingRef = buildingRef;
-                var building = buildingRef.Component;
-                SetBuilding(building);
+                SetBuilding(buildingRef.Component);
             }
         }
 

@@ -254,8 +254,7 @@ namespace UIPackage_Main
 
             if (ExistDowngrade)
             {
-                BuildingSetting target = SelectedBuildingSetting_DownGrade;
-                Construction.Supply_Take(target);
+                Construction.Supply_Take(SelectedBuildingSetting_DownGrade);
                 UpdateCraftTableUI();
             }
         }
@@ -267,8 +266,7 @@ namespace UIPackage_Main
 
             if (CanMerge2())
             {
-                BuildingSetting target = SelectedBuildingSetting.UpgradeTarget;
-                Construction.Supply_Take(target);
+                Construction.Supply_Take(SelectedBuildingSetting.UpgradeTarget);
                 UpdateCraftTableUI();
             }
         }
@@ -280,8 +278,7 @@ namespace UIPackage_Main
 
             if (CanMerge3())
             {
-                BuildingSetting target = SelectedBuildingSetting.UpgradeTarget.UpgradeTarget;
-                Construction.Supply_Take(target);
+                Construction.Supply_Take(SelectedBuildingSetting.UpgradeTarget.UpgradeTarget);
                 UpdateCraftTableUI();
             }
         }

@@ -151,9 +151,8 @@ namespace UIPackage_Main
         {
             // Both limits are capped by the item count, so with 2 items and minimum 3 confirm
             // opens after 2 picks.
-            var b = SelectedCount >= Mathf.Min(m_list.numItems, MinSelectCount) &&
+            m_Button_Confirm.enabled = SelectedCount >= Mathf.Min(m_list.numItems, MinSelectCount) &&
                     SelectedCount <= Mathf.Min(m_list.numItems, MaxSelectCount);
-            m_Button_Confirm.enabled = b;
         }
     }
 }

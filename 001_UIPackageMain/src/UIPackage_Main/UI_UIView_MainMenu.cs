@@ -242,8 +242,7 @@ namespace UIPackage_Main
             int ultimateDifficultyLevel = Main.Game.GameSetting.DifficultyLevel_UltimateChallenge;
             // Keeps the difficulty in 0 to ultimate minus 1; e.g. with an ultimate level of 5, a
             // stored 5 becomes 4.
-            int initDifficultyLevel = Mathf.Clamp(Main.Game.Data.DifficultyIndex, 0, ultimateDifficultyLevel - 1);
-            Main.Game.Data.DifficultyIndex = initDifficultyLevel;
+            Main.Game.Data.DifficultyIndex = Mathf.Clamp(Main.Game.Data.DifficultyIndex, 0, ultimateDifficultyLevel - 1);
             m_Btn_Start.m_Label_Difficulty.GetTextField().SetVar("DifficultyLevel", Main.Game.Data.DifficultyIndex.ToString()).FlushVars();
 
             // Final challenge is enabled only when the ultimate level is unlocked for the current

@@ -1314,8 +1314,7 @@ namespace UISystem
             //
             if (param is Vector2)
             {
-                var posT = (Vector2)param;
-                pos = posT;
+                pos = (Vector2)param;
 
             }
 

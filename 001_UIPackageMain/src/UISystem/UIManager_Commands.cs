@@ -272,10 +272,9 @@ namespace UISystem
                 using var set = BufferSet<int>.Spawn(result.itemIndexes);
                 if (set.Count > 0)
                 {
-                    int firstOrDefault = result.itemIndexes.FirstOrDefault();
                     // TryGet is passed the index, so an index outside the array goes through
                     // TryGet and is not indexed directly.
-                    Game.Data.CannotDrawnCardCategory = options.TryGet(firstOrDefault);
+                    Game.Data.CannotDrawnCardCategory = options.TryGet(result.itemIndexes.FirstOrDefault());
                 }
             }
         }
