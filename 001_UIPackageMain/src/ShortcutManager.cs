@@ -28,7 +28,7 @@ public class ShortcutManager : SingletonBehaviour<ShortcutManager>
         {
             switch (kv.Value._PressMode)
             {
-                case 0://按下时执行
+                case KeyConfig.ValuePressMode.Momentarily://按下时执行
                 {
                     string action = kv.Key;
                     KeyConfig keyConfig = kv.Value;
@@ -47,7 +47,7 @@ public class ShortcutManager : SingletonBehaviour<ShortcutManager>
                         DataFieldContextEX.PerformAction(Main.Game.Context, action, null);
                     break;
                 }
-                case 1://按住时执行
+                case KeyConfig.ValuePressMode.Continuously://按住时执行
                 {
                     string action = kv.Key;
                     KeyConfig keyConfig = kv.Value;

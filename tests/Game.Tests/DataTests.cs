@@ -44,7 +44,7 @@ namespace Game.Tests
             Assert.Single(Resources.LoadAll<InternalResources>(""));
 
             // Main._gameSettingObject: its setting builds every difficulty (a Platform tile group each).
-            var game = Resources.Load<GameSettingObject>("Settings/GameSetting").GetSetting();
+            var game = Resources.Load<GameSettingObject>(Player.Program.GameSettingPath).GetSetting();
             Assert.Equal(game.TotalDifficultyLevelRange.y - game.TotalDifficultyLevelRange.x + 1, game.PerDifficultySettings.Count);
             Assert.InRange(game.DifficultyLevel_UltimateChallenge, game.TotalDifficultyLevelRange.x + 1, game.TotalDifficultyLevelRange.y);
             Assert.True(game.MaxSupplyLevel >= 1 && game.TimeScales.Count > 0);

@@ -132,7 +132,7 @@ namespace BuildingSystem
 				// 太轻，补仓
 				if (supply)
 				{
-					UI_Component_RedCrossTip ui = Pool.GetObject("ui://oky0ubd1lwtebl") as UI_Component_RedCrossTip;
+					UI_Component_RedCrossTip ui = Pool.GetObject(UI_Component_RedCrossTip.URL) as UI_Component_RedCrossTip;
 					redCrossTipList.Add(ui);
 					GRoot.inst.AddChild(ui);
 				}

@@ -74,9 +74,9 @@ namespace DataSystem
         #region IDataFieldProvider
         protected override DataValue GetData(IDataFieldContext context, FieldQuery fieldQuery, out bool isInterested) {
             isInterested = true;
-            // Only queries with component type 0 are answered here; everything else, and any
+            // Only queries with component type None are answered here; everything else, and any
             // unmatched key, falls through to the base lookup.
-            if (fieldQuery.Setting.ComponentType == 0) {
+            if (fieldQuery.Setting.ComponentType == FieldComponents.None) {
                 switch (fieldQuery.Setting.ResultKey) {
                     case nameof(Fields.F_Game.Game_Supply_FlipChances):
                         return SettingObject.flipChances;

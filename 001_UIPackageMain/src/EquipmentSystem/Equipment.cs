@@ -77,9 +77,9 @@ namespace EquipmentSystem
             }
             protected override void CollectContexts(FieldEvent e, FieldContexts contexts)
             {
-                // With context flag 4, events and actions resolve only against this equipment's
+                // With the Equipment context flag alone, events and actions resolve only against this equipment's
                 // own context.
-                if (e.Setting.ContextFlags == 4)
+                if (e.Setting.ContextFlags == (int)ContextFlags.Equipment)
                 {
                     contexts.Add(this, true);
                     return;
@@ -89,7 +89,7 @@ namespace EquipmentSystem
             }
             protected override void CollectContexts(FieldAction a, FieldContexts contexts)
             {
-                if (a.Setting.ContextFlags == 4)
+                if (a.Setting.ContextFlags == (int)ContextFlags.Equipment)
                 {
                     contexts.Add(this, true);
                     return;

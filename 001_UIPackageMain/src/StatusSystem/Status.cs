@@ -129,9 +129,9 @@ public class Status : IDataFieldContextOwner {
         }
 
         protected override void CollectContexts(FieldEvent e, FieldContexts contexts) {
-            // When the flags are exactly 1 << 4 (16) with no other bit set, only this status
+            // When the flags are exactly Status with no other bit set, only this status
             // context is collected and the base collection is skipped.
-            if (e.Setting.ContextFlags == 1 << 4) {
+            if (e.Setting.ContextFlags == (int)Fields.ContextFlags.Status) {
                 contexts.Add(this);
             }
             else {
@@ -143,7 +143,7 @@ public class Status : IDataFieldContextOwner {
         /// Uses the same exact-flag rule as event collection.
         /// </summary>
         protected override void CollectContexts(FieldAction a, FieldContexts contexts) {
-            if (a.Setting.ContextFlags == 1 << 4) {
+            if (a.Setting.ContextFlags == (int)Fields.ContextFlags.Status) {
                 contexts.Add(this);
             }
             else {

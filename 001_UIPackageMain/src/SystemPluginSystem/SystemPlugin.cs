@@ -148,9 +148,9 @@ namespace SystemPluginSystem
 			}
 			protected override void CollectContexts(FieldEvent e, FieldContexts contexts)
 			{
-				// Flag value 32 makes the event use only this plugin context and skip base
+				// The SystemPlugin flag alone makes the event use only this plugin context and skip base
 				// collection.
-				if (e.Setting.ContextFlags == 32)
+				if (e.Setting.ContextFlags == (int)ContextFlags.SystemPlugin)
 				{
 					contexts.Add(this, true);
 					return;
@@ -160,9 +160,9 @@ namespace SystemPluginSystem
 
 			protected override void CollectContexts(FieldAction a, FieldContexts contexts)
 			{
-				// Flag value 32 makes the action use only this plugin context and skip base
+				// The SystemPlugin flag alone makes the action use only this plugin context and skip base
 				// collection.
-				if (a.Setting.ContextFlags == 32)
+				if (a.Setting.ContextFlags == (int)ContextFlags.SystemPlugin)
 				{
 					contexts.Add(this, true);
 					return;

@@ -212,7 +212,7 @@ namespace UIPackage_Main
         /// <param name="type">类型（顶部血条，底部血条）</param>
         private Color GetColorByIndex(int index, Type type)
         {
-			var i = index % 5;
+			var i = index % _topColors.Length;
 			switch (type)
             {
 				case Type.Top:
