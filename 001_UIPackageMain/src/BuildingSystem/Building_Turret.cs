@@ -727,8 +727,8 @@ namespace BuildingSystem {
 					}
 				}
 				else {
-					using ( var sortedTargets = Utility.BufferList<Monster>.Spawn( targetsInRange ) ) {
-						var targetingValues = new Dictionary<Monster, (decimal primary, decimal secondary)>();
+					using ( var sortedTargets = Utility.BufferList<Monster>.Spawn( targetsInRange ) )
+					using ( var targetingValues = Utility.BufferDict<Monster, (decimal primary, decimal secondary)>.Spawn() ) {
 						foreach ( var m in sortedTargets ) targetingValues[m] = GetTargetingValue( m, targetingType, secTargetingType );
 						// Ascending order: the smallest value is chosen first, so "highest" and
 						// "furthest" rules use negated values.
