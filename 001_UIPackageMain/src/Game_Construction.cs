@@ -614,7 +614,7 @@ public class Game_Construction
         }
         foreach (var ingredient in craftBuffer_InInventory)
         {
-            Inventory.Remove(ingredient, craftCount_InInventory.TryGetValue(ingredient, out var n) ? n : 1);
+            Inventory.Remove(ingredient, craftCount_InInventory[ingredient]);
         }
         foreach (var (item, num) in craftBuffer_UniversalItem)
         {
