@@ -45,8 +45,8 @@ namespace UIPackage_Main
         }
 
         /// <summary>
-        /// Fills the enlarged card with a building's name and description; a null setting leaves it
-        /// unchanged.
+        /// Fills the enlarged card with a building's picture, name and description; a null setting
+        /// leaves it unchanged.
         /// </summary>
         public void Show(BuildingSetting buildingSetting)
         {
@@ -61,7 +61,7 @@ namespace UIPackage_Main
             string name = text?.ShowName ?? settingName;
             string desc = text?.Description_Effect ?? settingName + "_Description";
 
-            icon = icon;
+            icon = UISystem.UIManager.URL_Prefix + UISystem.UIManager.PackageName_Main + "/" + settingName;
             m_Label_Name.text = name;
             m_Label_Desc.text = desc;
             // Page 4 is the page used for buildings in this popup regardless of the building's
