@@ -281,6 +281,9 @@ namespace Game.Tests
 
             Ok("drag " + chooser + "GList_Ingredient/" + b1 + " " + chooser + "CraftFormula/GList_Component/1");
             Assert.Equal("总等级 3/3", ShownText("TextField_Condition_TotalLevel"));
+            // The enlarged card on hover shows the placed building's picture.
+            Ok("hover " + chooser + "CraftFormula/GList_Component/1");
+            Assert.Equal(UIManager.URL_Prefix + UIManager.PackageName_Main + "/B1", UIManager.Inst.UIView_Game_Construction._Popup_Item_Handful_Amplify.icon);
             Ok("rclick " + chooser + "CraftFormula/GList_Component/1");
             Assert.Equal("总等级 2/3", ShownText("TextField_Condition_TotalLevel"));
             Assert.Equal("refused: 'product' is disabled", Player.Program.Run("click " + chooser + "CraftFormula/product"));
