@@ -49,13 +49,11 @@ namespace UIPackage_Main
         {
             // 获取一个空白ui_dn,并初始化
             var ui_dn = Pool.GetObject(URL) as UI_Label_DamageNumber;
-            // Added before the null check, so a failed cast still puts a null entry into the
-            // tracked list.
-            labelDamageNumberList.Add(ui_dn);
             if (ui_dn == null)
             {
                 return;
             }
+            labelDamageNumberList.Add(ui_dn);
             ui_dn.monster = monster;
             ui_dn.numberType = numberType;
             // Invariant culture keeps the decimal separator a dot on any locale.
