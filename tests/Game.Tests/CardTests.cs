@@ -411,7 +411,8 @@ namespace Game.Tests
             var offered = UIManager.Inst.UI_Panel_ChooseTurret.m_List;
             string Pick(Equipment e) => "click Panel_ChooseTurret/List/" + offered.GetChildren().ToList().FindIndex(c => c.icon.EndsWith("/" + e.Setting.SettingName));
             Ok(Pick(loose));
-            Assert.Equal("refused: 'Button_1' is disabled", Player.Program.Run("click Panel_ChooseTurret/Button_1"));
+            // One pick is enough to confirm.
+            Assert.True(UIManager.Inst.UI_Panel_ChooseTurret.m_Button_1.enabled);
             Ok(Pick(mounted));
             Ok("click Panel_ChooseTurret/Button_1");
             Assert.DoesNotContain(loose, Main.Game.Inventory.Equipments);

@@ -37,8 +37,8 @@ namespace UISystem
         }
 
         /// <summary>
-        /// Gear with no turret is deleted from inventory; gear on a turret is taken off and put
-        /// back into inventory, with the turret's equipment bonus left unchanged.
+        /// Gear with no turret is deleted from inventory; gear on a turret is taken off, which ends
+        /// its bonus to the turret, and put back into inventory.
         /// </summary>
         private static void Callback1(ChooseItemResult result)
         {
@@ -94,7 +94,7 @@ namespace UISystem
 
                     closeBtnVisible = false,
                     button2Visible = false,
-                    minSelectCount = 2,
+                    minSelectCount = 1,
                     maxSelectCount = _maxSelectCount
                 };
 
