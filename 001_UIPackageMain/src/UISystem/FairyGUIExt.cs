@@ -1,6 +1,7 @@
 using JetBrains.Annotations;
 using System;
 using System.Globalization;
+using System.Linq;
 using FairyGUI;
 using Utility;
 
@@ -64,6 +65,11 @@ namespace UISystem
         public static string NumberToChinese(this string x)
         {
             string[] cdata = { "零", "一", "二", "三", "四", "五", "六", "七", "八", "九" };
+            // A sign and a decimal point are read as words, the decimals digit by digit: -2.5 gives
+            // 负二点五.
+            if (x.StartsWith("-")) return "负" + NumberToChinese(x.Substring(1));
+            int point = x.IndexOf('.');
+            if (point >= 0) return NumberToChinese(x.Substring(0, point)) + "点" + string.Concat(x.Substring(point + 1).Select(c => cdata[c - '0']));
             string[] ldigits = { "", "十", "百", "千" };
             string[] ldisplay = { "", "万", "亿", "万亿" };
             string outString = "";
